@@ -1,0 +1,188 @@
+using Android.App;
+using Android.OS;
+using Android.Runtime;
+using AndroidX.AppCompat.App;
+using Android.Widget;
+using ExpressDriver.Adapter;
+using ExpressDriver.DataModels;
+using ExpressDriver.EventListeners;
+using ExpressDriver.Helpers;
+using Microsoft.AppCenter.Crashes;
+using System;
+using System.Collections.Generic;
+using System.Text;
+using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
+
+namespace ExpressDriver.Activities
+{
+    [Activity(Label = "@string/app_name", MainLauncher = false, Theme = "@style/ExpressTheme", Icon = "@mipmap/ic_launcher", NoHistory = false)]
+    public class ExpressNotificationActivity : AppCompatActivity
+    {
+        private const string ERROR_TEMPLATE = "Unexpected Error while processing your request. Please contact the administrator with the following detail:{0}";
+        private string errorTitle;
+        private ImageView contactusBackBtn;
+        private DriverDetailEventListener contactusEventListener;
+        private List<NotificationModel> contactusList;
+        private ExpressNotificationViewAdapter contactusViewAdapter;
+        private ListView contactusContactList;
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            try
+            {
+                base.OnCreate(savedInstanceState);
+                SetContentView(Resource.Layout.ExpressNotificationView);
+                ConnectUIControl();
+            }
+            catch (Exception fnfe)
+            {
+                // errorTitle is only set in ConnectUIControl, so a failure before that shows a
+                // dialog with no title.
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
+                Crashes.TrackError(fnfe, null);
+            }
+        }
+
+        private void ConnectUIControl()
+        {
+            try
+            {
+                contactusList = new List<NotificationModel>();
+                // Set here instead of in OnCreate, so the handlers below have a title only once
+                // this line has run.
+                errorTitle = Resources.GetString(Resource.String.error_title_internal);
+                contactusBackBtn = FindViewById<ImageView>(Resource.Id.contactusBackBtn);
+                contactusBackBtn.Click += ContactusBackBtn_Click;
+                // The adapter holds this same list object, so DataChange refills it in place and
+                // only needs NotifyDataSetChanged, not a new adapter.
+                contactusViewAdapter = new ExpressNotificationViewAdapter(this, contactusList);
+                contactusContactList = FindViewById<ListView>(Resource.Id.contactusContactList);
+                contactusContactList.Adapter = contactusViewAdapter;
+                InitContactusEventListener();
+            }
+            catch (Exception fnfe)
+            {
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
+                Crashes.TrackError(fnfe, null);
+            }
+        }
+
+        private void InitContactusEventListener()
+        {
+            var isNetworkEnable = UtilityHelper.CheckInternetConnection(ApplicationContext);
+
+            if (!isNetworkEnable)
+            {
+                ShowError(this.Resources.GetString(Resource.String.error_title_internal)
+                    , this.Resources.GetString(Resource.String.network_connection));
+            }
+            else
+            {
+                var firebaseUser = AppDataHelper.GetCurrentUser();
+                // With no signed-in user or an empty Uid, no listener is attached and the list
+                // stays empty with no message.
+                if (firebaseUser != null && !string.IsNullOrEmpty(firebaseUser.Uid))
+                {
+                    contactusEventListener = new DriverDetailEventListener();
+                    contactusEventListener.DataChange += ContactusEventListener_DataChange;
+                    contactusEventListener.Cancelled += ContactusEventListener_Cancelled;
+                    contactusEventListener.GetNotification(firebaseUser.Uid);
+                }
+            }
+        }
+
+        private void ContactusEventListener_Cancelled(object sender, EventArgs e)
+        {
+            if (sender != null && sender is DriverDetailEventListener)
+            {
+                DriverDetailEventListener contctsEventListener = sender as DriverDetailEventListener;
+                // Error may be null, in which case the template is formatted with an empty detail.
+                ShowError("Error", String.Format(ERROR_TEMPLATE, contctsEventListener.Error?.Message));
+            }
+        }
+
+        private void ContactusEventListener_DataChange(object sender, EventArgs e)
+        {
+            try
+            {
+                // Cleared first so each snapshot replaces the list instead of adding to it; if the
+                // snapshot is empty, the list is shown empty.
+                contactusList.Clear();
+                if (sender != null && sender is DriverDetailEventListener)
+                {
+                    DriverDetailEventListener contctsEventListener = sender as DriverDetailEventListener;
+                    // A null value or a node without children leaves the list empty instead of
+                    // building models from it.
+                    if (contctsEventListener.Snapshot.Value != null && contctsEventListener.Snapshot.HasChildren)
+                    {
+                        var snapshotIterator = contctsEventListener.Snapshot.Children.ToEnumerable();
+                        foreach (var snapshot in snapshotIterator)
+                        {
+                            NotificationModel contactusDetails = new NotificationModel(snapshot);
+                            contactusList.Add(contactusDetails);
+                        }
+                    }
+                }
+                contactusViewAdapter.NotifyDataSetChanged();
+            }
+            catch (Exception fnfe)
+            {
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
+                Crashes.TrackError(fnfe, null);
+            }
+        }
+
+        public void ShowError(string title, string errorMessage)
+        {
+            try
+            {
+                string quit = this.Resources.GetString(Resource.String.cancel);
+                var alert = new AlertDialog.Builder(this);
+                alert.SetTitle(title);
+                alert.SetMessage(errorMessage);
+                alert.SetNegativeButton(quit, (senderAlert, args) =>
+                {
+                    alert.Dispose();
+                });
+                alert.Show();
+            }
+            catch (Exception fnfe)
+            {
+
+                Crashes.TrackError(fnfe, null);
+            }
+        }
+
+        private void ContactusBackBtn_Click(object sender, EventArgs e)
+        {
+            StartSettingsActivity();
+        }
+
+        private void StartSettingsActivity()
+        {
+            try
+            {
+                // The listener is detached and the handlers are removed before leaving, so later
+                // database changes do not reach a finished activity.
+                if (contactusEventListener != null)
+                {
+                    contactusEventListener.RemoveEventListener();
+                    contactusEventListener.DataChange -= ContactusEventListener_DataChange;
+                    contactusEventListener.Cancelled -= ContactusEventListener_Cancelled;
+                }
+                if (contactusBackBtn != null)
+                {
+                    contactusBackBtn.Click -= ContactusBackBtn_Click;
+                }
+                // This opens a new main screen and finishes this one instead of going back through
+                // the back stack.
+                StartActivity(typeof(MainActivity));
+                this.Finish();
+            }
+            catch (Exception fnfe)
+            {
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
+                Crashes.TrackError(fnfe, null);
+            }
+        }
+    }
+}
