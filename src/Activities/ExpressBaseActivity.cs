@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Gms.Common.Apis;
-using Android.Gms.Location;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;

@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using AndroidX.DrawerLayout.Widget;
 using Firebase.Auth;
 using Firebase.Database;
 using Microsoft.AppCenter.Crashes;
@@ -15,7 +14,6 @@ using ExpressDriver.EventListeners;
 using AndroidX.AppCompat.Widget;
 using System.Text.RegularExpressions;
 using System.Text;
-using AndroidX.Core.View;
 
 using DialogFragment = AndroidX.Fragment.App.DialogFragment;
 

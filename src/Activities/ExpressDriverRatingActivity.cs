@@ -10,8 +10,6 @@ using Android.Provider;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using Android.Views;
-using ExpressDriver.CoActivities;
-using ExpressDriver.CoreActivities;
 using ExpressDriver.DataModels;
 using ExpressDriver.EventListeners;
 using Firebase.Auth;
@@ -24,7 +22,6 @@ using Exception = System.Exception;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using ExpressDriver.Helpers;
 using Firebase.Messaging;
-using com.refractored.controls;
 using Android.Runtime;
 using Java.Lang;
 using Android.Net;
@@ -36,8 +33,6 @@ using static Android.Graphics.ImageDecoder;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Essentials;
 using ExpressDriver.Adapter;
-using static AmbilWarna.AmbilWarnaDialog;
-using MukeshSolanki;
 
 namespace ExpressDriver.Activities
 {

@@ -24,7 +24,6 @@ using Firebase.Auth;
 using Firebase.Database;
 using Firebase.Messaging;
 using Firebase.Storage;
-using Google.Android.Material.BottomSheet;
 using Google.Android.Material.Snackbar;
 using Google.Android.Material.TextField;
 using System;

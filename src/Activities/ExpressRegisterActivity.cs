@@ -36,7 +36,6 @@ using Android.Gms.Auth.Api;
 using Android.Gms.Tasks;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Gms.Common.Apis;
-using Android.Gms.Location;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Util;
@@ -54,7 +53,6 @@ using ExpressDriver.EventListeners;
 using ExpressDriver.DataModels;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
-using Java.Interop;
 using Java.Util.Concurrent;
 
 namespace ExpressDriver.Activities

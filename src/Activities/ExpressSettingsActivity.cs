@@ -176,7 +176,7 @@ namespace ExpressDriver.Activities
             // Only drivers who signed in with e-mail, matched case-insensitively, get the change
             // e-mail and change password buttons. They are only ever made visible here, never
             // hidden again.
-            if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.SigininMethod) && string.Compare(CurrentDriverModel.SigininMethod, "email", ignoreCase: true) == 0)
+            if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.SigninMethod) && string.Compare(CurrentDriverModel.SigninMethod, "email", ignoreCase: true) == 0)
             {
                 btnSettingsChangeEmail.Visibility = Android.Views.ViewStates.Visible;
                 btnSettingsChangePassword.Visibility = Android.Views.ViewStates.Visible;

@@ -182,7 +182,7 @@ namespace ExpressDriver.Activities
                 editProfileResendOTPCodeBtn = FindViewById<Button>(Resource.Id.editProfileResendOTPCodeBtn);
                 editProfileResendOTPCodeBtn.Click += EditProfileResendOTPCodeBtn_Click;
                 //Adapter
-                stateNameAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleTextViewItem, StateNames);
+                stateNameAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, StateNames);
                 dropEditProfileStates.Adapter = stateNameAdapter;
                 dropEditProfileStates.ItemClick += DropEditProfileStates_ItemClick;
                 //Referal code

@@ -13,12 +13,10 @@ using Android.Provider;
 using Firebase.Storage;
 using Firebase.Auth;
 using Firebase.Database;
-using Android.Webkit;
 using Android.Net;
 using System.IO;
 using Xamarin.Essentials;
 using ExpressDriver.DataModels;
-using ExpressDriver.SharedCons;
 using Android.Content.Res;
 using Android.Locations;
 using Android.Content.PM;
@@ -30,7 +28,6 @@ using Android.Content.Res;
 
 
 
-using Android.Preferences;
 using Java.Util;
 using ExpressDriver.EventListeners;
 using Microsoft.AppCenter.Crashes;

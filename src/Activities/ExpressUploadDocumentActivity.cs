@@ -4,7 +4,6 @@ using Android.App;
 using Android.OS;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using ExpressDriver.Resources.Strings;
 using Microsoft.AppCenter.Crashes;
 
 namespace ExpressDriver.Activities

@@ -12,7 +12,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.CoordinatorLayout.Widget;
 using ExpressDriver.EventListeners;
 using ExpressDriver.Helpers;
-using ExpressDriver.Resources.Strings;
 using Firebase.Auth;
 using Firebase.Database;
 using Google.Android.Material.TextField;

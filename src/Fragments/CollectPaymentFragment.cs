@@ -1,5 +1,4 @@
 using AndroidX.Fragment.App;
-using ExpressDriver.Droid;
 using System;
 
 namespace ExpressDriver.Fragments

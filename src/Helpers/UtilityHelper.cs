@@ -21,7 +21,7 @@ namespace ExpressDriver.Helpers
         /// Case-insensitive match against the lists below. Null or unrecognised text gives false,
         /// e.g. "Yes" gives true and "2" gives false.
         /// </summary>
-        public static bool ConvertToBool(string value)
+        public static bool ConvertToBool(this string value)
         {
             bool retBool = false;
 

@@ -1,0 +1,343 @@
+// Stand-in for Android.App and Android.OS of Xamarin.Android: activities, dialogs and
+// notifications, driven by the stand-in device.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Content.PM;
+using StandIn;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
+    [Flags]
+    public enum PendingIntentFlags { OneShot = 1073741824, UpdateCurrent = 134217728, Immutable = 67108864 }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Icon { get; set; }
+        public string Theme { get; set; }
+        public bool MainLauncher { get; set; }
+        public bool NoHistory { get; set; }
+        public bool Exported { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
+    }
+
+    public class ContextThemeWrapper : ContextWrapper { }
+
+    public class Activity : ContextThemeWrapper
+    {
+        internal ActivityState State;
+        internal View ContentView;
+        internal readonly Window window = new Window();
+
+        public Intent Intent { get; set; }
+        public bool IsFinishing { get; internal set; }
+        public bool IsDestroyed { get; internal set; }
+        public Window Window => window;
+        public Application Application => (Application)Android.App.Application.Context;
+        public LayoutInflater LayoutInflater => new LayoutInflater(this);
+        public FragmentManager FragmentManager => new FragmentManager();
+        public Activity CallingActivity { get; internal set; }
+
+        protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+        protected internal virtual void OnStart() { }
+        protected internal virtual void OnRestart() { }
+        protected internal virtual void OnResume() { }
+        protected internal virtual void OnPause() { }
+        protected internal virtual void OnStop() { }
+        protected internal virtual void OnDestroy() { }
+        protected internal virtual void OnNewIntent(Intent intent) { }
+        protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+        public virtual void OnBackPressed() => Finish();
+
+        public void SetContentView(int layoutResID) => ContentView = Device.Current.Inflate(this, layoutResID);
+        public void SetContentView(View view) => ContentView = view;
+        public T FindViewById<T>(int id) where T : View => (T)ContentView?.FindViewById(id);
+        public View FindViewById(int id) => ContentView?.FindViewById(id);
+
+        public virtual void Finish() => Device.Current.Finish(this);
+        public override void StartActivity(Intent intent) => Device.Current.StartActivity(this, intent, -1);
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Device.Current.StartActivity(this, intent, requestCode);
+        public void StartActivityForResult(Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
+        public void SetResult(Result resultCode) => SetResult(resultCode, null);
+        public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
+        internal Result ResultCode = Result.Canceled;
+        internal Intent ResultData;
+        public void RequestPermissions(string[] permissions, int requestCode) => Device.Current.RequestPermissions(this, permissions, requestCode);
+        public void RunOnUiThread(Action action) => Device.Current.RunOnUiThread(action);
+        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
+        public void FinishAffinity() => Device.Current.FinishAll();
+        public void MoveTaskToBack(bool nonRoot) => Device.Current.Home();
+    }
+
+    internal enum ActivityState { New, Created, Started, Resumed, Paused, Stopped, Destroyed }
+
+    public class Application : ContextWrapper
+    {
+        private static readonly Application instance = new Application();
+        public static Context Context => instance;
+    }
+
+    public class FragmentManager : Java.Lang.Object { }
+
+    public class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        public Dialog(Context context) { Context = context; }
+        public Context Context { get; }
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public View ContentView { get; set; }
+        public bool Cancelable { get; private set; } = true;
+        public bool IsShowing { get; private set; }
+        public Window Window { get; } = new Window();
+        internal readonly List<DialogButton> Buttons = new List<DialogButton>();
+        internal Activity Owner => Context as Activity;
+        /// <summary>What the device prints in place of views for pickers.</summary>
+        internal string Description;
+        internal Action<string> PickerAnswer;
+
+        public event EventHandler<DialogClickEventArgs> DismissEvent;
+        public event EventHandler CancelEvent;
+
+        public void SetTitle(string title) => Title = title;
+        public void SetCancelable(bool cancelable) => Cancelable = cancelable;
+        public void SetCanceledOnTouchOutside(bool cancel) { }
+        public void SetContentView(int layoutResID) => ContentView = Device.Current.Inflate(Context, layoutResID);
+        public void SetContentView(View view) => ContentView = view;
+        public T FindViewById<T>(int id) where T : View => (T)ContentView?.FindViewById(id);
+        public virtual void Show()
+        {
+            if (IsShowing) return;
+            IsShowing = true;
+            Device.Current.ShowDialog(this);
+        }
+        public void Dismiss()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            Device.Current.RemoveDialog(this);
+            DismissEvent?.Invoke(this, new DialogClickEventArgs(0));
+        }
+        public void Hide() => Dismiss();
+        public void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            Dismiss();
+        }
+    }
+
+    internal class DialogButton
+    {
+        public int Which;
+        public string Text;
+        public EventHandler<DialogClickEventArgs> Handler;
+    }
+
+    /// <summary>Shared by the Android.App and AppCompat alert dialog builders.</summary>
+    public class AlertDialogSpec
+    {
+        internal string Title, Message;
+        internal View View;
+        internal int ViewLayout;
+        internal bool Cancelable = true;
+        internal readonly List<DialogButton> Buttons = new List<DialogButton>();
+
+        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
+        {
+            Buttons.RemoveAll(b => b.Which == which);
+            Buttons.Add(new DialogButton { Which = which, Text = text, Handler = handler });
+        }
+
+        internal void Apply(Dialog dialog)
+        {
+            dialog.Title = Title;
+            dialog.Message = Message;
+            dialog.SetCancelable(Cancelable);
+            dialog.ContentView = View ?? (ViewLayout != 0 ? Device.Current.Inflate(dialog.Context, ViewLayout) : null);
+            dialog.Buttons.AddRange(Buttons);
+        }
+    }
+
+    public class AlertDialog : Dialog
+    {
+        public AlertDialog(Context context) : base(context) { }
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Context context;
+            private readonly AlertDialogSpec spec = new AlertDialogSpec();
+            public Builder(Context context) { this.context = context; }
+            public Builder SetTitle(string title) { spec.Title = title; return this; }
+            public Builder SetTitle(int resId) => SetTitle(context.Resources.GetString(resId));
+            public Builder SetMessage(string message) { spec.Message = message; return this; }
+            public Builder SetMessage(int resId) => SetMessage(context.Resources.GetString(resId));
+            public Builder SetIcon(int resId) => this;
+            public Builder SetView(View view) { spec.View = view; return this; }
+            public Builder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return this; }
+            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-1, text, handler); return this; }
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-2, text, handler); return this; }
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-3, text, handler); return this; }
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(context);
+                spec.Apply(dialog);
+                return dialog;
+            }
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+
+    public class ProgressDialog : AlertDialog
+    {
+        public ProgressDialog(Context context) : base(context) { }
+        public void SetMessage(string message) => Message = message;
+        public bool Indeterminate { get; set; }
+    }
+
+    public class DatePickerDialog : AlertDialog
+    {
+        public interface IOnDateSetListener : Android.Runtime.IJavaObject
+        {
+            void OnDateSet(Android.Widget.DatePicker view, int year, int month, int dayOfMonth);
+        }
+
+        public DatePickerDialog(Context context, IOnDateSetListener listener, int year, int monthOfYear, int dayOfMonth) : base(context)
+        {
+            DatePicker = new Android.Widget.DatePicker(context) { DateTime = new DateTime(year, monthOfYear + 1, dayOfMonth) };
+            Description = "date picker " + DatePicker.DateTime.ToString("yyyy-MM-dd");
+            PickerAnswer = text =>
+            {
+                DatePicker.DateTime = DateTime.ParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                Dismiss();
+                listener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth);
+            };
+        }
+
+        public Android.Widget.DatePicker DatePicker { get; }
+    }
+
+    public class PendingIntent : Java.Lang.Object
+    {
+        internal Intent Intent;
+        internal Context Context;
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+            new PendingIntent { Intent = intent, Context = context };
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        internal string ChannelId, Title, Text;
+        internal PendingIntent ContentIntent;
+        internal bool AutoCancel;
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
+        public string Id { get; }
+        public string Name { get; }
+        public NotificationImportance Importance { get; }
+        public string Description { get; set; }
+        public void EnableVibration(bool enable) { }
+        public void SetVibrationPattern(long[] pattern) { }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        public static NotificationManager FromContext(Context context) => new NotificationManager();
+        public void CreateNotificationChannel(NotificationChannel channel) => Device.Current.NotificationChannels[channel.Id] = channel;
+        public void Notify(int id, Notification notification) => Device.Current.Notify(id, notification);
+        public void Cancel(int id) => Device.Current.CancelNotification(id);
+    }
+}
+
+namespace Android.Views
+{
+    [Flags]
+    public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2 }
+}
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public void PutString(string key, string value) => values[key] = value;
+        public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
+    }
+
+    public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30 }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+        public static string Model => "Stand-in device";
+        public static string Manufacturer => "ExpressDriver";
+    }
+
+    public class Handler : Java.Lang.Object
+    {
+        public Handler() { }
+        public Handler(Looper looper) { }
+        public bool Post(Action action) { Device.Current.Post(action); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { Device.Current.Post(action); return true; }
+    }
+
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+}
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+            public const string ReadContacts = "android.permission.READ_CONTACTS";
+            public const string Camera = "android.permission.CAMERA";
+            public const string Internet = "android.permission.INTERNET";
+        }
+    }
+
+    /// <summary>The framework's own resources that the app names.</summary>
+    public static class Resource
+    {
+        public static class Layout
+        {
+            public const int SimpleListItem1 = 17367043;
+            public const int SimpleSpinnerItem = 17367048;
+            public const int SimpleSpinnerDropDownItem = 17367049;
+        }
+
+        public static class Id
+        {
+            public const int Text1 = 16908308;
+            public const int Content = 16908290;
+        }
+    }
+}
