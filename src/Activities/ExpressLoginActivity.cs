@@ -293,7 +293,7 @@ namespace ExpressDriver.Activities
 
         /// <summary>
         /// Runs after e-mail and password sign-in succeeds. It loads the driver record keyed by the
-        /// Firebase uid. This path passes true; the Google and Facebook paths pass false.
+        /// Firebase uid once; the Google and Facebook paths read it once too.
         /// </summary>
         private void TaskCompletionListener_Success(object sender, EventArgs e)
         {
@@ -558,7 +558,7 @@ namespace ExpressDriver.Activities
                 {
                     CloseProgressDialogue();
 
-                    driverEventListener.Create(firebaseAuth.Uid, false);
+                    driverEventListener.Create(firebaseAuth.Uid, true);
                 }
             }
             catch (Exception ex)
@@ -1022,7 +1022,7 @@ namespace ExpressDriver.Activities
                 {
                     CloseProgressDialogue();
 
-                    driverEventListener.Create(firebaseAuth.Uid, false);
+                    driverEventListener.Create(firebaseAuth.Uid, true);
                 }
             }
             catch (Exception ex)

@@ -251,6 +251,7 @@ namespace StandIn
                     if (t is CompoundButton c && c.Checked) parts.Add("checked");
                     break;
                 case Google.Android.Material.TextField.TextInputLayout l:
+                    if (!string.IsNullOrEmpty(l.Hint)) parts.Add("hint \"" + l.Hint + "\"");
                     if (!string.IsNullOrEmpty(l.Error)) parts.Add("error \"" + l.Error + "\"");
                     break;
                 case ImageView i:

@@ -281,7 +281,7 @@ namespace StandIn
         public void ShowDialog(Dialog dialog) => dialogs.Add(dialog);
         public void RemoveDialog(Dialog dialog) => dialogs.Remove(dialog);
         public void ShowToast(string text) => ShowMessage("toast: " + text);
-        public void ShowMessage(string text) { messages.Add(text); Log("I/Screen: " + text); }
+        public void ShowMessage(string text) => messages.Add(text);
 
         public void Notify(int id, Notification notification)
         {

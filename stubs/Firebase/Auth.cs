@@ -305,13 +305,13 @@ namespace Firebase.Auth
                 throw new FirebaseAuthWeakPasswordException("ERROR_WEAK_PASSWORD", "The given password is invalid. [ Password should be at least 6 characters ]");
         }
 
-        public Account Create(string email, string password)
+        public Account Create(string email, string password, string uid = null)
         {
             CheckEmail(email);
             CheckPassword(password);
             if (FindByEmail(email) != null)
                 throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
-            var account = new Account { Uid = NewUid(), Email = email, Password = password };
+            var account = new Account { Uid = uid ?? NewUid(), Email = email, Password = password };
             account.Providers.Add("password");
             Accounts.Add(account);
             return account;
@@ -343,6 +343,7 @@ namespace Firebase.Auth
                     var made = byMail ?? new Account { Uid = NewUid(), Email = mail, DisplayName = name, EmailVerified = true };
                     made.Providers.Add(provider.ProviderName);
                     made.ProviderIds[provider.ProviderName] = id;
+                    made.EmailVerified = true;
                     if (byMail == null) Accounts.Add(made);
                     return made;
                 case PhoneAuthCredential phone:
@@ -383,7 +384,7 @@ namespace Firebase.Auth
 
         public void Mail(string to, string text) => Device.Current.Log("I/Mail: to " + to + ": " + text);
 
-        /// <summary>The console: <c>add &lt;email&gt; &lt;password&gt;</c> and <c>verify &lt;email&gt;</c>.</summary>
+        /// <summary>The console: <c>add &lt;email&gt; &lt;password&gt; [uid]</c> and <c>verify &lt;email&gt;</c>.</summary>
         public static string Command(string text)
         {
             var server = Device.Current.Service<AuthServer>();
@@ -391,12 +392,12 @@ namespace Firebase.Auth
             switch (parts[0])
             {
                 case "add":
-                    return "uid " + server.Create(parts[1], parts[2]).Uid;
+                    return "uid " + server.Create(parts[1], parts[2], parts.Length > 3 ? parts[3] : null).Uid;
                 case "verify":
                     (server.FindByEmail(parts[1]) ?? throw new InvalidOperationException("no user " + parts[1])).EmailVerified = true;
                     return null;
                 default:
-                    throw new InvalidOperationException("auth add <email> <password> or auth verify <email>");
+                    throw new InvalidOperationException("auth add <email> <password> [uid] or auth verify <email>");
             }
         }
     }
