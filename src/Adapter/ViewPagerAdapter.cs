@@ -32,5 +32,10 @@ namespace ExpressDriver.Adapter
         {
             return fragments[position];
         }
+
+        public override Java.Lang.ICharSequence GetPageTitleFormatted(int position)
+        {
+            return new Java.Lang.String(fragmentNames[position]);
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace ExpressDriver.EventListeners
                 var databse = AppDataHelper.GetDatabase();
                 string driverId = AppDataHelper.GetCurrentUser().Uid;
 
-                DatabaseReference driverRef = databse.GetReference("mego/drivers/" + driverId);
+                DatabaseReference driverRef = databse.GetReference("zenvira/drivers/" + driverId);
                 // This listener keeps firing on every later change, not just once.
                 driverRef.AddValueEventListener(this);
 

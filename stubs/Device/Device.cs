@@ -136,6 +136,14 @@ namespace StandIn
             foreach (var start in starts)
             {
                 var type = start.Intent.Component;
+                var existing = stack.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
+                if (existing != null && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTask)
+                {
+                    foreach (var above in stack.Skip(stack.IndexOf(existing) + 1)) above.IsFinishing = true;
+                    existing.Intent = start.Intent;
+                    existing.OnNewIntent(start.Intent);
+                    continue;
+                }
                 if ((start.Intent.Flags & ActivityFlags.ClearTop) != 0)
                 {
                     int index = stack.FindLastIndex(a => a.GetType() == type);

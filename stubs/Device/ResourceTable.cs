@@ -45,6 +45,7 @@ namespace StandIn
                 foreach (var a in doc.Root.Elements().Where(e => e.Name.LocalName.EndsWith("array")))
                     arrays[(string)a.Attribute("name")] = a.Elements("item").Select(i => Unescape(i.Value)).ToArray();
             }
+            foreach (var name in arrays.Keys.ToList()) arrays[name] = arrays[name].Select(Text).ToArray();
             foreach (var assembly in new[] { typeof(View).Assembly, app })
             {
                 foreach (var type in assembly.GetTypes())

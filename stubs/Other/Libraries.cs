@@ -50,7 +50,7 @@ namespace FFImageLoading.Work
             Device.Current.Post(() =>
             {
                 if (bitmap != null) view.SetImageBitmap(bitmap);
-                else Device.Current.Log("W/FFImageLoading: could not load " + url);
+                else if (!string.IsNullOrEmpty(url)) Device.Current.Log("W/FFImageLoading: could not load " + url);
             });
         }
     }

@@ -109,5 +109,26 @@ namespace ExpressDriver.Tests
             device.Do("relaunch");
             Assert.Contains("[MainActivity]", device.Do("tap letsStartButton"));
         }
+    
+        [Fact]
+        public void TheOlderLoginScreenSignsInByEmailOrGoogleAndLinksToSignUp()
+        {
+            var device = TestDevice.SignedIn();
+            device.Do("page 1");
+            Assert.Contains("[LoginActivity]", device.Do("tap signoutBtn"));
+
+            device.Do("type textInputEmail driver@example.com");
+            device.Do("type textInputPassword secret1");
+            Assert.Contains("[MainActivity]", device.Do("tap loginButton"));
+
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            device.Do("tap loginWithGoogleButton");
+            Assert.Contains("[MainActivity]", device.Do("result driver@example.com Sam Driver"));
+
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            Assert.Contains("[RegistrationActivity]", device.Do("tap clickToSignUp"));
+        }
     }
 }
