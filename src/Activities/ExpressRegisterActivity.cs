@@ -1037,6 +1037,7 @@ namespace ExpressDriver.Activities
                 // throws if the picker has no touchables, and the catch below then only reports
                 // the error.
                 picker.DatePicker.Touchables[0].PerformClick();
+                picker.CancelEvent += (s, e) => isDOBBtnClicked = isCarLicenseExpireDateBtnClicked = isDriverLicenseExpireDateBtnClicked = false;
                 picker.Show();
             }
             catch (Exception exception)
@@ -1051,7 +1052,7 @@ namespace ExpressDriver.Activities
 
         /// <summary>
         /// Shared handler for all three date fields. Whichever flag is set decides which field
-        /// receives the date.
+        /// receives the date; a cancelled picker clears the flags too.
         /// </summary>
         private void FromDatePickerChangeEventListener_DataChange(object sender, EventArgs e)
         {
@@ -1179,8 +1180,13 @@ namespace ExpressDriver.Activities
             if (!isValidateEssentialInfoForm())
                 return;
 
-            // Because of the ||, a code made only of whitespace still starts a lookup.
-            if (!string.IsNullOrEmpty(txtRegisterDriverCode.Text) || !string.IsNullOrWhiteSpace(txtRegisterDriverCode.Text))
+            // An e-mail driver's account is made here, so that the record is saved under the uid
+            // that the same e-mail and password sign in with.
+            if (string.Compare(sigininMethod, "email", true) == 0 && firebaseAuth.CurrentUser == null)
+                CreateUserWithEmailAndPassword();
+
+            // A code made only of whitespace counts as none.
+            if (!string.IsNullOrEmpty(txtRegisterDriverCode.Text) && !string.IsNullOrWhiteSpace(txtRegisterDriverCode.Text))
             {
                 //check driver code
                 InitDriverCodeEventListener(txtRegisterDriverCode.Text);
@@ -1534,8 +1540,8 @@ namespace ExpressDriver.Activities
             string pattern = "\\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\\Z";
             // Password rule: at least two digits, a letter, an uppercase letter, one character
             // that is neither letter nor digit, and 8 or more characters in all. It also accepts
-            // letters from the listed Unicode ranges. Because of IgnoreCase below, the uppercase
-            // lookahead is met by any letter.
+            // letters from the listed Unicode ranges. The match is case-sensitive, so the uppercase
+            // lookahead needs an uppercase letter.
             string passwordPattern = "^(?=(.*\\d){2})(?=.*[\\u0621-\\u064A\\u0660-\\u0669a-zA-Za-z])(?=.*[\\u0621-\\u064A\\u0660-\\u0669A-Z])(?=.*[^\\u0621-\\u064A\\u0660-\\u0669a-zA-Z\\d]).{8,}$";
             var formStatus = true;
 
@@ -1559,9 +1565,9 @@ namespace ExpressDriver.Activities
 
             string password = txtRegisterPassword.Text;
             string confirmPass = txtRegisterConfirmPassword.Text;
-            // The comparison ignores case, so passwords that differ only in letter case count as
-            // matching.
-            var isValidPassword = string.Compare(password, confirmPass, true);
+            // The comparison is case-sensitive: passwords that differ only in letter case do not
+            // match.
+            var isValidPassword = string.Compare(password, confirmPass, false);
             if (isValidPassword != 0)
             {
                 txtRegisterConfirmPassword.Error = Resources.GetString(Resource.String.mismatch_password_error);
@@ -1571,7 +1577,7 @@ namespace ExpressDriver.Activities
             else if (txtRegisterPassword.Visibility == ViewStates.Visible)
             {
                 strResultemail = txtRegisterPassword.Text;
-                IsEmailType = Regex.IsMatch(strResultemail, passwordPattern, RegexOptions.IgnoreCase);
+                IsEmailType = Regex.IsMatch(strResultemail, passwordPattern);
                 if (!IsEmailType)
                 {
                     txtRegisterPassword.Error = Resources.GetString(Resource.String.invalid_password_type);
@@ -1677,7 +1683,7 @@ namespace ExpressDriver.Activities
             // 14 characters: a first digit of 2 or 3, six constrained digits, a two-digit code
             // taken from the fixed list, then five digits. The two-digit code may also be written
             // in the listed non-ASCII digits.
-            string nationalIDpattern = "^(2|3)[\\u0660-\\u06690-9][\\u0661-\\u06691-9][\\u0660-\\u06610-1][\\u0661-\\u06691-9][\\u0660-\\u06630-3][\\u0661-\\u06691-9](01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88|٠١|٠٢|٠٣|٠٤|١١|١٢|١٣|١٤|١٥|١٦|١٧|١٨|١٩|٢١|٢٢|٢٣|٢٤|٢٥|٢٦|٢٧|٢٨|٢٩|٣١|٣٢|٣٣|٣٤|٣٥|٨٨)\\d\\d\\d\\d\\d$";
+            string nationalIDpattern = "^(2|3)[\\u0660-\\u06690-9][\\u0660-\\u06690-9][\\u0660-\\u06610-1][\\u0660-\\u06690-9][\\u0660-\\u06630-3][\\u0660-\\u06690-9](01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88|٠١|٠٢|٠٣|٠٤|١١|١٢|١٣|١٤|١٥|١٦|١٧|١٨|١٩|٢١|٢٢|٢٣|٢٤|٢٥|٢٦|٢٧|٢٨|٢٩|٣١|٣٢|٣٣|٣٤|٣٥|٨٨)\\d\\d\\d\\d\\d$";
 
             pattern = txtRegisterNationalID.Text;
             if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
@@ -1921,8 +1927,7 @@ namespace ExpressDriver.Activities
             }
             if (!driverLicenseBackFileUploaded)
             {
-                // The back-of-licence check reuses the message for the back of the ID card.
-                Snackbar.Make(this.layoutRegisterAccountRootView, Resources.GetString(Resource.String.driver_idback_required), Snackbar.LengthShort).Show();
+                Snackbar.Make(this.layoutRegisterAccountRootView, Resources.GetString(Resource.String.driver_license_back_required), Snackbar.LengthShort).Show();
                 if (formStatus)
                     formStatus = false;
             }
@@ -3147,7 +3152,10 @@ namespace ExpressDriver.Activities
                 registerTaskCompletionListener.Successful += TaskCompletionListener_PhoneSigninSuccess;
                 registerTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 ShowProgressDialogue();
-                firebaseAuth.SignInWithCredential(credential).AddOnSuccessListener(registerTaskCompletionListener).AddOnFailureListener(registerTaskCompletionListener);
+                // Only a phone driver signs in with the phone; the others, already signed in,
+                // have the verified phone added to their own account.
+                (string.Compare(sigininMethod, "phone", true) == 0 ? firebaseAuth.SignInWithCredential(credential) : firebaseAuth.CurrentUser.UpdatePhoneNumber(credential))
+                    .AddOnSuccessListener(registerTaskCompletionListener).AddOnFailureListener(registerTaskCompletionListener);
             }
             catch (Exception ex)
             {

@@ -223,10 +223,10 @@ namespace ExpressDriver.Activities
             bool hasPermissions = false;
             //See if you already have access to special permission if you do then no issue 
             //if you dont you need to get it
-            if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted &&
-                ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted &&
+            if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted ||
+                ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted ||
                 ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted
-                && ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted)
+                || ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted)
             {
 
                 // Check Permissions Now
@@ -1344,6 +1344,7 @@ namespace ExpressDriver.Activities
                 if (driverIdCardFrontImagSaved && driverImageSaved && driverIdCardBackImagSaved && driverLicenseCardFrontImagSaved && driverLicenseCardBackImagSaved && carLicenseCardFrontImagSaved && carLicenseCardBackImagSaved && carImageSaved)
                 {
                     DataModels.DriverModel driverModel = new DataModels.DriverModel();
+                    driverModel.UID = mAuth.CurrentUser.Uid;
                     driverModel.FullName = fullname;
                     driverModel.Phone = phone;
                     driverModel.Email = email;
