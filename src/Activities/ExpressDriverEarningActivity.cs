@@ -243,7 +243,7 @@ namespace ExpressDriver.Activities
             // Today's window starts at midnight of the current UTC date, so "today" follows the
             // UTC calendar day rather than the device's local day.
             DateTime startDateTime = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0);
-            DateTime endDateTime = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 23, utcNow.Minute, utcNow.Second);
+            DateTime endDateTime = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 23, 59, 59);
 
             double tripFare = 0;
             float avgRating = 0;
@@ -298,16 +298,14 @@ namespace ExpressDriver.Activities
                             txtDriverEarningTodayCanceledTripCount.Text = zerocount.ToString("0") + "\n" + Resources.GetString(Resource.String.text_totalcancelled);
                         }
 
-                        // The rating is averaged over rated trips, not over individual ratings.
-                        // Each trip with at least one rating adds the sum of its ratings and
-                        // counts as one. For example, one trip rated 4 and 5 plus another rated 3
-                        // gives (9 + 3) / 2 = 6.
+                        // The rating is averaged over individual ratings. For example, one trip
+                        // rated 4 and 5 plus another rated 3 gives (9 + 3) / 3 = 4.
                         foreach (var tripItem in todayTripList)
                         {
                             if (tripItem.DriverRateList != null && tripItem.DriverRateList.Count > 0)
                             {
                                 driverRating += tripItem.DriverRateList.Sum(rateModel => rateModel.RatingValue);
-                                driverRatingCount++;
+                                driverRatingCount += tripItem.DriverRateList.Count;
                             }
                         }
                         // Skips the division when nothing is rated, so the label shows 0 instead
@@ -369,7 +367,7 @@ namespace ExpressDriver.Activities
                             if (tripItem.DriverRateList != null && tripItem.DriverRateList.Count > 0)
                             {
                                 driverRating += tripItem.DriverRateList.Sum(rateModel => rateModel.RatingValue);
-                                driverRatingCount++;
+                                driverRatingCount += tripItem.DriverRateList.Count;
                             }
                         }
                         if (driverRating > 0 && driverRatingCount > 0)

@@ -247,9 +247,8 @@ namespace ExpressDriver.Activities
                     txtRateDriverRateValue.Text =  "0";
                     rateBarDriverRate.Rating = 0;
                 }
-                // This label shows TotalRating, the sum of all ratings, not NumRatings, the number
-                // of raters.
-                txtRateDriverTotalRateValue.Text = Resources.GetString(Resource.String.rate_driver_by) + " " + Convert.ToString(CurrentDriverModel.TotalRating);
+                // This label shows NumRatings, the number of raters.
+                txtRateDriverTotalRateValue.Text = Resources.GetString(Resource.String.rate_driver_by) + " " + Convert.ToString(CurrentDriverModel.NumRatings);
 
                 // ProfileUrl holds base64 image data, not a link. The IsNullOrWhiteSpace check
                 // also covers the IsNullOrEmpty case.

@@ -482,11 +482,13 @@ namespace ExpressDriver.Fragments
 
                     if (userData.Value != null)
                     {
-                        // The model is created once and then updated in place, so image URLs set
-                        // by finished uploads survive until the next snapshot overwrites them.
+                        // The model is created once from the whole record and then updated in
+                        // place, so image URLs set by finished uploads survive until the next
+                        // snapshot overwrites them, and the fields this form does not show are
+                        // kept when the profile is saved locally.
                         if (CurrentDriverModel == null)
                         {
-                            CurrentDriverModel = new DriverModel();
+                            CurrentDriverModel = new DriverModel(userData);
                         }
 
                         CurrentDriverModel.UID = userData.Key;

@@ -515,14 +515,14 @@ namespace ExpressDriver.Fragments
 
             try
             {
+                // Both lists are cleared before refilling so that repeated searches do not pile up
+                // duplicates, and an empty result leaves no rows of an earlier search.
+                tripDetailsList.Clear();
+                tripDetailByDriverList.Clear();
+
                 if (snapshot.ChildrenCount > 0)
                 {
                     IEnumerable<DataSnapshot> tripDetails = snapshot.Children.ToEnumerable();
-
-                    // Both lists are cleared before refilling so that repeated searches do not
-                    // pile up duplicates.
-                    tripDetailsList.Clear();
-                    tripDetailByDriverList.Clear();
 
                     // With no signed-in user, driverId stays empty. Every kept trip has a
                     // non-empty driver_id, so nothing then reaches the list.

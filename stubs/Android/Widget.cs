@@ -337,8 +337,19 @@ namespace Android.Widget
     public class Spinner : AdapterView
     {
         private int selected = -1;
+        private ISpinnerAdapter adapter;
         public Spinner(Context context) : base(context) { }
-        public ISpinnerAdapter Adapter { get; set; }
+
+        /// <summary>As on Android, the first item is selected, and reported, once the spinner has items.</summary>
+        public ISpinnerAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                adapter = value;
+                if (selected < 0 && value != null && value.Count > 0) DeviceSelect(0);
+            }
+        }
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
         public override IAdapter DeviceAdapter => Adapter;
         public int SelectedItemPosition => selected;

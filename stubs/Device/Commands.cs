@@ -35,14 +35,11 @@ namespace StandIn
             string answerText = null;
             var parts = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             string verb = parts[0], rest = parts.Length > 1 ? parts[1] : "";
-            try
+            Queue.Run(() =>
             {
-                Queue.Run(() => answerText = Execute(verb, rest));
-            }
-            catch (Exception ex)
-            {
-                answerText = "error: " + ex.Message;
-            }
+                try { answerText = Execute(verb, rest); }
+                catch (CommandException ex) { answerText = "error: " + ex.Message; }
+            });
             Drain();
             return answerText ?? Screen();
         }
@@ -58,27 +55,27 @@ namespace StandIn
                         var args = rest.Split(' ', 2);
                         var view = FindTarget(args[0]);
                         var edit = view as EditText ?? (view as Google.Android.Material.TextField.TextInputLayout)?.EditText
-                            ?? throw new InvalidOperationException(args[0] + " takes no text");
+                            ?? throw new CommandException(args[0] + " takes no text");
                         edit.Text = args.Length > 1 ? args[1] : "";
                         return null;
                     }
                 case "check":
                     {
-                        var view = FindTarget(rest) as CompoundButton ?? throw new InvalidOperationException(rest + " is not a check box");
+                        var view = FindTarget(rest) as CompoundButton ?? throw new CommandException(rest + " is not a check box");
                         view.PerformClick();
                         return null;
                     }
                 case "select":
                     {
                         var args = rest.Split(' ');
-                        var view = FindTarget(args[0]) as IDeviceList ?? throw new InvalidOperationException(args[0] + " is not a list");
+                        var view = FindTarget(args[0]) as IDeviceList ?? throw new CommandException(args[0] + " is not a list");
                         view.DeviceSelect(int.Parse(args[1]));
                         return null;
                     }
                 case "page":
                     {
                         var pager = AllViews(CurrentRoot()).OfType<AndroidX.ViewPager.Widget.ViewPager>().FirstOrDefault()
-                            ?? throw new InvalidOperationException("no pages on this screen");
+                            ?? throw new CommandException("no pages on this screen");
                         pager.CurrentItem = int.Parse(rest);
                         return null;
                     }
@@ -101,7 +98,7 @@ namespace StandIn
                             dialogAnswer(rest);
                             return null;
                         }
-                        if (answer == null) throw new InvalidOperationException("nothing waits for an answer");
+                        if (answer == null) throw new CommandException("nothing waits for an answer");
                         var handler = answer;
                         answer = null;
                         waitingFor = null;
@@ -110,7 +107,7 @@ namespace StandIn
                     }
                 case "db": return Firebase.Database.DatabaseServer.Command(rest);
                 case "auth": return Firebase.Auth.AuthServer.Command(rest);
-                default: throw new InvalidOperationException("unknown command " + verb);
+                default: throw new CommandException("unknown command " + verb);
             }
         }
 
@@ -148,8 +145,8 @@ namespace StandIn
                 }
             }
             var view = FindTarget(target);
-            if (!view.Enabled) throw new InvalidOperationException(target + " is disabled");
-            if (!view.PerformClick()) throw new InvalidOperationException(target + " does nothing when tapped");
+            if (!view.Enabled) throw new CommandException(target + " is disabled");
+            if (!view.PerformClick()) throw new CommandException(target + " does nothing when tapped");
         }
 
         private View CurrentRoot()
@@ -165,7 +162,7 @@ namespace StandIn
             var views = AllViews(CurrentRoot()).ToList();
             return views.FirstOrDefault(v => v.Id != 0 && ResourceTable.NameOf(v.Id) == target)
                 ?? views.FirstOrDefault(v => v is TextView t && string.Equals(t.Text, target, StringComparison.OrdinalIgnoreCase))
-                ?? throw new InvalidOperationException("no view " + target + " on the screen");
+                ?? throw new CommandException("no view " + target + " on the screen");
         }
 
         /// <summary>Visible views under a root, list items as last rendered included.</summary>
@@ -270,6 +267,12 @@ namespace StandIn
             if (!view.Enabled) parts.Add("disabled");
             return view.GetType().Name + " " + string.Join(" ", parts);
         }
+    }
+
+    /// <summary>A command the device cannot carry out (no such view, nothing waiting); not a crash of the app.</summary>
+    public class CommandException : Exception
+    {
+        public CommandException(string message) : base(message) { }
     }
 
     /// <summary>A view that tells the device what to print for it (maps, pagers).</summary>

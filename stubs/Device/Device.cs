@@ -239,7 +239,7 @@ namespace StandIn
                 {
                     if (text == "cancel") { deliver(requestCode, Result.Canceled, null); return; }
                     var path = Path.GetFullPath(text);
-                    if (!File.Exists(path)) throw new FileNotFoundException("No such file", path);
+                    if (!File.Exists(path)) throw new CommandException("no such file " + path);
                     deliver(requestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
                 });
                 return;

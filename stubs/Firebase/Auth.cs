@@ -394,10 +394,10 @@ namespace Firebase.Auth
                 case "add":
                     return "uid " + server.Create(parts[1], parts[2], parts.Length > 3 ? parts[3] : null).Uid;
                 case "verify":
-                    (server.FindByEmail(parts[1]) ?? throw new InvalidOperationException("no user " + parts[1])).EmailVerified = true;
+                    (server.FindByEmail(parts[1]) ?? throw new StandIn.CommandException("no user " + parts[1])).EmailVerified = true;
                     return null;
                 default:
-                    throw new InvalidOperationException("auth add <email> <password> [uid] or auth verify <email>");
+                    throw new StandIn.CommandException("auth add <email> <password> [uid] or auth verify <email>");
             }
         }
     }

@@ -487,7 +487,7 @@ namespace Firebase.Database
                     server.Set(path, FromJson(JToken.Parse(parts.Length > 2 ? parts[2] : "null")));
                     return null;
                 default:
-                    throw new InvalidOperationException("db get <path> or db set <path> <json>");
+                    throw new StandIn.CommandException("db get <path> or db set <path> <json>");
             }
         }
 

@@ -108,7 +108,7 @@ namespace Com.Mukesh.CountryPickerLib
             dialog.Description = "country picker: " + string.Join(" ", DialCodes.Keys);
             dialog.PickerAnswer = iso =>
             {
-                var country = GetCountryByIso(iso) ?? throw new InvalidOperationException("unknown country " + iso);
+                var country = GetCountryByIso(iso) ?? throw new StandIn.CommandException("unknown country " + iso);
                 dialog.Dismiss();
                 listener?.OnSelectCountry(country);
             };
