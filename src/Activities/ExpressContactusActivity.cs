@@ -86,6 +86,7 @@ namespace ExpressDriver.Activities
                 contactusViewAdapter = new ExpressContactusViewAdapter(this, contactusList);
                 contactusContactList = FindViewById<ListView>(Resource.Id.contactusContactList);
                 contactusContactList.Adapter = contactusViewAdapter;
+                InitContactusEventListener();
             }
             catch (Exception ex)
             {

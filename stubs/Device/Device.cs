@@ -37,13 +37,19 @@ namespace StandIn
         public Device(Assembly app)
         {
             this.app = app;
+            Current?.StopServers();
             Current = this;
+            SendGrid = new SendGridServer(this);
+            Environment.SetEnvironmentVariable("SENDGRID_SENDEMAIL_URL", SendGrid.MailUrl);
             Queue.OnError = ex => Log("FATAL EXCEPTION: " + ex);
             ResourceTable = new ResourceTable(app);
             PackageName = "com.expressdriver.driver";
         }
 
         public MainQueue Queue { get; } = new MainQueue();
+        public SendGridServer SendGrid { get; }
+
+        private void StopServers() => SendGrid?.Dispose();
         public ResourceTable ResourceTable { get; }
         public string PackageName { get; }
         public Dictionary<string, NotificationChannel> NotificationChannels { get; } = new Dictionary<string, NotificationChannel>();
