@@ -55,7 +55,7 @@ namespace ExpressDriver.EventListeners
             try
             {
                 database = AppDataHelper.GetDatabase();
-                rideDetailsRef = database.GetReference($"mego/rideRequest/{ride_id}");
+                rideDetailsRef = database.GetReference($"zenvira/rideRequest/{ride_id}");
                 // A single value event fires once, so there is no listener to remove afterwards.
                 rideDetailsRef.AddListenerForSingleValueEvent(this);
 

@@ -65,5 +65,8 @@ namespace ExpressDriver.Helpers
         public const string SENDGRID_TO_EMAIL = "info@company.example";
         public const string SENDGRID_MSG_BODY_CONTENTTYPE = "text/plain";
         public const string SENDGRID_SENDEMAIL_URL = "https://api.sendgrid.com/v3/mail/send";
+
+        public const string DIRECTIONS_API_URL = "https://maps.googleapis.com/maps/api/directions/json";
+        public const string GOOGLE_MAPS_API_KEY = "YOUR_GOOGLE_MAPS_API_KEY";
     }
 }

@@ -41,6 +41,8 @@ namespace StandIn
             Current = this;
             SendGrid = new SendGridServer(this);
             Environment.SetEnvironmentVariable("SENDGRID_SENDEMAIL_URL", SendGrid.MailUrl);
+            Directions = new DirectionsServer();
+            Environment.SetEnvironmentVariable("DIRECTIONS_API_URL", Directions.JsonUrl);
             Queue.OnError = ex => Log("FATAL EXCEPTION: " + ex);
             ResourceTable = new ResourceTable(app);
             PackageName = "com.expressdriver.driver";
@@ -48,8 +50,13 @@ namespace StandIn
 
         public MainQueue Queue { get; } = new MainQueue();
         public SendGridServer SendGrid { get; }
+        public DirectionsServer Directions { get; }
 
-        private void StopServers() => SendGrid?.Dispose();
+        private void StopServers()
+        {
+            SendGrid?.Dispose();
+            Directions?.Dispose();
+        }
         public ResourceTable ResourceTable { get; }
         public string PackageName { get; }
         public Dictionary<string, NotificationChannel> NotificationChannels { get; } = new Dictionary<string, NotificationChannel>();
