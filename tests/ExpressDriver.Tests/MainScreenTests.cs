@@ -27,11 +27,13 @@ namespace ExpressDriver.Tests
             var month = DateTime.Now.ToString("yyyy-MM");
             Trip(device, "t1", "drv1", "ended", "25.5", month + "-01 09:00:00");
             Trip(device, "t2", "other", "ended", "99", month + "-01 10:00:00");
+            Trip(device, "t3", "drv1", "ended", "15", "2020-01-01 10:00:00");
             Assert.Contains("pages [*Earnings | Account]", device.Do("screen"));
 
             var screen = device.Do("tap tripSearchViewSearchbtn");
             Assert.Contains("Rider t1", screen);
             Assert.DoesNotContain("Rider t2", screen);
+            Assert.DoesNotContain("Rider t3", screen);
 
             device.Do("select summaryTripDetailByDriverList 0");
             device.Do("type txttripDetailViewTripFare 30");
