@@ -24,11 +24,8 @@ namespace Android.App
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public Android.Views.SoftInput WindowSoftInputMode { get; set; }
     }
 
     public class ContextThemeWrapper : ContextWrapper { }
@@ -46,7 +43,6 @@ namespace Android.App
         public Application Application => (Application)Android.App.Application.Context;
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         public FragmentManager FragmentManager => new FragmentManager();
-        public Activity CallingActivity { get; internal set; }
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
@@ -75,9 +71,6 @@ namespace Android.App
         internal Intent ResultData;
         public void RequestPermissions(string[] permissions, int requestCode) => Device.Current.RequestPermissions(this, permissions, requestCode);
         public void RunOnUiThread(Action action) => Device.Current.RunOnUiThread(action);
-        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public void FinishAffinity() => Device.Current.FinishAll();
-        public void MoveTaskToBack(bool nonRoot) => Device.Current.Home();
     }
 
     internal enum ActivityState { New, Created, Started, Resumed, Paused, Stopped, Destroyed }
@@ -111,7 +104,6 @@ namespace Android.App
 
         public void SetTitle(string title) => Title = title;
         public void SetCancelable(bool cancelable) => Cancelable = cancelable;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetContentView(int layoutResID) => ContentView = Device.Current.Inflate(Context, layoutResID);
         public void SetContentView(View view) => ContentView = view;
         public T FindViewById<T>(int id) where T : View => (T)ContentView?.FindViewById(id);
@@ -128,7 +120,6 @@ namespace Android.App
             Device.Current.RemoveDialog(this);
             DismissEvent?.Invoke(this, new DialogClickEventArgs(0));
         }
-        public void Hide() => Dismiss();
         public void Cancel()
         {
             CancelEvent?.Invoke(this, EventArgs.Empty);
@@ -203,13 +194,6 @@ namespace Android.App
         }
     }
 
-    public class ProgressDialog : AlertDialog
-    {
-        public ProgressDialog(Context context) : base(context) { }
-        public void SetMessage(string message) => Message = message;
-        public bool Indeterminate { get; set; }
-    }
-
     public class DatePickerDialog : AlertDialog
     {
         public interface IOnDateSetListener : Android.Runtime.IJavaObject
@@ -254,23 +238,14 @@ namespace Android.App
         public string Name { get; }
         public NotificationImportance Importance { get; }
         public string Description { get; set; }
-        public void EnableVibration(bool enable) { }
-        public void SetVibrationPattern(long[] pattern) { }
     }
 
     public class NotificationManager : Java.Lang.Object
     {
-        public static NotificationManager FromContext(Context context) => new NotificationManager();
         public void CreateNotificationChannel(NotificationChannel channel) => Device.Current.NotificationChannels[channel.Id] = channel;
         public void Notify(int id, Notification notification) => Device.Current.Notify(id, notification);
         public void Cancel(int id) => Device.Current.CancelNotification(id);
     }
-}
-
-namespace Android.Views
-{
-    [Flags]
-    public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2 }
 }
 
 namespace Android.OS
@@ -278,8 +253,6 @@ namespace Android.OS
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void PutString(string key, string value) => values[key] = value;
-        public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
     }
 
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30 }
@@ -291,20 +264,6 @@ namespace Android.OS
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
         }
         public static string Model => "Stand-in device";
-        public static string Manufacturer => "ExpressDriver";
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { Device.Current.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { Device.Current.Post(action); return true; }
-    }
-
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
     }
 }
 
@@ -319,8 +278,6 @@ namespace Android
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
             public const string ReadContacts = "android.permission.READ_CONTACTS";
-            public const string Camera = "android.permission.CAMERA";
-            public const string Internet = "android.permission.INTERNET";
         }
     }
 

@@ -16,7 +16,6 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
-        public const string InputMethodService = "input_method";
 
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Current;
         public virtual Context ApplicationContext => Android.App.Application.Context;
@@ -44,10 +43,7 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string ActionDial = "android.intent.action.DIAL";
         public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
@@ -69,15 +65,11 @@ namespace Android.Content
         public Intent SetPackage(string package) { Package = package; return this; }
         public Intent SetData(Android.Net.Uri uri) { Data = uri; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, int value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, bool value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, Java.Lang.Object value) { Extras[name] = value; return this; }
         public Intent PutExtra(string name, string[] value) { Extras[name] = value; return this; }
-        public string GetStringExtra(string name) => Extras.TryGetValue(name, out var v) ? v as string : null;
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-        public int GetIntExtra(string name, int defaultValue) => Extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
 
         public static Intent CreateChooser(Intent target, string title)
         {
@@ -189,10 +181,6 @@ namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-    [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 128 }
-    [Flags]
-    public enum ConfigChanges { Orientation = 128, ScreenSize = 1024, Keyboard = 16, KeyboardHidden = 32 }
 
     public class PackageManager : Java.Lang.Object
     {
@@ -203,17 +191,6 @@ namespace Android.Content.PM
 
         public Intent GetLaunchIntentForPackage(string packageName) =>
             Device.Current.IsInstalled(packageName) ? new Intent(Intent.ActionView).SetPackage(packageName) : null;
-
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            if (!Device.Current.IsInstalled(packageName)) throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = packageName };
-        }
-    }
-
-    public class PackageInfo : Java.Lang.Object
-    {
-        public string PackageName { get; set; }
     }
 }
 
@@ -228,7 +205,6 @@ namespace Android.Content.Res
         public string GetText(int id) => GetString(id);
         public string[] GetStringArray(int id) => Device.Current.ResourceTable.GetStringArray(id);
         public System.IO.Stream OpenRawResource(int id) => Device.Current.ResourceTable.OpenRaw(id);
-        public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics();
 
         public class NotFoundException : Java.Lang.RuntimeException
         {

@@ -43,7 +43,6 @@ namespace Android.Graphics
             }
         }
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeStream(new MemoryStream(data, offset, length));
-        public static Bitmap DecodeFile(string path) => File.Exists(path) ? DecodeStream(File.OpenRead(path)) : null;
     }
 
     public static class ImageDecoder
@@ -64,9 +63,6 @@ namespace Android.Graphics
     {
         public Color(int argb) { Argb = argb; }
         public int Argb { get; }
-        public static Color Black => new Color(unchecked((int)0xFF000000));
-        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Transparent => new Color(0);
         public static Color ParseColor(string text)
         {
             var hex = text.TrimStart('#');
@@ -82,7 +78,6 @@ namespace Android.Graphics
 namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object { }
-    public class ColorDrawable : Drawable { public ColorDrawable(Android.Graphics.Color color) { } }
 }
 
 namespace Android.Provider
@@ -93,7 +88,6 @@ namespace Android.Provider
         {
             public static class Media
             {
-                public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");
                 public static Android.Graphics.Bitmap GetBitmap(ContentResolver resolver, Android.Net.Uri uri)
                 {
                     using var stream = resolver.OpenInputStream(uri);
@@ -103,13 +97,9 @@ namespace Android.Provider
         }
     }
 
+    /// <summary>The app imports it statically and calls nothing on it.</summary>
     public static class Settings
     {
-        public static class Secure
-        {
-            public const string AndroidId = "android_id";
-            public static string GetString(ContentResolver resolver, string name) => "stand-in-device";
-        }
     }
 }
 
@@ -122,7 +112,6 @@ namespace Android.Net
         public static Uri Parse(string text) => new Uri(text);
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
         public string Path => text.StartsWith("file://") ? text.Substring(7) : new System.Uri(text).AbsolutePath;
-        public string Scheme => text.Split(':')[0];
         public override string ToString() => text;
     }
 
@@ -151,7 +140,6 @@ namespace Android.Net
         public Network ActiveNetwork => new Network();
         public NetworkCapabilities GetNetworkCapabilities(Network network) => new NetworkCapabilities();
         public NetworkInfo GetNetworkInfo(ConnectivityType type) => new NetworkInfo(type == ConnectivityType.Wifi ? NetworkInfo.State.Connected : NetworkInfo.State.Disconnected);
-        public NetworkInfo ActiveNetworkInfo => new NetworkInfo(NetworkInfo.State.Connected);
     }
 }
 
@@ -162,12 +150,6 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         public const string NetworkProvider = "network";
         public bool IsProviderEnabled(string provider) => true;
-    }
-
-    public class Location : Java.Lang.Object
-    {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
     }
 }
 

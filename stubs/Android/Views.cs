@@ -10,9 +10,6 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    [Flags]
-    public enum WindowManagerFlags { NotTouchable = 16, Fullscreen = 1024 }
-
     [Register("android/view/View")]
     public class View : Java.Lang.Object
     {
@@ -24,9 +21,7 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; } = true;
-        public Java.Lang.Object Tag { get; set; }
         public ViewGroup Parent { get; internal set; }
-        public float Alpha { get; set; } = 1;
 
         public event EventHandler Click;
 
@@ -37,7 +32,6 @@ namespace Android.Views
             return true;
         }
 
-        public bool HasClickHandler => Click != null;
 
         public View FindViewById(int id) => Find(id);
         public T FindViewById<T>(int id) where T : View => (T)Find(id);
@@ -58,9 +52,6 @@ namespace Android.Views
             }
         }
 
-        public void SetBackgroundColor(Android.Graphics.Color color) { }
-        public void SetBackgroundResource(int resId) { }
-        public bool RequestFocus() => true;
         public bool Post(Action action) { Device.Current.Post(action); return true; }
     }
 
@@ -70,8 +61,6 @@ namespace Android.Views
         private readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
 
-        public int ChildCount => children.Count;
-        public View GetChildAt(int index) => children[index];
         public virtual void AddView(View child)
         {
             child.Parent?.RemoveView(child);
@@ -97,7 +86,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
             public int Height { get; set; }
@@ -124,13 +112,8 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
         public void SetLayout(int width, int height) { }
     }
-
-    public interface IMenuItem { int ItemId { get; } }
 }
 
 namespace Android.Text
@@ -140,22 +123,11 @@ namespace Android.Text
         public TextChangedEventArgs(string text) { Text = text; }
         public IEnumerable<char> Text { get; }
     }
-
-    public class AfterTextChangedEventArgs : EventArgs { }
-
-    public enum InputTypes { ClassText = 1, ClassNumber = 2, ClassPhone = 3, TextVariationPassword = 128 }
 }
 
 namespace Android.Util
 {
     public interface IAttributeSet { }
-
-    public class DisplayMetrics : Java.Lang.Object
-    {
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 1920;
-        public float Density { get; set; } = 3;
-    }
 
     /// <summary>Writes to the device log.</summary>
     public static class Log
@@ -163,7 +135,6 @@ namespace Android.Util
         public static int Debug(string tag, string message) { Device.Current?.Log("D/" + tag + ": " + message); return 0; }
         public static int Info(string tag, string message) { Device.Current?.Log("I/" + tag + ": " + message); return 0; }
         public static int Error(string tag, string message) { Device.Current?.Log("E/" + tag + ": " + message); return 0; }
-        public static int Warn(string tag, string message) { Device.Current?.Log("W/" + tag + ": " + message); return 0; }
     }
 
     [Flags]

@@ -25,7 +25,6 @@ namespace Android.Widget
             {
                 text = value ?? "";
                 TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text));
-                AfterTextChanged?.Invoke(this, new Android.Text.AfterTextChangedEventArgs());
             }
         }
         public string Hint { get; set; }
@@ -33,20 +32,14 @@ namespace Android.Widget
         public Android.Graphics.Color TextColor { get; private set; }
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
-        public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
 
-        public void SetText(string value, BufferType type) => Text = value;
         public void SetTextColor(Android.Graphics.Color color) { TextColor = color; }
-        public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
-
-        public enum BufferType { Normal, Spannable, Editable }
     }
 
     [Register("android/widget/EditText")]
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
-        public Android.Text.InputTypes InputType { get; set; }
         public void SetSelection(int index) { }
     }
 
@@ -55,7 +48,6 @@ namespace Android.Widget
     {
         public AutoCompleteTextView(Context context) : base(context) { }
         public IListAdapter Adapter { get; set; }
-        public int Threshold { get; set; }
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
         IAdapter IDeviceList.DeviceAdapter => Adapter;
         public List<View> RenderedItems { get; } = new List<View>();
@@ -112,15 +104,6 @@ namespace Android.Widget
         }
     }
 
-    [Register("android/widget/CheckBox")]
-    public class CheckBox : CompoundButton { public CheckBox(Context context) : base(context) { } }
-
-    [Register("android/widget/RadioButton")]
-    public class RadioButton : CompoundButton { public RadioButton(Context context) : base(context) { } }
-
-    [Register("android/widget/Switch")]
-    public class Switch : CompoundButton { public Switch(Context context) : base(context) { } }
-
     [Register("android/widget/ImageView")]
     public class ImageView : View
     {
@@ -137,8 +120,6 @@ namespace Android.Widget
             ImageDescription = bitmap == null ? null : "bitmap " + bitmap.Width + "x" + bitmap.Height;
         }
         public void SetImageResource(int resId) { Bitmap = null; ImageDescription = "resource " + Device.Current.ResourceTable.NameOf(resId); }
-        public void SetImageURI(Android.Net.Uri uri) { ImageDescription = "uri " + uri; }
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { ImageDescription = "drawable"; }
         public void SetColorFilter(Android.Graphics.Color color) { ColorFilter = color; }
         public Android.Graphics.Color? ColorFilter { get; private set; }
     }
@@ -159,7 +140,6 @@ namespace Android.Widget
     {
         public RatingBar(Context context) : base(context) { }
         public float Rating { get; set; }
-        public int NumStars { get; set; } = 5;
     }
 
     [Register("android/widget/FrameLayout")]
@@ -169,10 +149,7 @@ namespace Android.Widget
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
-        public Orientation Orientation { get; set; }
     }
-
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
 
     [Register("android/widget/RelativeLayout")]
     public class RelativeLayout : ViewGroup { public RelativeLayout(Context context) : base(context) { } }
@@ -181,11 +158,7 @@ namespace Android.Widget
     public class ScrollView : FrameLayout
     {
         public ScrollView(Context context) : base(context) { }
-        public void ScrollTo(int x, int y) { }
-        public bool FullScroll(FocusSearchDirection direction) => true;
     }
-
-    public enum FocusSearchDirection { Up = 33, Down = 130 }
 
     [Register("android/widget/DatePicker")]
     public class DatePicker : FrameLayout
@@ -196,8 +169,6 @@ namespace Android.Widget
         public int Year => DateTime.Year;
         public int Month => DateTime.Month - 1;
         public int DayOfMonth => DateTime.Day;
-        public long MinDate { get; set; }
-        public long MaxDate { get; set; }
     }
 
     public interface IAdapter

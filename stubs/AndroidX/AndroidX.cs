@@ -16,7 +16,6 @@ namespace AndroidX.Core.Content
     public static class ContextCompat
     {
         public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => Device.Current.CheckPermission(permission);
-        public static Android.Graphics.Color GetColor(Context context, int id) => Android.Graphics.Color.Black;
     }
 }
 
@@ -47,7 +46,6 @@ namespace AndroidX.Core.App
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
-            public Builder SetPriority(int priority) => this;
             public Builder SetContent(RemoteViews views)
             {
                 var table = Device.Current.ResourceTable;
@@ -64,15 +62,6 @@ namespace AndroidX.AppCompat.App
 {
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
-        public ActionBar SupportActionBar { get; } = new ActionBar();
-        public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) { }
-    }
-
-    public class ActionBar : Java.Lang.Object
-    {
-        public string Title { get; set; }
-        public void SetDisplayHomeAsUpEnabled(bool enabled) { }
-        public void Hide() { }
     }
 
     public class AppCompatDialog : Dialog
@@ -129,12 +118,6 @@ namespace AndroidX.AppCompat.Widget
     {
         public AppCompatEditText(Context context) : base(context) { }
     }
-
-    [Register("androidx/appcompat/widget/Toolbar")]
-    public class Toolbar : ViewGroup
-    {
-        public Toolbar(Context context) : base(context) { }
-    }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget
@@ -158,27 +141,6 @@ namespace AndroidX.Fragment.App
     {
         internal FragmentManager(FragmentActivity host) { Host = host; }
         internal FragmentActivity Host { get; }
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => null;
-    }
-
-    public class FragmentTransaction : Java.Lang.Object
-    {
-        private readonly FragmentManager manager;
-        private readonly List<Action> steps = new List<Action>();
-        internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
-        public FragmentTransaction Add(Fragment fragment, string tag)
-        {
-            steps.Add(() => fragment.Attach(manager.Host, null));
-            return this;
-        }
-        public FragmentTransaction Remove(Fragment fragment) { steps.Add(fragment.Detach); return this; }
-        public int Commit()
-        {
-            foreach (var step in steps) Device.Current.Post(step);
-            return 0;
-        }
-        public int CommitAllowingStateLoss() => Commit();
     }
 
     public class Fragment : Java.Lang.Object
@@ -188,11 +150,7 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Android.Content.Res.Resources Resources => Activity.Resources;
         public View View => view;
-        public Bundle Arguments { get; set; }
-        public bool IsAdded => Activity != null;
         public FragmentManager FragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager ParentFragmentManager => Activity?.SupportFragmentManager;
-        public FragmentManager ChildFragmentManager => Activity?.SupportFragmentManager;
         public LayoutInflater LayoutInflater => new LayoutInflater(Activity);
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -207,8 +165,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
 
-        public FragmentActivity RequireActivity() => Activity;
-        public Context RequireContext() => Activity;
         public void StartActivity(Intent intent) => Device.Current.StartActivity(Activity, intent, -1);
         public void StartActivity(Type type) => StartActivity(new Intent(Activity, type));
         public void StartActivityForResult(Intent intent, int requestCode) =>
@@ -241,7 +197,6 @@ namespace AndroidX.Fragment.App
         private AppCompat.App.AppCompatDialog dialog;
         public Dialog Dialog => dialog;
         public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
 
         public virtual void Show(FragmentManager manager, string tag)
         {
@@ -256,14 +211,12 @@ namespace AndroidX.Fragment.App
             });
         }
 
-        public void SetStyle(int style, int theme) { }
         public virtual void OnCancel(IDialogInterface dialog) { }
         public virtual void Dismiss()
         {
             dialog?.Dismiss();
             Detach();
         }
-        public void DismissAllowingStateLoss() => Dismiss();
     }
 
     public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
@@ -306,7 +259,6 @@ namespace AndroidX.ViewPager.Widget
             set { ShowPage(value); PageSelected?.Invoke(this, new PageSelectedEventArgs(value)); }
         }
 
-        public int OffscreenPageLimit { get; set; }
         public event EventHandler<PageSelectedEventArgs> PageSelected;
 
         private void ShowPage(int position)
@@ -342,7 +294,6 @@ namespace Google.Android.Material.TextField
         public EditText EditText => DeviceChildren.OfType<EditText>().FirstOrDefault();
         public string Error { get; set; }
         public string Hint { get; set; }
-        public bool ErrorEnabled { get; set; }
     }
 
     [Register("com/google/android/material/textfield/TextInputEditText")]
@@ -357,8 +308,6 @@ namespace Google.Android.Material.Snackbar
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthShort = -1;
-        public const int LengthLong = 0;
-        public const int LengthIndefinite = -2;
         private readonly string text;
         private Snackbar(string text) { this.text = text; }
         public static Snackbar Make(View view, string text, int duration) => new Snackbar(text);

@@ -121,12 +121,6 @@ namespace StandIn
             PostSettle();
         }
 
-        public void FinishAll()
-        {
-            foreach (var activity in stack) activity.IsFinishing = true;
-            PostSettle();
-        }
-
         private void PostSettle()
         {
             if (settlePosted) return;
@@ -317,7 +311,6 @@ namespace StandIn
         }
 
         public void CancelNotification(int id) => notifications.RemoveAll(n => n.Id == id);
-        public int NotificationCount => notifications.Count;
 
         public void Log(string line)
         {

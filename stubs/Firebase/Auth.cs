@@ -160,25 +160,8 @@ namespace Firebase.Auth
 
         public System.Threading.Tasks.Task UpdatePhoneNumberAsync(PhoneAuthCredential credential) => UpdatePhoneNumber(credential).AsAsync();
 
-        public Task UpdateProfile(UserProfileChangeRequest request)
-        {
-            if (request.DisplayName != null) Account.DisplayName = request.DisplayName;
-            return Task.FromResult(null);
-        }
-
         public override bool Equals(object obj) => obj is FirebaseUser user && user.Account == Account;
         public override int GetHashCode() => Account.GetHashCode();
-    }
-
-    public class UserProfileChangeRequest : Java.Lang.Object
-    {
-        public string DisplayName { get; private set; }
-        public class Builder : Java.Lang.Object
-        {
-            private readonly UserProfileChangeRequest request = new UserProfileChangeRequest();
-            public Builder SetDisplayName(string name) { request.DisplayName = name; return this; }
-            public UserProfileChangeRequest Build() => request;
-        }
     }
 
     public class FirebaseAuth : Java.Lang.Object
@@ -242,7 +225,6 @@ namespace Firebase.Auth
             public abstract void OnVerificationCompleted(PhoneAuthCredential credential);
             public abstract void OnVerificationFailed(FirebaseException exception);
             public virtual void OnCodeSent(string verificationId, ForceResendingToken forceResendingToken) { }
-            public virtual void OnCodeAutoRetrievalTimeOut(string verificationId) { }
         }
 
         public void VerifyPhoneNumber(string phoneNumber, long timeout, Java.Util.Concurrent.TimeUnit unit, Android.App.Activity activity,

@@ -19,21 +19,6 @@ namespace Firebase
     public class FirebaseApp : Java.Lang.Object
     {
         public static FirebaseApp Instance { get; } = new FirebaseApp();
-        public static FirebaseApp InitializeApp(Android.Content.Context context) => Instance;
-        public static FirebaseApp InitializeApp(Android.Content.Context context, FirebaseOptions options) => Instance;
-    }
-
-    public class FirebaseOptions : Java.Lang.Object
-    {
-        public class Builder : Java.Lang.Object
-        {
-            public Builder SetApplicationId(string id) => this;
-            public Builder SetApiKey(string key) => this;
-            public Builder SetDatabaseUrl(string url) => this;
-            public Builder SetStorageBucket(string bucket) => this;
-            public Builder SetProjectId(string id) => this;
-            public FirebaseOptions Build() => new FirebaseOptions();
-        }
     }
 }
 
@@ -50,7 +35,6 @@ namespace Firebase.Database
         public DatabaseError(string message) { Message = message; }
         public string Message { get; }
         public int Code => -3;
-        public DatabaseException ToException() => new DatabaseException(Message);
     }
 
     public class DatabaseException : Java.Lang.RuntimeException
@@ -65,7 +49,6 @@ namespace Firebase.Database
         public static FirebaseDatabase GetInstance(string url) => Instance;
         public DatabaseReference GetReference(string path) => new DatabaseReference(DatabaseServer.Split(path));
         public DatabaseReference Reference => new DatabaseReference(Array.Empty<string>());
-        public void SetPersistenceEnabled(bool enabled) { }
     }
 
     /// <summary>What Children gives: iterated with ToEnumerable, as the binding's IIterable is.</summary>

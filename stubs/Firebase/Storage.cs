@@ -64,24 +64,11 @@ namespace Firebase.Storage
             }
         }
 
-        public UploadTask PutStream(Stream stream)
-        {
-            using var copy = new MemoryStream();
-            stream.CopyTo(copy);
-            return PutBytes(copy.ToArray());
-        }
-
         public Task GetDownloadUrl()
         {
             if (Device.Current.Service<StorageServer>().Get(Bucket, Path) == null)
                 return Task.FromException(new StorageException("Object does not exist at location."));
             return Task.FromResult(Android.Net.Uri.Parse(StorageServer.Url(Bucket, Path)));
-        }
-
-        public Task Delete()
-        {
-            Device.Current.Service<StorageServer>().Put(Bucket, Path, null);
-            return Task.FromResult(null);
         }
     }
 
@@ -112,7 +99,6 @@ namespace Firebase.Storage
 
         public byte[] Get(string bucket, string path) => objects.TryGetValue(bucket + "/" + path, out var bytes) ? bytes : null;
 
-        public IEnumerable<string> Paths => objects.Keys;
 
         public static string Url(string bucket, string path) =>
             "https://localhost/v0/b/" + bucket + "/o/" + Uri.EscapeDataString(path).Replace("%2f", "%2F") + "?alt=media";
@@ -138,29 +124,12 @@ namespace Firebase.Messaging
     {
         public static FirebaseMessaging Instance => new FirebaseMessaging();
         public Task GetToken() => Task.FromResult(Device.Current.Service<MessagingToken>().Token);
-        public Task SubscribeToTopic(string topic) => Task.FromResult(null);
     }
 
     public class MessagingToken
     {
         public string Token { get; } = "fcm-" + Guid.NewGuid().ToString("N");
     }
-
-    public class FirebaseMessagingService : Android.App.Service
-    {
-        public virtual void OnMessageReceived(RemoteMessage message) { }
-        public virtual void OnNewToken(string token) { }
-    }
-
-    public class RemoteMessage : Java.Lang.Object
-    {
-        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
-    }
-}
-
-namespace Android.App
-{
-    public class Service : Android.Content.ContextWrapper { }
 }
 
 namespace Firebase.Iid

@@ -58,8 +58,6 @@ namespace Android.Gms.Maps
     public static class CameraUpdateFactory
     {
         public static CameraUpdate NewLatLngZoom(Model.LatLng latLng, float zoom) => new CameraUpdate { Text = "on " + latLng + " zoom " + zoom };
-        public static CameraUpdate NewLatLng(Model.LatLng latLng) => new CameraUpdate { Text = "on " + latLng };
-        public static CameraUpdate NewLatLngBounds(Model.LatLngBounds bounds, int padding) => new CameraUpdate { Text = "on " + bounds };
     }
 }
 
@@ -73,20 +71,10 @@ namespace Android.Gms.Maps.Model
         public override string ToString() => FormattableString.Invariant($"{Latitude:0.######},{Longitude:0.######}");
     }
 
-    public class LatLngBounds : Java.Lang.Object
-    {
-        public LatLngBounds(LatLng southwest, LatLng northeast) { Southwest = southwest; Northeast = northeast; }
-        public LatLng Southwest { get; }
-        public LatLng Northeast { get; }
-        public override string ToString() => Southwest + " to " + Northeast;
-    }
-
     public class BitmapDescriptor : Java.Lang.Object { }
 
     public static class BitmapDescriptorFactory
     {
-        public const float HueRed = 0f;
-        public const float HueGreen = 120f;
         public static BitmapDescriptor DefaultMarker(float hue) => new BitmapDescriptor();
         public static BitmapDescriptor DefaultMarker() => new BitmapDescriptor();
     }
@@ -113,8 +101,6 @@ namespace Android.Gms.Maps.Model
         public float Width { get; private set; }
         public PolylineOptions Add(LatLng point) { Points.Add(point); return this; }
         public PolylineOptions InvokeWidth(float width) { Width = width; return this; }
-        public PolylineOptions InvokeColor(int color) => this;
-        public PolylineOptions Geodesic(bool geodesic) => this;
     }
 
     public class Polyline : Java.Lang.Object

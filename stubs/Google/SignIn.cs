@@ -12,7 +12,6 @@ namespace Android.Gms.Common.Apis
     public class GoogleApiClient : Java.Lang.Object
     {
         public void Connect() { }
-        public void Disconnect() { }
         public bool IsConnected => true;
 
         public class Builder : Java.Lang.Object
@@ -20,7 +19,6 @@ namespace Android.Gms.Common.Apis
             public Builder(Context context) { }
             public Builder AddApi(Api api, Java.Lang.Object options) => this;
             public Builder AddApi(Api api) => this;
-            public Builder EnableAutoManage(AndroidX.Fragment.App.FragmentActivity activity, Java.Lang.Object listener) => this;
             public GoogleApiClient Build() => new GoogleApiClient();
         }
     }
@@ -46,7 +44,6 @@ namespace Android.Gms.Auth.Api.SignIn
             public Builder(GoogleSignInOptions options) { }
             public Builder RequestIdToken(string serverClientId) => this;
             public Builder RequestEmail() => this;
-            public Builder RequestProfile() => this;
             public GoogleSignInOptions Build() => new GoogleSignInOptions();
         }
     }

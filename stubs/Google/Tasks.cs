@@ -17,7 +17,6 @@ namespace Android.Gms.Tasks
         private Java.Lang.Object result;
 
         public bool IsComplete { get; private set; }
-        public bool IsCanceled => false;
         public bool IsSuccessful => IsComplete && Exception == null;
         public Java.Lang.Exception Exception { get; private set; }
         public Java.Lang.Object Result => IsSuccessful ? result : throw new Java.Lang.RuntimeException(Exception?.Message ?? "Task is not yet complete");

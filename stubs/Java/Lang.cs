@@ -24,15 +24,6 @@ namespace Java.Lang
     }
 
     public interface IIterable : Android.Runtime.IJavaObject { }
-    public interface IRunnable : Android.Runtime.IJavaObject { void Run(); }
-
-    public class Runnable : Object, IRunnable
-    {
-        private readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action?.Invoke();
-    }
-
     public sealed class String : Object, ICharSequence
     {
         private readonly string value;
@@ -46,9 +37,6 @@ namespace Java.Lang
     public abstract class Number : Object
     {
         public abstract double DoubleValue();
-        public long LongValue() => (long)DoubleValue();
-        public int IntValue() => (int)DoubleValue();
-        public float FloatValue() => (float)DoubleValue();
     }
 
     public sealed class Long : Number
@@ -98,7 +86,6 @@ namespace Java.Lang
     {
         private readonly bool value;
         public Boolean(bool value) { this.value = value; }
-        public bool BooleanValue() => value;
         public override string ToString() => value ? "true" : "false";
         public override object ToNative() => value;
     }
@@ -108,7 +95,6 @@ namespace Java.Lang
         public Throwable() { }
         public Throwable(string message) : base(message) { }
         public Throwable(string message, System.Exception inner) : base(message, inner) { }
-        public string LocalizedMessage => Message;
     }
 
     public class Exception : Throwable
@@ -143,8 +129,6 @@ namespace Java.Util
         }
         public Java.Lang.Object Get(Java.Lang.Object key) => map.TryGetValue(key.ToString(), out var v) ? v : null;
         public bool ContainsKey(Java.Lang.Object key) => map.ContainsKey(key.ToString());
-        public int Size() => map.Count;
-        public ICollection<string> KeySet() => map.Keys;
         public override object ToNative()
         {
             var result = new Dictionary<string, object>();

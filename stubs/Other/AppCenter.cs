@@ -30,12 +30,8 @@ namespace Microsoft.AppCenter.Crashes.Ingestion.Models
 
 namespace Microsoft.AppCenter.Analytics
 {
+    /// <summary>The app imports its namespace and sends no events.</summary>
     public class Analytics
     {
-        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
-        {
-            var detail = properties == null ? "" : " [" + string.Join(", ", properties.Select(p => p.Key + "=" + p.Value)) + "]";
-            StandIn.Device.Current?.Log("I/AppCenterAnalytics: " + name + detail);
-        }
     }
 }

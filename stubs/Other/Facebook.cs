@@ -51,7 +51,6 @@ namespace Xamarin.Facebook
     {
         internal AccessToken(string token) { Token = token; }
         public string Token { get; }
-        public static AccessToken CurrentAccessToken => null;
     }
 }
 
@@ -99,7 +98,6 @@ namespace Xamarin.Facebook.Login.Widget
         }
 
         public void SetPermissions(IList<string> permissions) { }
-        public void SetReadPermissions(IList<string> permissions) { }
         public void RegisterCallback(ICallbackManager manager, IFacebookCallback callback) => ((CallbackManager)manager).Callback = callback;
     }
 }

@@ -18,7 +18,6 @@ namespace Refractored.Controls
     public class CircleImageView : ImageView
     {
         public CircleImageView(Context context) : base(context) { }
-        public int BorderWidth { get; set; }
     }
 }
 
@@ -63,15 +62,12 @@ namespace Com.Mukesh.CountryPickerLib
         public string Code { get; set; }
         public string Name { get; set; }
         public string DialCode { get; set; }
-        public string Currency { get; set; }
         public int Flag { get; set; }
     }
 
     public class CountryPicker : Java.Lang.Object
     {
         public const int SortByName = 1;
-        public const int SortByIso = 2;
-        public const int SortByDialCode = 3;
 
         private Listeners.IOnCountryPickerListener listener;
 
