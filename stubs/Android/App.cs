@@ -135,27 +135,49 @@ namespace Android.App
     }
 
     /// <summary>Shared by the Android.App and AppCompat alert dialog builders.</summary>
-    public class AlertDialogSpec
+    public abstract class AlertDialogBuilder<TBuilder, TDialog> : Java.Lang.Object
+        where TBuilder : AlertDialogBuilder<TBuilder, TDialog> where TDialog : Dialog
     {
-        internal string Title, Message;
-        internal View View;
-        internal int ViewLayout;
-        internal bool Cancelable = true;
-        internal readonly List<DialogButton> Buttons = new List<DialogButton>();
+        private readonly Context context;
+        private readonly List<DialogButton> buttons = new List<DialogButton>();
+        private string title, message;
+        private int viewLayout;
+        private bool cancelable = true;
 
-        internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
+        protected AlertDialogBuilder(Context context) { this.context = context; }
+        protected abstract TDialog NewDialog(Context context);
+
+        public TBuilder SetTitle(string text) { title = text; return (TBuilder)this; }
+        public TBuilder SetMessage(string text) { message = text; return (TBuilder)this; }
+        public TBuilder SetIcon(int resId) => (TBuilder)this;
+        public TBuilder SetView(int layoutResId) { viewLayout = layoutResId; return (TBuilder)this; }
+        public TBuilder SetCancelable(bool value) { cancelable = value; return (TBuilder)this; }
+        public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(-1, text, handler);
+        public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(-2, text, handler);
+
+        private TBuilder AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
         {
-            Buttons.RemoveAll(b => b.Which == which);
-            Buttons.Add(new DialogButton { Which = which, Text = text, Handler = handler });
+            buttons.RemoveAll(b => b.Which == which);
+            buttons.Add(new DialogButton { Which = which, Text = text, Handler = handler });
+            return (TBuilder)this;
         }
 
-        internal void Apply(Dialog dialog)
+        public TDialog Create()
         {
-            dialog.Title = Title;
-            dialog.Message = Message;
-            dialog.SetCancelable(Cancelable);
-            dialog.ContentView = View ?? (ViewLayout != 0 ? Device.Current.Inflate(dialog.Context, ViewLayout) : null);
-            dialog.Buttons.AddRange(Buttons);
+            var dialog = NewDialog(context);
+            dialog.Title = title;
+            dialog.Message = message;
+            dialog.SetCancelable(cancelable);
+            dialog.ContentView = viewLayout != 0 ? Device.Current.Inflate(context, viewLayout) : null;
+            dialog.Buttons.AddRange(buttons);
+            return dialog;
+        }
+
+        public TDialog Show()
+        {
+            var dialog = Create();
+            dialog.Show();
+            return dialog;
         }
     }
 
@@ -163,34 +185,10 @@ namespace Android.App
     {
         public AlertDialog(Context context) : base(context) { }
 
-        public class Builder : Java.Lang.Object
+        public class Builder : AlertDialogBuilder<Builder, AlertDialog>
         {
-            private readonly Context context;
-            private readonly AlertDialogSpec spec = new AlertDialogSpec();
-            public Builder(Context context) { this.context = context; }
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int resId) => SetTitle(context.Resources.GetString(resId));
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int resId) => SetMessage(context.Resources.GetString(resId));
-            public Builder SetIcon(int resId) => this;
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return this; }
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-1, text, handler); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-2, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-3, text, handler); return this; }
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(context);
-                spec.Apply(dialog);
-                return dialog;
-            }
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+            public Builder(Context context) : base(context) { }
+            protected override AlertDialog NewDialog(Context context) => new AlertDialog(context);
         }
     }
 

@@ -73,34 +73,10 @@ namespace AndroidX.AppCompat.App
     {
         public AlertDialog(Context context) : base(context) { }
 
-        public class Builder : Java.Lang.Object
+        public class Builder : AlertDialogBuilder<Builder, AlertDialog>
         {
-            private readonly Context context;
-            private readonly AlertDialogSpec spec = new AlertDialogSpec();
-            public Builder(Context context) { this.context = context; }
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int resId) => SetTitle(context.Resources.GetString(resId));
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int resId) => SetMessage(context.Resources.GetString(resId));
-            public Builder SetIcon(int resId) => this;
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return this; }
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-1, text, handler); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-2, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.AddButton(-3, text, handler); return this; }
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(context);
-                spec.Apply(dialog);
-                return dialog;
-            }
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+            public Builder(Context context) : base(context) { }
+            protected override AlertDialog NewDialog(Context context) => new AlertDialog(context);
         }
     }
 }
