@@ -93,7 +93,7 @@ namespace ExpressDriver.Tests
             var uid = device.Service<AuthServer>().FindByEmail("sam@example.com").Uid;
             var record = Record(device, uid);
             foreach (var field in new[] { "\"fullname\":\"Sam Driver\"", "\"phone\":\"+20.1001234567\"", "\"nationalId\":\"29010200123456\"",
-                "\"birthDate\":\"1990-10-20\"", "\"countryCode\":\"EG\"", "\"vehicleColor\":\"#ffff0000\"", "\"signinMethod\":\"Email\"",
+                "\"birthDate\":\"1990-10-20\"", "\"countryCode\":\"EG\"", "\"state\":\"C\"", "\"vehicleColor\":\"#ffff0000\"", "\"signinMethod\":\"Email\"",
                 "\"referralDriverCode\":\"REF123\"", "\"referralDriverID\":\"ref1\"", "\"driverLicenseCardExpireDate\":\"2028-05-01\"" })
             {
                 Assert.Contains(field, record);
