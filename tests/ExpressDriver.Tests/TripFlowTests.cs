@@ -132,5 +132,18 @@ namespace ExpressDriver.Tests
             Assert.DoesNotContain("[dialog", screen);
             Assert.DoesNotContain("btnMainTrip", screen);
         }
+
+        [Fact]
+        public void MainStartedWithNobodySignedInGoesToLoginOrRegister()
+        {
+            var device = AtMain();
+            device.Do("home");
+            device.Do("db set zenvira/rideRequest/r1 " + Request());
+            device.Do("resume");
+            device.Do("tap btnPickupRequestRejectPickup");
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            Assert.Contains("[ExpressLoginRegisterActivity]", device.Do("notification 0"));
+        }
     }
 }
