@@ -18,6 +18,15 @@ namespace ExpressDriver.Tests
             return device;
         }
 
+        private static Device PhoneDriverAtPersonalInfo()
+        {
+            var device = AtMethodStep();
+            device.Do("tap registerMethodWithPhoneBtn");
+            EssentialInfo(device);
+            device.Do("tap registerContinueEssentialInfoBtn");
+            return device;
+        }
+
         private static void Pick(Device device, string button) { device.Do("tap " + button); device.Do("result photo.png"); }
 
         private static void EssentialInfo(Device device, string password = "Secret12#A", string confirm = "Secret12#A", string code = "")
@@ -138,10 +147,7 @@ namespace ExpressDriver.Tests
         [Fact]
         public void APhoneDriversRecordIsUnderThePhoneAccount()
         {
-            var device = AtMethodStep();
-            device.Do("tap registerMethodWithPhoneBtn");
-            EssentialInfo(device);
-            device.Do("tap registerContinueEssentialInfoBtn");
+            var device = PhoneDriverAtPersonalInfo();
             Assert.Contains("[MainActivity]", EnterCode(device, ToPhoneVerification(device)));
             var account = device.Service<AuthServer>().Accounts.Single(a => a.Phone == "+201001234567");
             Assert.Contains("\"signinMethod\":\"Phone\"", Record(device, account.Uid));
@@ -179,10 +185,7 @@ namespace ExpressDriver.Tests
         [Fact]
         public void TheLaterStepsCheckTheirFieldsAndPhotos()
         {
-            var device = AtMethodStep();
-            device.Do("tap registerMethodWithPhoneBtn");
-            EssentialInfo(device);
-            device.Do("tap registerContinueEssentialInfoBtn");
+            var device = PhoneDriverAtPersonalInfo();
 
             device.Do("type txtRegisterNationalID 12345");
             device.Do("tap txtRegisterDateofBirthImgBtn");
@@ -214,10 +217,7 @@ namespace ExpressDriver.Tests
         [Fact]
         public void AMissingDrivingLicenceBackGetsItsOwnMessage()
         {
-            var device = AtMethodStep();
-            device.Do("tap registerMethodWithPhoneBtn");
-            EssentialInfo(device);
-            device.Do("tap registerContinueEssentialInfoBtn");
+            var device = PhoneDriverAtPersonalInfo();
             var screen = ToPhoneVerification(device, licenceBack: false);
             Assert.Contains("snackbar: " + device.Str("driver_license_back_required"), screen);
             Assert.DoesNotContain(device.Str("driver_idback_required"), screen);
