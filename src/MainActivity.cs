@@ -48,7 +48,7 @@ namespace ExpressDriver
         private DataSnapshot lastRideRequests;
         private readonly HashSet<string> handledRideRequests = new HashSet<string>();
         private string pendingRideRequestId;
-        private RideDetailsListener rideDetailsListener;
+        private string offeredRideId;
         private RideDetails currentRide;
         private TripUpdatesEventListener tripUpdatesEventListener;
         private ExpressPickupRequestFragment pickupRequestFragment;
@@ -114,6 +114,15 @@ namespace ExpressDriver
             }
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            profileEventListener?.RemoveEventListener();
+            settingDetailEventListener?.RemoveEventListener();
+            rideRequestEventListener?.RemoveEventListener();
+            tripUpdatesEventListener?.RemoveEventListener();
+        }
+
         protected override void OnPause()
         {
             base.OnPause();
@@ -130,13 +139,19 @@ namespace ExpressDriver
         #region Trip flow
         /// <summary>
         /// A request is new when it is for this driver, still normal and not handled yet; while a
-        /// trip is on, new requests wait for it to end.
+        /// trip is on or an offer is open, new requests wait. An offer whose request is no longer
+        /// normal closes.
         /// </summary>
         private void RideRequestEventListener_DataChange(object sender, EventArgs e)
         {
             lastRideRequests = (sender as TripDetailEventListener)?.Snapshot;
             var user = AppDataHelper.GetCurrentUser();
-            if (lastRideRequests == null || user == null || currentRide != null || pendingRideRequestId != null)
+            if (offeredRideId != null && lastRideRequests != null
+                && Convert.ToString(lastRideRequests.Child(offeredRideId).Child("status").Value) != AppConstant.TRIP_STATUS_Normal)
+            {
+                CloseOffer();
+            }
+            if (lastRideRequests == null || user == null || currentRide != null || pendingRideRequestId != null || offeredRideId != null)
             {
                 return;
             }
@@ -172,7 +187,8 @@ namespace ExpressDriver
 
         private void LoadRideRequest(string rideId)
         {
-            rideDetailsListener = new RideDetailsListener();
+            offeredRideId = rideId;
+            var rideDetailsListener = new RideDetailsListener();
             rideDetailsListener.RideDetailsFound += RideDetailsListener_RideDetailsFound;
             rideDetailsListener.Create(rideId);
         }
@@ -180,19 +196,31 @@ namespace ExpressDriver
         private void RideDetailsListener_RideDetailsFound(object sender, RideDetailsListener.RideDetailsEventArgs e)
         {
             PrfilePreference.UpdateNewRideAssigned(false);
+            if (e.RideDetails.RideId != offeredRideId)
+            {
+                return;
+            }
             pickupRequestFragment = new ExpressPickupRequestFragment(e.RideDetails) { Cancelable = false };
             pickupRequestFragment.RideAccepted += (s, args) => AcceptRide(e.RideDetails);
             pickupRequestFragment.RideRejected += (s, args) =>
             {
-                pickupRequestFragment.Dismiss();
-                rideDetailsListener.TripRejected(AppDataHelper.GetCurrentUser().Uid);
+                CloseOffer();
+                ((RideDetailsListener)sender).TripRejected(AppDataHelper.GetCurrentUser().Uid);
+                RideRequestEventListener_DataChange(rideRequestEventListener, EventArgs.Empty);
             };
             pickupRequestFragment.Show(SupportFragmentManager, "pickupRequest");
         }
 
+        private void CloseOffer()
+        {
+            pickupRequestFragment?.Dismiss();
+            pickupRequestFragment = null;
+            offeredRideId = null;
+        }
+
         private void AcceptRide(RideDetails ride)
         {
-            pickupRequestFragment.Dismiss();
+            CloseOffer();
             currentRide = ride;
             UpdateTripStatus(AppConstant.TRIP_STATUS_ACCEPTED, ride.TripFare);
 
@@ -332,7 +360,6 @@ namespace ExpressDriver
         {
             currentRide = null;
             tripUpdatesEventListener?.RemoveEventListener();
-            pickupRequestFragment?.Dismiss();
             collectPaymentFragment?.Dismiss();
             rateTripFragment?.Dismiss();
             navigationStepFragment?.Dismiss();

@@ -17,6 +17,7 @@ namespace ExpressDriver.EventListeners
     {
         ISharedPreferences preferences = Application.Context.GetSharedPreferences("userinfo", FileCreationMode.Private);
         ISharedPreferencesEditor editor;
+        DatabaseReference driverRef;
         public void OnCancelled(DatabaseError error)
         {
         }
@@ -56,7 +57,7 @@ namespace ExpressDriver.EventListeners
                 var databse = AppDataHelper.GetDatabase();
                 string driverId = AppDataHelper.GetCurrentUser().Uid;
 
-                DatabaseReference driverRef = databse.GetReference("zenvira/drivers/" + driverId);
+                driverRef = databse.GetReference("zenvira/drivers/" + driverId);
                 // This listener keeps firing on every later change, not just once.
                 driverRef.AddValueEventListener(this);
 
@@ -64,6 +65,15 @@ namespace ExpressDriver.EventListeners
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+            }
+        }
+
+        public void RemoveEventListener()
+        {
+            if (driverRef != null)
+            {
+                driverRef.RemoveEventListener(this);
+                driverRef = null;
             }
         }
     }

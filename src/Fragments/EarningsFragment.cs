@@ -423,8 +423,8 @@ namespace ExpressDriver.Fragments
                 Spinner spinner = (Spinner)sender;
 
                 // CurrentTripDetail is set to null after a save, so the guard keeps a later
-                // spinner event from dereferencing it.
-                if ((e.Position >= 0) && (e.Position < statusDictionary.Count) && (CurrentTripDetail != null))
+                // spinner event from dereferencing it. Position 0 is "All", which is no status.
+                if ((e.Position > 0) && (e.Position < statusDictionary.Count) && (CurrentTripDetail != null))
                 {
                     CurrentTripDetail.Status = Convert.ToString(statusDictionary[e.Position].Code);
                 }

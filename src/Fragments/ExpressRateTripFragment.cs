@@ -71,9 +71,9 @@ namespace ExpressDriver.Fragments
                     RideDetail.TripTaxFare = finalTaxFare;
                 }
 
-                // Unlike the payment screen, this total leaves out the stop fares and referral
-                // credit, and it overwrites the TripTotalFare that the payment screen stored.
-                var finalTotal = RideDetail.TripFare + RideDetail.TripTollsFare + RideDetail.TripOutstandingBalance + RideDetail.TripTaxFare - RideDetail.TripRiderDiscount;
+                // Like the payment screen, this total holds the stop fares; it leaves out the
+                // referral credit, and it overwrites the TripTotalFare that the payment screen stored.
+                var finalTotal = RideDetail.TripFare + RideDetail.TripTollsFare + RideDetail.TripOutstandingBalance + RideDetail.TripTaxFare + RideDetail.Stop1TotalFare + RideDetail.Stop2TotalFare - RideDetail.TripRiderDiscount;
 
                 RideDetail.TripTotalFare = finalTotal;
 

@@ -76,13 +76,25 @@ namespace ExpressDriver.Tests
         }
 
         [Fact]
+        public void TheTripEditorsAllSetsNoStatus()
+        {
+            var device = AtMain();
+            Trip(device, "t1", "drv1", "ended", "25.5", DateTime.Now.ToString("yyyy-MM") + "-01 09:00:00");
+            device.Do("tap tripSearchViewSearchbtn");
+            device.Do("select summaryTripDetailByDriverList 0");
+            device.Do("select tripDetailStatusSpinner 0");
+            device.Do("tap tripDetailOkbtn");
+            Assert.Contains("\"status\":\"ended\"", device.Service<DatabaseServer>().Json("zenvira/rideRequest/t1"));
+        }
+
+        [Fact]
         public void EarningScreenCountsTodayToMidnightAndAveragesIndividualRatings()
         {
             var device = AtMain();
             var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
             Trip(device, "t1", "drv1", "ended", "12", today + " 23:59:30", ",\"rate\":{\"a\":{\"ratingValue\":\"5\"},\"b\":{\"ratingValue\":\"3\"}}");
             Trip(device, "t2", "drv1", "cancelled", "10", "2026-01-02 09:00:00");
-            Trip(device, "t3", "drv1", "ended", "20", "2026-01-03 09:00:00", ",\"balanceCleared\":\"1\"");
+            Trip(device, "t3", "drv1", "ended", "20", "2026-01-03 09:00:00", ",\"tripBalancedCleared\":\"1\"");
 
             var screen = device.Do("tap btnMainEarning");
             Assert.Contains("txtDriverEarningTodayEarningAmount \"12 ", screen);
@@ -90,7 +102,7 @@ namespace ExpressDriver.Tests
             Assert.Contains("txtDriverEarningTodayCompletedTripCount \"1\n", screen);
             Assert.Contains("txtDriverEarningTotalEarningAmount \"32 ", screen);
             Assert.Contains("txtDriverEarningTotalCanceledTripCount \"1\n", screen);
-            Assert.Contains("txtDriverEarningAmountDueAmount \"32 ", screen);
+            Assert.Contains("txtDriverEarningAmountDueAmount \"12 ", screen);
             Assert.Contains("[MainActivity]", device.Do("tap driverEarningBackBtn"));
         }
 

@@ -8,9 +8,9 @@ namespace ExpressDriver.Tests
     {
         private const string Driver = "{\"fullname\":\"Sam Driver\",\"email\":\"driver@example.com\",\"driverCode\":\"SAM123\",\"referralDriverID\":\"ref1\",\"cashReferralBalance\":\"5\"}";
 
-        private static string Request(string driver = "drv1", string status = "normal", string extra = "") =>
+        private static string Request(string driver = "drv1", string status = "normal", string extra = "", string pickup = "Tahrir Square") =>
             "{\"driver_id\":\"" + driver + "\",\"rider_id\":\"u1\",\"rider_name\":\"Rita Rider\",\"status\":\"" + status + "\",\"fares\":\"40\"," +
-            "\"pickup_address\":\"Tahrir Square\",\"destination_address\":\"Giza Pyramids\",\"location\":{\"latitude\":30.0444,\"longitude\":31.2357}," +
+            "\"pickup_address\":\"" + pickup + "\",\"destination_address\":\"Giza Pyramids\",\"location\":{\"latitude\":30.0444,\"longitude\":31.2357}," +
             "\"destination\":{\"latitude\":29.9792,\"longitude\":31.1342}" + extra + "}";
 
         private static Device AtMain()
@@ -47,6 +47,55 @@ namespace ExpressDriver.Tests
             Assert.Equal("\"rejected\"", Json(device, "zenvira/rideRequest/r1/status"));
             device.Do("db set zenvira/rideRequest/r1/status \"normal\"");
             Assert.DoesNotContain("[dialog", device.Do("screen"));
+        }
+
+        [Fact]
+        public void ASecondRequestWaitsForTheOpenOfferAndEachOfferAnswersItsOwnRequest()
+        {
+            var device = AtMain();
+            device.Do("db set zenvira/rideRequest/r1 " + Request());
+            var screen = device.Do("db set zenvira/rideRequest/r2 " + Request(pickup: "Cairo Tower"));
+            Assert.Contains("\"Tahrir Square\"", screen);
+            Assert.DoesNotContain("\"Cairo Tower\"", screen);
+
+            screen = device.Do("tap btnPickupRequestRejectPickup");
+            Assert.Equal("\"rejected\"", Json(device, "zenvira/rideRequest/r1/status"));
+            Assert.Contains("\"Cairo Tower\"", screen);
+
+            screen = device.Do("tap btnPickupRequestAcceptPickup");
+            Assert.Equal("\"accepted\"", Json(device, "zenvira/rideRequest/r2/status"));
+            Assert.Equal("\"rejected\"", Json(device, "zenvira/rideRequest/r1/status"));
+            Assert.DoesNotContain("[dialog", screen);
+            Assert.Contains("btnMainTrip", screen);
+        }
+
+        [Fact]
+        public void AnOfferTheRiderCancelsCloses()
+        {
+            var device = AtMain();
+            device.Do("db set zenvira/rideRequest/r1 " + Request());
+            Assert.DoesNotContain("[dialog", device.Do("db set zenvira/rideRequest/r1/status \"cancelled\""));
+            Assert.Equal("\"cancelled\"", Json(device, "zenvira/rideRequest/r1/status"));
+        }
+
+        [Fact]
+        public void AfterSignOutTheOldMainScreenNoLongerListens()
+        {
+            var device = AtMain();
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            device.Do("auth add lina@example.com secret2 drv2");
+            device.Do("auth verify lina@example.com");
+            device.Do("db set zenvira/drivers/drv2 {\"fullname\":\"Lina Driver\",\"email\":\"lina@example.com\",\"driverCode\":\"LINA77\"}");
+            device.Do("type textInputEmail lina@example.com");
+            device.Do("type textInputPassword secret2");
+            Assert.Contains("[MainActivity]", device.Do("tap loginButton"));
+
+            device.Do("db set zenvira/drivers/drv1/driverCode \"SAM999\"");
+            Assert.Equal("LINA77", device.Preferences("userinfo")["driverCode"]);
+            var screen = device.Do("db set zenvira/rideRequest/r1 " + Request(driver: "drv2"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "lblPickupRequestPickupAddress"));
+            Assert.DoesNotContain("notification 0", screen);
         }
 
         [Fact]
@@ -131,6 +180,20 @@ namespace ExpressDriver.Tests
             Assert.Contains("\"driverReview\":\"Friendly rider\"", Json(device, "mego/users/u1/rate"));
             Assert.DoesNotContain("[dialog", screen);
             Assert.DoesNotContain("btnMainTrip", screen);
+        }
+
+        [Fact]
+        public void TheRatingTotalHoldsTheStopFaresAsThePaymentDoes()
+        {
+            var device = AtMain();
+            device.Do("db set mego/users/u1/cancelBalance \"4.5\"");
+            device.Do("db set zenvira/rideRequest/r1 " + Request(extra: ",\"tollsFare\":\"6\",\"taxValue\":\"14\",\"stop1TotalFare\":\"7.5\",\"riderDiscount\":\"5\"")
+                .Replace("\"fares\":\"40\"", "\"fares\":\"80\""));
+            device.Do("tap btnPickupRequestAcceptPickup");
+            device.Do("tap btnMainTrip");
+            device.Do("tap btnMainTrip");
+            device.Do("tap btnMainTrip");
+            Assert.Contains("lblRateTripTripTotalFareValue \"104.2 ", device.Do("tap btnCollectPaymentDone"));
         }
 
         [Fact]
