@@ -460,28 +460,25 @@ namespace ExpressDriver.Activities
                 base.OnActivityResult(requestCode, resultCode, data);
 
                 // The Facebook LoginButton starts its own activity without setting sigininMethod.
-                // So an empty method, or "facebook", with any request code other than the Google
-                // one, is treated as the Facebook result and forwarded to the callback manager.
+                // So any request code other than the Google one, whatever was tried before, is
+                // treated as the Facebook result and forwarded to the callback manager.
                 // The manager then calls OnSuccess, OnError or OnCancel.
-                if (string.IsNullOrEmpty(sigininMethod) || string.Compare(sigininMethod, "facebook", true) == 0)
+                if (requestCode != GOOGLE_SIGIN_REQUEST)
                 {
-                    if (requestCode != GOOGLE_SIGIN_REQUEST)
+                    if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
                     {
-                        if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
-                        {
-                            ShowError(Resources.GetString(Resource.String.generic_error_title), Resources.GetString(Resource.String.network_unavailable_error_message));
-                            return;
-                        }
-
-                        ShowProgressDialogue();
-
-                        sigininMethod = "facebook";
-
-                        // callBackManager must receive this result, or the Facebook callbacks
-                        // never fire.
-                        callBackManager.OnActivityResult(requestCode, (int)resultCode, data);
+                        ShowError(Resources.GetString(Resource.String.generic_error_title), Resources.GetString(Resource.String.network_unavailable_error_message));
                         return;
                     }
+
+                    ShowProgressDialogue();
+
+                    sigininMethod = "facebook";
+
+                    // callBackManager must receive this result, or the Facebook callbacks
+                    // never fire.
+                    callBackManager.OnActivityResult(requestCode, (int)resultCode, data);
+                    return;
                 }
 
                 // A Google result is handled only when the Google button started it. Any other
@@ -963,10 +960,11 @@ namespace ExpressDriver.Activities
 
 
         /// <summary>
-        /// A cancelled Facebook login is ignored.
+        /// A cancelled Facebook login only closes the progress dialog.
         /// </summary>
         public void OnCancel()
         {
+            CloseProgressDialogue();
         }
 
         public void OnError(FacebookException error)
@@ -975,6 +973,7 @@ namespace ExpressDriver.Activities
 
             try
             {
+                CloseProgressDialogue();
                 if (error != null && !string.IsNullOrEmpty(error.Message))
                 {
                     resultMessage = string.Format(Resources.GetString(Resource.String.facebook_exceptionerror_message), error.Message);

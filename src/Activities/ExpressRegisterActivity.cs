@@ -1181,10 +1181,15 @@ namespace ExpressDriver.Activities
                 return;
 
             // An e-mail driver's account is made here, so that the record is saved under the uid
-            // that the same e-mail and password sign in with.
-            if (string.Compare(sigininMethod, "email", true) == 0 && firebaseAuth.CurrentUser == null)
+            // that the same e-mail and password sign in with; the wizard goes on once it is made.
+            if (string.Compare(sigininMethod, "email", true) == 0 && string.Compare(firebaseAuth.CurrentUser?.Email, txtRegisterEmail.Text, true) != 0)
                 CreateUserWithEmailAndPassword();
+            else
+                ContinueEssentialInfo();
+        }
 
+        private void ContinueEssentialInfo()
+        {
             // A code made only of whitespace counts as none.
             if (!string.IsNullOrEmpty(txtRegisterDriverCode.Text) && !string.IsNullOrWhiteSpace(txtRegisterDriverCode.Text))
             {
@@ -2780,6 +2785,8 @@ namespace ExpressDriver.Activities
         void TaskCompletionListener_Success(object sender, EventArgs e)
         {
             SaveDriverInfo();
+            if (currentView == Helpers.RegisterView.EssentialInfoView)
+                ContinueEssentialInfo();
         }
 
         /// <summary>

@@ -74,10 +74,7 @@ namespace Com.Mukesh.CountryPickerLib
         /// <summary>Dial codes of the countries this stand-in knows; names come from .NET's region data.</summary>
         private static readonly Dictionary<string, string> DialCodes = new Dictionary<string, string>
         {
-            { "AE", "+971" }, { "AU", "+61" }, { "BH", "+973" }, { "CA", "+1" }, { "DE", "+49" }, { "EG", "+20" },
-            { "ES", "+34" }, { "FR", "+33" }, { "GB", "+44" }, { "IN", "+91" }, { "IT", "+39" }, { "JO", "+962" },
-            { "KW", "+965" }, { "LB", "+961" }, { "MA", "+212" }, { "NG", "+234" }, { "OM", "+968" }, { "PK", "+92" },
-            { "QA", "+974" }, { "SA", "+966" }, { "TN", "+216" }, { "TR", "+90" }, { "US", "+1" }, { "ZA", "+27" }
+            { "AE", "+971" }, { "EG", "+20" }, { "JO", "+962" }, { "SA", "+966" }, { "US", "+1" }
         };
 
         public class Builder

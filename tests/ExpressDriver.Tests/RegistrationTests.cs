@@ -47,7 +47,7 @@ namespace ExpressDriver.Tests
             device.Do("date 1990-10-20");
             device.Do("tap txtRegisterCountryImageBtn");
             device.Do("country EG");
-            device.Do("select drop_edit_profile_states 0");
+            device.Do("select drop_edit_profile_states 5");
             device.Do("type txtRegisterAddress 1 Nile Street");
             device.Do("type txtRegisterMobileNumber 1001234567");
             Assert.Contains("layoutRegisterVehicleDetail", device.Do("tap registerContinuePersonalBtn"));
@@ -116,6 +116,39 @@ namespace ExpressDriver.Tests
             device.Do("tap btnLoginRegisterLogin");
             device.Do("auth verify sam@example.com");
             Assert.Contains("[MainActivity]", TestDevice.SignIn(device, "sam@example.com", "Secret12#A"));
+        }
+
+        [Fact]
+        public void TheEmailAccountIsMadeBeforeTheWizardGoesOnAndFollowsACorrectedAddress()
+        {
+            var device = AtMethodStep();
+            device.Do("auth add sam@example.com Other12#B");
+            device.Do("tap registerMethodWithEmailBtn");
+            EssentialInfo(device);
+            var screen = device.Do("tap registerContinueEssentialInfoBtn");
+            Assert.Contains("The email address is already in use", screen);
+            Assert.DoesNotContain("layoutRegisterPersonalInfo", screen);
+
+            device.Do("type txtRegisterEmail sam@exampel.com");
+            Assert.Contains("layoutRegisterPersonalInfo", device.Do("tap registerContinueEssentialInfoBtn"));
+            device.Do("tap imgRegisterBackBtn");
+            device.Do("type txtRegisterEmail sam.driver@example.com");
+            Assert.Contains("layoutRegisterPersonalInfo", device.Do("tap registerContinueEssentialInfoBtn"));
+            Assert.Equal("sam.driver@example.com", FirebaseAuth.Instance.CurrentUser.Email);
+        }
+
+        [Fact]
+        public void EachCountryBringsAllItsOwnStates()
+        {
+            var device = PhoneDriverAtPersonalInfo();
+            device.Do("tap txtRegisterCountryImageBtn");
+            var screen = device.Do("country EG");
+            Assert.Contains("item 26:", screen);
+            Assert.DoesNotContain("item 27:", screen);
+            device.Do("tap txtRegisterCountryImageBtn");
+            screen = device.Do("country US");
+            Assert.Contains("\"Wyoming\"", screen);
+            Assert.DoesNotContain("\"Cairo\"", screen);
         }
 
         [Fact]

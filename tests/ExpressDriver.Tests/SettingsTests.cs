@@ -168,7 +168,7 @@ namespace ExpressDriver.Tests
             Assert.Contains("imgEditPrfileProfileImage shows bitmap 4x3", device.Do("result photo.png"));
             device.Do("tap imgEditPrfileCountryImageBtn");
             device.Do("country JO");
-            Assert.Contains("Amman", device.Do("select dropEditProfileStates 0"));
+            Assert.Contains("Amman", device.Do("select dropEditProfileStates 1"));
             device.Do("tap txtEditPrfileDateofBirthImgBtn");
             device.Do("date 1991-02-03");
             device.Do("type txtEditPrfileFullName Sam");

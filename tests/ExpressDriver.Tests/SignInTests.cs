@@ -87,6 +87,21 @@ namespace ExpressDriver.Tests
         }
 
         [Fact]
+        public void ACancelledFacebookLoginClosesTheProgressAndOneAfterAWrongPasswordIsHandled()
+        {
+            var device = TestDevice.AtLogin();
+            device.Do("tap registerMethodFaceBookBtn");
+            Assert.DoesNotContain("[dialog", device.Do("result cancel"));
+
+            device.Do("auth add driver@example.com secret1 drv1");
+            TestDevice.SignIn(device, "driver@example.com", "wrong1");
+            device.Do("tap " + device.Str("cancel"));
+            device.Do("tap registerMethodFaceBookBtn");
+            device.Do("result fb.driver@example.com Fab Driver");
+            Assert.Equal("fb.driver@example.com", Firebase.Auth.FirebaseAuth.Instance.CurrentUser.Email);
+        }
+
+        [Fact]
         public void ForgotPasswordSendsTheResetMailToAValidAddressOnly()
         {
             var device = TestDevice.AtLogin();
