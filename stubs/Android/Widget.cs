@@ -40,13 +40,31 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { }
+
+        /// <summary>As on Android, a change of text clears the error, unless the change set a new one.</summary>
+        public override string Text
+        {
+            get => base.Text;
+            set
+            {
+                var error = Error;
+                base.Text = value;
+                if (Error == error) Error = null;
+            }
+        }
         public void SetSelection(int index) { }
     }
 
     [Register("android/widget/AutoCompleteTextView")]
     public class AutoCompleteTextView : EditText, IFilterListener, IDeviceList
     {
-        public AutoCompleteTextView(Context context) : base(context) { }
+        private bool blockFiltering;
+
+        /// <summary>As on Android, every change of the text filters the adapter again.</summary>
+        public AutoCompleteTextView(Context context) : base(context)
+        {
+            TextChanged += (s, e) => { if (!blockFiltering) (Adapter as IFilterable)?.Filter.InvokeFilter(Text, this); };
+        }
         public IListAdapter Adapter { get; set; }
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
         IAdapter IDeviceList.DeviceAdapter => Adapter;
@@ -56,7 +74,9 @@ namespace Android.Widget
         public void DeviceSelect(int position)
         {
             var list = new ListView(Context) { Adapter = Adapter };
+            blockFiltering = true;
             Text = ((Adapter as ArrayAdapter)?.GetItem(position))?.ToString();
+            blockFiltering = false;
             ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(list, null, position, position));
         }
     }

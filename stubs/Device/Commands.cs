@@ -21,7 +21,8 @@ namespace StandIn
             string line;
             while ((line = input.ReadLine()) != null)
             {
-                line = line.Trim();
+                // The text after "type <id> " is kept as given; other commands are trimmed.
+                line = line.TrimStart().StartsWith("type ") ? line.TrimStart() : line.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (line == "quit") break;
                 output.WriteLine("> " + line);
@@ -54,6 +55,11 @@ namespace StandIn
                     {
                         var args = rest.Split(' ', 2);
                         var view = FindTarget(args[0]);
+                        if (view is RatingBar ratingBar)
+                        {
+                            ratingBar.Rating = float.Parse(args.Length > 1 ? args[1] : "", System.Globalization.CultureInfo.InvariantCulture);
+                            return null;
+                        }
                         var edit = view as EditText ?? (view as Google.Android.Material.TextField.TextInputLayout)?.EditText
                             ?? throw new CommandException(args[0] + " takes no text");
                         edit.Text = args.Length > 1 ? args[1] : "";
@@ -69,7 +75,9 @@ namespace StandIn
                     {
                         var args = rest.Split(' ');
                         var view = FindTarget(args[0]) as IDeviceList ?? throw new CommandException(args[0] + " is not a list");
-                        view.DeviceSelect(int.Parse(args[1]));
+                        int position = int.Parse(args[1]);
+                        if (position < 0 || position >= (view.DeviceAdapter?.Count ?? 0)) throw new CommandException(args[0] + " has no item " + position);
+                        view.DeviceSelect(position);
                         return null;
                     }
                 case "page":
@@ -124,6 +132,7 @@ namespace StandIn
 
         private void OpenNotification(int index)
         {
+            if (index < 0 || index >= notifications.Count) throw new CommandException("no notification " + index);
             var (id, notification) = notifications[index];
             if (notification.AutoCancel) notifications.RemoveAt(index);
             atHome = false;

@@ -28,6 +28,7 @@ namespace Android.Gms.Common.Apis
         public bool IsSuccess { get; internal set; }
         public int StatusCode { get; internal set; }
         public string StatusMessage { get; internal set; }
+        public override string ToString() => "Status{statusCode=" + StatusMessage + " (" + StatusCode + ")}";
     }
 
     public class PendingResult : Java.Lang.Object { }

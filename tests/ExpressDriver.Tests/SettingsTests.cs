@@ -157,6 +157,19 @@ namespace ExpressDriver.Tests
         }
 
         [Fact]
+        public void AfterACountryChangeTypedLettersFindTheNewCountrysState()
+        {
+            var device = TestDevice.SignedIn(TestDevice.DriverRecord.Replace("}", ",\"countryCode\":\"EG\",\"state\":\"C\"}"));
+            Assert.Contains("dropEditProfileStates \"Cairo\"", device.Do("tap btnMainUpdateProfile"));
+            device.Do("tap imgEditPrfileCountryImageBtn");
+            device.Do("country JO");
+            Assert.Contains("\"Irbid\"", device.Do("type dropEditProfileStates Ir"));
+            device.Do("select dropEditProfileStates 0");
+            device.Do("tap btnEditProfileSubmitBtn");
+            Assert.Equal("\"IR\"", Record(device, "/state"));
+        }
+
+        [Fact]
         public void UpdateProfileSavesTheFormAndVerifiesAChangedMobileFirst()
         {
             var device = TestDevice.SignedIn();

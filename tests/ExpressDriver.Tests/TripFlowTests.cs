@@ -183,6 +183,17 @@ namespace ExpressDriver.Tests
         }
 
         [Fact]
+        public void TheRiderIsRatedWithTheStarsGiven()
+        {
+            var device = Accepted();
+            for (int i = 0; i < 3; i++) device.Do("tap btnMainTrip");
+            device.Do("tap btnCollectPaymentDone");
+            device.Do("type rateBarRateTripRiderRateValue 4");
+            device.Do("tap btnRateTripRateTrip");
+            Assert.Contains("\"ratingValue\":\"4\"", Json(device, "mego/users/u1/rate"));
+        }
+
+        [Fact]
         public void TheRatingTotalHoldsTheStopFaresAsThePaymentDoes()
         {
             var device = AtMain();
