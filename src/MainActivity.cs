@@ -16,7 +16,6 @@ using ExpressDriver.DataModels;
 using ExpressDriver.EventListeners;
 using ExpressDriver.Fragments;
 using ExpressDriver.Helpers;
-using Firebase.Database;
 using Microsoft.AppCenter.Crashes;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
@@ -45,7 +44,6 @@ namespace ExpressDriver
         private Button btnMainSteps;
         private bool isBackground;
         private TripDetailEventListener rideRequestEventListener;
-        private DataSnapshot lastRideRequests;
         private readonly HashSet<string> handledRideRequests = new HashSet<string>();
         private string pendingRideRequestId;
         private string offeredRideId;
@@ -144,19 +142,19 @@ namespace ExpressDriver
         /// </summary>
         private void RideRequestEventListener_DataChange(object sender, EventArgs e)
         {
-            lastRideRequests = (sender as TripDetailEventListener)?.Snapshot;
+            var rideRequests = (sender as TripDetailEventListener)?.Snapshot;
             var user = AppDataHelper.GetCurrentUser();
-            if (offeredRideId != null && lastRideRequests != null
-                && Convert.ToString(lastRideRequests.Child(offeredRideId).Child("status").Value) != AppConstant.TRIP_STATUS_Normal)
+            if (offeredRideId != null && rideRequests != null
+                && Convert.ToString(rideRequests.Child(offeredRideId).Child("status").Value) != AppConstant.TRIP_STATUS_Normal)
             {
                 CloseOffer();
             }
-            if (lastRideRequests == null || user == null || currentRide != null || pendingRideRequestId != null || offeredRideId != null)
+            if (rideRequests == null || user == null || currentRide != null || pendingRideRequestId != null || offeredRideId != null)
             {
                 return;
             }
 
-            foreach (var request in lastRideRequests.Children.ToEnumerable())
+            foreach (var request in rideRequests.Children.ToEnumerable())
             {
                 if (Convert.ToString(request.Child("driver_id").Value) == user.Uid
                     && Convert.ToString(request.Child("status").Value) == AppConstant.TRIP_STATUS_Normal

@@ -22,7 +22,8 @@ namespace StandIn
             while ((line = input.ReadLine()) != null)
             {
                 // The text after "type <id> " is kept as given; other commands are trimmed.
-                line = line.TrimStart().StartsWith("type ") ? line.TrimStart() : line.Trim();
+                line = line.TrimStart();
+                if (!line.StartsWith("type ")) line = line.TrimEnd();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (line == "quit") break;
                 output.WriteLine("> " + line);
