@@ -50,6 +50,7 @@ namespace ExpressDriver.Fragments
         /// <summary>
         /// Each photo has two listeners. The first receives the result of the file upload. The
         /// second receives the download URL, which is requested only after the upload succeeds.
+        /// Each upload makes both anew, so the handlers of an earlier upload do not run again.
         /// </summary>
         TaskCompletionListeners driverImageCompletionListener = new TaskCompletionListeners();
         TaskCompletionListeners driverImageDownLoadUrlListener = new TaskCompletionListeners();
@@ -492,7 +493,7 @@ namespace ExpressDriver.Fragments
                         }
 
                         CurrentDriverModel.UID = userData.Key;
-                        CurrentDriverModel.FullName = (userData.Child("fullname")) != null ? userData.Child("fullname").Value.ToString() : "";
+                        CurrentDriverModel.FullName = userData.HasChild("fullname") ? userData.Child("fullname").Value.ToString() : "";
                         if (userData.HasChild("status"))
                         {
                             // Only the value "1", compared ignoring case, counts as true. Any
@@ -744,15 +745,17 @@ namespace ExpressDriver.Fragments
                     filePath = data.Data;
                     try
                     {
-                        // The flag is set only after the bitmap decodes and is shown, so a photo
-                        // that cannot be read is never uploaded on confirm.
+                        // The flag is set only after the bitmap decodes and is shown, and cleared
+                        // when it does not, so a photo that cannot be read is never uploaded on
+                        // confirm.
                         Bitmap bitmap = MediaStore.Images.Media.GetBitmap(Context.ContentResolver, filePath);
                         driverImagView.SetImageBitmap(bitmap);
                         driverImageUploaded = true;
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        driverImageUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == DIDCARDFRONT_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -766,7 +769,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        driverIdCardFrontImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == DIDCARDBACK_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -780,7 +784,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        driverIdCardBackImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == DLICENSECARDFRONT_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -794,7 +799,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        driverLicenseCardFrontImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == DLICENSECARDBACK_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -808,7 +814,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        driverLicenseCardBackImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == CARLICENSECARDFRONT_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -822,7 +829,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        carLicenseCardFrontImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == CARLICENSECARDBACK_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -836,7 +844,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        carLicenseCardBackImagUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
                 else if (requestCode == CAR_IMAGE_REQUSET && resultCode == (int)Result.Ok && data != null && data.Data != null)
@@ -850,7 +859,8 @@ namespace ExpressDriver.Fragments
                     }
                     catch (IOException e)
                     {
-                        Console.WriteLine(e);
+                        carImageUploaded = false;
+                        ShowError("Choose Image", string.Format(ERROR_TEMPLATE, e.Message));
                     }
                 }
             }
@@ -881,6 +891,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/ProfileImage/" + guid);
 
+                driverImageCompletionListener = new TaskCompletionListeners();
+                driverImageDownLoadUrlListener = new TaskCompletionListeners();
                 // The upload result goes to the completion listener, which asks for the download
                 // URL once the upload succeeds. The profile URL is stored in the model only after
                 // that URL arrives.
@@ -937,6 +949,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/DriverIdCardFront/" + guid);
 
+                driverIDCardFrontCompletionListener = new TaskCompletionListeners();
+                driverIDCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(driverIDCardFrontCompletionListener)
                     .AddOnSuccessListener(driverIDCardFrontCompletionListener);
@@ -988,6 +1002,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/DriverIdCardBack/" + guid);
 
+                driverIDCardBackCompletionListener = new TaskCompletionListeners();
+                driverIDCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(driverIDCardBackCompletionListener)
                     .AddOnSuccessListener(driverIDCardBackCompletionListener);
@@ -1039,6 +1055,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/DriverLicenseCardFront/" + guid);
 
+                driverLicenseCardFrontCompletionListener = new TaskCompletionListeners();
+                driverLicenseCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(driverLicenseCardFrontCompletionListener)
                     .AddOnSuccessListener(driverLicenseCardFrontCompletionListener);
@@ -1091,6 +1109,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/DriverLicenseCardBack/" + guid);
 
+                driverLicenseCardBackCompletionListener = new TaskCompletionListeners();
+                driverLicenseCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(driverLicenseCardBackCompletionListener)
                     .AddOnSuccessListener(driverLicenseCardBackCompletionListener);
@@ -1142,6 +1162,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/CarLicenseCardFront/" + guid);
 
+                carLicenseCardFrontCompletionListener = new TaskCompletionListeners();
+                carLicenseCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(carLicenseCardFrontCompletionListener)
                     .AddOnSuccessListener(carLicenseCardFrontCompletionListener);
@@ -1193,6 +1215,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/CarLicenseCardBack/" + guid);
 
+                carLicenseCardBackCompletionListener = new TaskCompletionListeners();
+                carLicenseCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(carLicenseCardBackCompletionListener)
                     .AddOnSuccessListener(carLicenseCardBackCompletionListener);
@@ -1244,6 +1268,8 @@ namespace ExpressDriver.Fragments
                 Firebase.Storage.StorageReference mStorage = storageRef.Child(mAuth.CurrentUser.Uid);
                 Firebase.Storage.StorageReference imageRef = mStorage.Child("images/CarImage/" + guid);
 
+                carImageCompletionListener = new TaskCompletionListeners();
+                carImageDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath)
                     .AddOnFailureListener(carImageCompletionListener)
                     .AddOnSuccessListener(carImageCompletionListener);

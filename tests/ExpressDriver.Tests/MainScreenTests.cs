@@ -73,6 +73,20 @@ namespace ExpressDriver.Tests
             Assert.Equal("777-ZZ", local["carPlateNo"]);
             Assert.Equal("SAM123", local["driverCode"]);
             Assert.Equal("Toyota", local["vehicleBrand"]);
+
+            device.Do("tap carImageUploadButton");
+            device.Do("result photo.png");
+            screen = device.Do("tap confirmRegistrationButton");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "snackbar: " + device.Str("txt_profile_updated")));
+        }
+
+        [Fact]
+        public void AccountPageShowsARecordWithNoFullName()
+        {
+            var device = TestDevice.SignedIn(Record.Replace("\"fullname\":\"Sam Driver\",", ""));
+            var screen = device.Do("page 1");
+            Assert.DoesNotContain("[dialog", screen);
+            Assert.Contains("TextInputEditText \"+20.1001234567\"", screen);
         }
 
         [Fact]
