@@ -142,7 +142,7 @@ namespace ExpressDriver.Fragments
 
                 // The referral credit is used up to the total. For example, a total of 30 with a
                 // balance of 50 leaves 0 to collect and 20 of credit. A total of 80 with a balance
-                // of 50 leaves 30 to collect and 0 of credit.
+                // of 50 leaves 30 to collect and 0 of credit. A total below zero uses none of it.
                 if (cashReferralBalance > 0)
                 {
                     if (finalTotal >= cashReferralBalance)
@@ -152,7 +152,7 @@ namespace ExpressDriver.Fragments
                     }
                     else
                     {
-                        CashReferralBalance = cashReferralBalance - finalTotal;
+                        CashReferralBalance = cashReferralBalance - Math.Max(finalTotal, 0);
                         finalTotal = 0;
                     }
                 }

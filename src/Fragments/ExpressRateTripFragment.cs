@@ -71,12 +71,8 @@ namespace ExpressDriver.Fragments
                     RideDetail.TripTaxFare = finalTaxFare;
                 }
 
-                // Like the payment screen, this total holds the stop fares; it leaves out the
-                // referral credit, and it overwrites the TripTotalFare that the payment screen stored.
-                var finalTotal = RideDetail.TripFare + RideDetail.TripTollsFare + RideDetail.TripOutstandingBalance + RideDetail.TripTaxFare + RideDetail.Stop1TotalFare + RideDetail.Stop2TotalFare - RideDetail.TripRiderDiscount;
-
-                RideDetail.TripTotalFare = finalTotal;
-
+                // The total is the one the payment screen stored, with the stop fares and after the
+                // referral credit.
                 lblRateTripTripTotalFareValue.Text = RideDetail.TripTotalFare.ToString("0.##") + " " + Android.App.Application.Context.Resources.GetString(Resource.String.lblCurrency);
 
                 TextView lblRateTripTripDistanceValue = view.FindViewById<TextView>(Resource.Id.lblRateTripTripDistanceValue);

@@ -169,7 +169,7 @@ namespace ExpressDriver.Tests
 
             screen = device.Do("tap btnCollectPaymentDone");
             Assert.Contains("lblRateTripRiderName \"Rita Rider\"", screen);
-            Assert.Contains("lblRateTripTripTotalFareValue \"43 ", screen);
+            Assert.Contains("lblRateTripTripTotalFareValue \"38 ", screen);
             Assert.Equal("43", Json(device, "zenvira/rideRequest/r1/fares"));
             Assert.Equal("\"0\"", Json(device, "zenvira/drivers/drv1/cashReferralBalance"));
             Assert.Equal("\"3\"", Json(device, "zenvira/drivers/ref1/cashReferralBalance"));
@@ -204,7 +204,18 @@ namespace ExpressDriver.Tests
             device.Do("tap btnMainTrip");
             device.Do("tap btnMainTrip");
             device.Do("tap btnMainTrip");
-            Assert.Contains("lblRateTripTripTotalFareValue \"104.2 ", device.Do("tap btnCollectPaymentDone"));
+            Assert.Contains("lblRateTripTripTotalFareValue \"99.2 ", device.Do("tap btnCollectPaymentDone"));
+        }
+
+        [Fact]
+        public void ADiscountAboveTheChargesUsesNoReferralCredit()
+        {
+            var device = AtMain();
+            device.Do("db set zenvira/rideRequest/r1 " + Request(extra: ",\"riderDiscount\":\"60\""));
+            device.Do("tap btnPickupRequestAcceptPickup");
+            for (int i = 0; i < 3; i++) device.Do("tap btnMainTrip");
+            device.Do("tap btnCollectPaymentDone");
+            Assert.Equal("\"5\"", Json(device, "zenvira/drivers/drv1/cashReferralBalance"));
         }
 
         [Fact]
