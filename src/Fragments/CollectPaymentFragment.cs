@@ -12,6 +12,14 @@ namespace ExpressDriver.Fragments
         Android.Widget.Button collectPayButton;
         public event EventHandler PaymentCollected;
         /// <summary>
+        /// The system recreates the fragment through this constructor after a rotation or a
+        /// process restore; OnCreate then closes it.
+        /// </summary>
+        public CollectPaymentFragment() : this(0)
+        {
+        }
+
+        /// <summary>
         /// The displayed amount is taken from this argument.
         /// </summary>
         public CollectPaymentFragment(double fares)
@@ -21,6 +29,12 @@ namespace ExpressDriver.Fragments
         public override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // A recreated dialog has lost what its constructor was given and the host's
+            // handlers, so it closes.
+            if (savedInstanceState != null)
+            {
+                Dismiss();
+            }
         }
 
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)

@@ -23,6 +23,14 @@ namespace ExpressDriver.Fragments
         /// </summary>
         public double? CashReferralBalance { get; set; }
 
+        /// <summary>
+        /// The system recreates the fragment through this constructor after a rotation or a
+        /// process restore; OnCreate then closes it.
+        /// </summary>
+        public ExpressCollectPaymentFragment() : this(null)
+        {
+        }
+
         public ExpressCollectPaymentFragment(RideDetails rideDetails)
         {
             RideDetail = rideDetails;
@@ -34,6 +42,12 @@ namespace ExpressDriver.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // A recreated dialog has lost what its constructor was given and the host's
+            // handlers, so it closes.
+            if (savedInstanceState != null)
+            {
+                Dismiss();
+            }
         }
 
         public override void OnStart()

@@ -26,6 +26,20 @@ namespace ExpressDriver.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // A recreated dialog has lost what its constructor was given and the host's
+            // handlers, so it closes.
+            if (savedInstanceState != null)
+            {
+                Dismiss();
+            }
+        }
+
+        /// <summary>
+        /// The system recreates the fragment through this constructor after a rotation or a
+        /// process restore; OnCreate then closes it.
+        /// </summary>
+        public ExpressNavigationStepFragment() : this(null, null)
+        {
         }
 
         /// <summary>

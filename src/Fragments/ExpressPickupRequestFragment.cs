@@ -30,6 +30,14 @@ namespace ExpressDriver.Fragments
         /// </summary>
         Dictionary<string, string> errorProperties = new Dictionary<string, string>();
 
+        /// <summary>
+        /// The system recreates the fragment through this constructor after a rotation or a
+        /// process restore; OnCreate then closes it.
+        /// </summary>
+        public ExpressPickupRequestFragment() : this(null)
+        {
+        }
+
         public ExpressPickupRequestFragment(RideDetails rideDetails)
         {
             RideDetail = rideDetails;
@@ -43,6 +51,12 @@ namespace ExpressDriver.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // A recreated dialog has lost what its constructor was given and the host's
+            // handlers, so it closes.
+            if (savedInstanceState != null)
+            {
+                Dismiss();
+            }
         }
 
         public override void OnStart()

@@ -30,6 +30,14 @@ namespace ExpressDriver.Fragments
 
         Dictionary<string, string> errorProperties = new Dictionary<string, string>();
 
+        /// <summary>
+        /// The system recreates the fragment through this constructor after a rotation or a
+        /// process restore; OnCreate then closes it.
+        /// </summary>
+        public ExpressRateTripFragment() : this(null)
+        {
+        }
+
         public ExpressRateTripFragment(RideDetails rideDetails)
         {
             RideDetail = rideDetails;
@@ -49,6 +57,12 @@ namespace ExpressDriver.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // A recreated dialog has lost what its constructor was given and the host's
+            // handlers, so it closes.
+            if (savedInstanceState != null)
+            {
+                Dismiss();
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
