@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Firebase.Database;
 using Microsoft.AppCenter.Crashes;
 using ExpressDriver.Helpers;
@@ -6,9 +7,10 @@ using ExpressDriver.Helpers;
 namespace ExpressDriver.EventListeners
 {
     /// <summary>
-    /// Reads a driver's record once and adds the referral fee to its cashReferralBalance.
+    /// Reads a driver's record once and adds the referral fee to its cashReferralBalance in a
+    /// transaction, so credits that run at the same time each count.
     /// </summary>
-    public class UpdateDriverReferralBalance : Java.Lang.Object, IValueEventListener
+    public class UpdateDriverReferralBalance : Java.Lang.Object, IValueEventListener, Transaction.IHandler
     {
 
         private FirebaseDatabase database;
@@ -34,8 +36,6 @@ namespace ExpressDriver.EventListeners
         {
 
             Snapshot = snapshot;
-            double currentBalance = 0;
-            bool isValid = false;
             // A DataChange subscriber takes over completely: the event is raised and no balance is
             // written.
             if (DataChange != null)
@@ -44,19 +44,9 @@ namespace ExpressDriver.EventListeners
                 return;
             }
 
-            // When the driver node is missing nothing is written. A missing or unparseable balance
-            // counts as 0, so the fee becomes the new balance.
+            // When the driver node is missing nothing is written.
             if (snapshot.Value != null)
             {
-                if (snapshot.HasChild("cashReferralBalance") && !string.IsNullOrEmpty(Convert.ToString(snapshot.Child("cashReferralBalance").Value)))
-                {
-                    isValid = double.TryParse(Convert.ToString(snapshot.Child("cashReferralBalance").Value), out currentBalance);
-                }
-
-                // For example, a stored "12.5" with a fee of 5 is written back as the string
-                // "17.5".
-                currentBalance += RechargeFee;
-
                 // Fetched again here in case RemoveEventListener cleared the fields before this
                 // callback ran.
                 if (database == null)
@@ -73,12 +63,37 @@ namespace ExpressDriver.EventListeners
 
                     if (driverRef != null)
                     {
-                        driverRef.Child("cashReferralBalance").SetValue(Convert.ToString(currentBalance));
+                        driverRef.Child("cashReferralBalance").RunTransaction(this);
                     }
 
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Adds the fee to the balance as the database holds it when the transaction runs. A missing
+        /// or unparseable balance counts as 0, so the fee becomes the new balance.
+        /// </summary>
+        public Transaction.Result DoTransaction(MutableData currentData)
+        {
+            double currentBalance = 0;
+            bool isValid = false;
+            if (!string.IsNullOrEmpty(Convert.ToString(currentData.Value)))
+            {
+                isValid = double.TryParse(Convert.ToString(currentData.Value), NumberStyles.Float, CultureInfo.InvariantCulture, out currentBalance);
+            }
+
+            // For example, a stored "12.5" with a fee of 5 is written back as the string
+            // "17.5".
+            currentBalance += RechargeFee;
+            currentData.Value = Convert.ToString(currentBalance, CultureInfo.InvariantCulture);
+            return Transaction.Success(currentData);
+        }
+
+        public void OnComplete(DatabaseError error, bool committed, DataSnapshot currentData)
+        {
+            // Nothing waits for the credit, as nothing waited for the write it replaces.
         }
 
         public void RemoveEventListener()

@@ -175,6 +175,9 @@ namespace Firebase.Database
 
         public Task RemoveValue() => SetValue(null);
 
+        public void RunTransaction(Transaction.IHandler handler) =>
+            Device.Current.Service<DatabaseServer>().RunTransaction(Path, handler);
+
         public Task UpdateChildren(IDictionary<string, Java.Lang.Object> values)
         {
             var server = Device.Current.Service<DatabaseServer>();
@@ -183,6 +186,32 @@ namespace Firebase.Database
         }
 
         public override string ToString() => "https://localhost/" + string.Join("/", Path);
+    }
+
+    /// <summary>The value a transaction handler reads and changes.</summary>
+    public class MutableData : Java.Lang.Object
+    {
+        internal MutableData(Java.Lang.Object value) { Value = value; }
+        public Java.Lang.Object Value { get; set; }
+    }
+
+    public class Transaction : Java.Lang.Object
+    {
+        public interface IHandler : IJavaObject
+        {
+            Result DoTransaction(MutableData currentData);
+            void OnComplete(DatabaseError error, bool committed, DataSnapshot currentData);
+        }
+
+        public class Result : Java.Lang.Object
+        {
+            internal Result(MutableData data) { Data = data; }
+            internal readonly MutableData Data;
+            public bool IsSuccess => Data != null;
+        }
+
+        public static Result Success(MutableData resultData) => new Result(resultData);
+        public static Result Abort() => new Result(null);
     }
 
     /// <summary>The database itself, kept by the device: the tree, its listeners and the console commands.</summary>
@@ -306,6 +335,14 @@ namespace Firebase.Database
             registrations.Add(registration);
             Fire(registration);
         }
+
+        /// <summary>Runs later, as Firebase does, and atomically: the handler sees the value at that moment.</summary>
+        public void RunTransaction(string[] path, Transaction.IHandler handler) => Device.Current.Post(() =>
+        {
+            var result = handler.DoTransaction(new MutableData(ToJava(Copy(Get(path)))));
+            if (result.IsSuccess) Set(path, result.Data.Value?.ToNative());
+            handler.OnComplete(null, result.IsSuccess, new DataSnapshot(path, Copy(Get(path))));
+        });
 
         public void Unlisten(IValueEventListener listener, string[] path) =>
             registrations.RemoveAll(r => r.Listener == listener && r.Query.Path.SequenceEqual(path));
