@@ -10,13 +10,14 @@ namespace ExpressDriver.EventListeners
 {
 	/// <summary>
 	/// Listens to and writes a driver record or its notifications; each write method repoints
-	/// driverRef, so Update, UpdateProfile and RemoveEventListener act on whichever path was set
-	/// last.
+	/// driverRef, so Update and UpdateProfile act on whichever path was set last, while
+	/// RemoveEventListener detaches from the path the listener was attached to.
 	/// </summary>
 	public class DriverDetailEventListener : Java.Lang.Object, IValueEventListener
 	{
 		Firebase.Database.FirebaseDatabase database;
 		DatabaseReference driverRef;
+		DatabaseReference listenerRef;
 		public event System.EventHandler Cancelled;
 		// Event that fires when the data snapshot has succesfully completed
 		public event System.EventHandler DataChange;
@@ -41,8 +42,9 @@ namespace ExpressDriver.EventListeners
 		{
 			if (driverRef != null)
 			{
-				driverRef.RemoveEventListener(this);
+				listenerRef?.RemoveEventListener(this);
 
+				listenerRef = null;
 				driverRef = null;
 				database = null;
 			}
@@ -76,22 +78,22 @@ namespace ExpressDriver.EventListeners
 
 					// Only non-blank values overwrite address, state, country and country code, so
 					// empty form fields keep what is stored.
-					if (!string.IsNullOrEmpty(model.Address) || !string.IsNullOrWhiteSpace(model.Address))
+					if (!string.IsNullOrEmpty(model.Address) && !string.IsNullOrWhiteSpace(model.Address))
 					{
 						driverRef.Child("address").SetValue(model.Address);
 					}
 
-					if (!string.IsNullOrEmpty(model.State) || !string.IsNullOrWhiteSpace(model.State))
+					if (!string.IsNullOrEmpty(model.State) && !string.IsNullOrWhiteSpace(model.State))
 					{
 						driverRef.Child("state").SetValue(model.State);
 					}
 
-					if (!string.IsNullOrEmpty(model.Country) || !string.IsNullOrWhiteSpace(model.Country))
+					if (!string.IsNullOrEmpty(model.Country) && !string.IsNullOrWhiteSpace(model.Country))
 					{
 						driverRef.Child("country").SetValue(model.Country);
 					}
 
-					if (!string.IsNullOrEmpty(model.CountryCode) || !string.IsNullOrWhiteSpace(model.CountryCode))
+					if (!string.IsNullOrEmpty(model.CountryCode) && !string.IsNullOrWhiteSpace(model.CountryCode))
 					{
 						driverRef.Child("countryCode").SetValue(model.CountryCode);
 					}
@@ -102,7 +104,7 @@ namespace ExpressDriver.EventListeners
                         	driverRef.Child("birthDate").SetValue(model.BirthDate.Value.ToString("yyyy-MM-dd"));
                     }
 
-					if (!string.IsNullOrEmpty(model.ProfileUrl) || !string.IsNullOrWhiteSpace(model.ProfileUrl))
+					if (!string.IsNullOrEmpty(model.ProfileUrl) && !string.IsNullOrWhiteSpace(model.ProfileUrl))
 					{
 						driverRef.Child("profileUrl").SetValue(model.ProfileUrl);
 					}
@@ -406,7 +408,7 @@ namespace ExpressDriver.EventListeners
 			{
 
 				database = AppDataHelper.GetDatabase();
-				driverRef = database.GetReference("zenvira/drivers/" + driverId);
+				driverRef = listenerRef = database.GetReference("zenvira/drivers/" + driverId);
 
                 // True reads once; false keeps receiving every change until RemoveEventListener is
                 // called.
@@ -430,7 +432,7 @@ namespace ExpressDriver.EventListeners
 			{
 				database = AppDataHelper.GetDatabase();
 				// Reads all notifications under this driver in one snapshot.
-				driverRef = database.GetReference("zenvira/notification/" + driverId);
+				driverRef = listenerRef = database.GetReference("zenvira/notification/" + driverId);
 
 				((Query)driverRef).AddListenerForSingleValueEvent(this);
 			}
