@@ -77,7 +77,7 @@ namespace ExpressDriver.Helpers
             int notificationId = new Random().Next();
             Intent resultIntent = new Intent(context, typeof(MainActivity));
             resultIntent.AddFlags(ActivityFlags.ClearTop);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(context, notificationId, resultIntent, PendingIntentFlags.OneShot);
 
             AndroidX.Core.App.NotificationCompat.Builder mBuilder = new AndroidX.Core.App.NotificationCompat.Builder(context, "COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNEL")
                 .SetSmallIcon(ExpressDriver.Resource.Mipmap.notification_icon)

@@ -25,7 +25,7 @@ namespace ExpressDriver.Helpers
         public static bool ContainsToll(string tollWord, string input)
         {
             // tollWord is inserted as regex syntax, not escaped as literal text.
-            string patten = @"(?:[^.\w]|^|^\\W+)" + tollWord + @"(?:[^.\w]|\\W(?=\\W+|$)|$)";
+            string patten = @"(?:[^.\w]|^|^\W+)" + tollWord + @"(?:[^.\w]|\W(?=\W+|$)|$)";
 
             return System.Text.RegularExpressions.Regex.IsMatch(input, patten);
         }

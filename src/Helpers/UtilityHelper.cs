@@ -261,8 +261,8 @@ namespace ExpressDriver.Helpers
                 else
                 {
                     // Before API 24, only a connected mobile or Wi-Fi network counts.
-                    if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile).GetState() == NetworkInfo.State.Connected ||
-                        connectivityManager.GetNetworkInfo(ConnectivityType.Wifi).GetState() == NetworkInfo.State.Connected)
+                    if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState() == NetworkInfo.State.Connected ||
+                        connectivityManager.GetNetworkInfo(ConnectivityType.Wifi)?.GetState() == NetworkInfo.State.Connected)
                     {
                         retVal = true;
                     }
