@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ExpressDriver.Helpers;
 using Firebase.Database;
 
@@ -24,7 +25,7 @@ namespace ExpressDriver.DataModels
             RiderName = data.HasChild("riderName") ? Convert.ToString(data.Child("riderName").Value) : null;
             RiderProfile = data.HasChild("riderProfile") ? Convert.ToString(data.Child("riderProfile").Value) : null;
             RateDetail = data.HasChild("riderReview") ? Convert.ToString(data.Child("riderReview").Value) : null;
-            if (data.HasChild("ratingValue") && float.TryParse(Convert.ToString(data.Child("ratingValue").Value), out rating))
+            if (data.HasChild("ratingValue") && float.TryParse(Convert.ToString(data.Child("ratingValue").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out rating))
             {
                 RatingValue = rating;
             }

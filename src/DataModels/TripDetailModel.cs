@@ -3,6 +3,7 @@ using Firebase.Database;
 using Microsoft.AppCenter.Crashes;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace ExpressDriver.DataModels
 {
@@ -223,26 +224,26 @@ namespace ExpressDriver.DataModels
                 // numeric, which ends all parsing that follows.
                 if (data.HasChild("destination") && data.Child("destination") != null)
                 {
-                    DestinationLat = double.Parse(data.Child("destination").Child("latitude").Value.ToString());
-                    DestinationLng = double.Parse(data.Child("destination").Child("longitude").Value.ToString());
+                    DestinationLat = double.Parse(data.Child("destination").Child("latitude").Value.ToString(), CultureInfo.InvariantCulture);
+                    DestinationLng = double.Parse(data.Child("destination").Child("longitude").Value.ToString(), CultureInfo.InvariantCulture);
                 }
 
                 if (data.HasChild("location") && data.Child("location") != null)
                 {
                     // The pickup point is stored under "location", not under a "pickup" key.
-                    PickupLat = double.Parse(data.Child("location").Child("latitude").Value.ToString());
-                    PickupLng = double.Parse(data.Child("location").Child("longitude").Value.ToString());
+                    PickupLat = double.Parse(data.Child("location").Child("latitude").Value.ToString(), CultureInfo.InvariantCulture);
+                    PickupLng = double.Parse(data.Child("location").Child("longitude").Value.ToString(), CultureInfo.InvariantCulture);
                 }
 
                 if (data.HasChild("driver_location") && data.Child("driver_location") != null)
                 {
-                    DriverLocationLat = double.Parse(data.Child("driver_location").Child("latitude").Value.ToString());
-                    DriverLocationLng = double.Parse(data.Child("driver_location").Child("longitude").Value.ToString());
+                    DriverLocationLat = double.Parse(data.Child("driver_location").Child("latitude").Value.ToString(), CultureInfo.InvariantCulture);
+                    DriverLocationLng = double.Parse(data.Child("driver_location").Child("longitude").Value.ToString(), CultureInfo.InvariantCulture);
                     // The bearing is optional even when the driver location exists, so it has its
                     // own check.
                     if (data.Child("driver_location").HasChild("bearing"))
                     {
-                        DriverLocationBearing = float.Parse(data.Child("driver_location").Child("bearing").Value.ToString());
+                        DriverLocationBearing = float.Parse(data.Child("driver_location").Child("bearing").Value.ToString(), CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -254,9 +255,9 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("distance_value"))
                 {
                     valueString = Convert.ToString(data.Child("distance_value").Value);
-                    // TryParse uses the current culture; in a locale with a decimal comma, "12.5"
-                    // does not parse as 12.5.
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    // Numbers are read with a decimal point, as stored, whatever the device's
+                    // culture, so "12.5" is 12.5.
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         DistanceValue = valueDouble;
@@ -271,7 +272,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("duration_value"))
                 {
                     valueString = Convert.ToString(data.Child("duration_value").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         DurationValue = valueDouble;
@@ -281,7 +282,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("estimate_fare"))
                 {
                     valueString = Convert.ToString(data.Child("estimate_fare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         EstimateFare = valueDouble;
@@ -315,7 +316,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("fares"))
                 {
                     valueString = Convert.ToString(data.Child("fares").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripFare = valueDouble;
@@ -325,7 +326,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("tollsFare"))
                 {
                     valueString = Convert.ToString(data.Child("tollsFare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripTollsFare = valueDouble;
@@ -335,7 +336,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("tollsCount"))
                 {
                     valueString = Convert.ToString(data.Child("tollsCount").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripTollsCount = valueDouble;
@@ -345,7 +346,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("riderDiscount"))
                 {
                     valueString = Convert.ToString(data.Child("riderDiscount").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripRiderDiscount = valueDouble;
@@ -355,7 +356,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("outstandingBalance"))
                 {
                     valueString = Convert.ToString(data.Child("outstandingBalance").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripOutstandingBalance = valueDouble;
@@ -365,7 +366,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("totalFare"))
                 {
                     valueString = Convert.ToString(data.Child("totalFare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripTotalFare = valueDouble;
@@ -375,7 +376,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("taxFare"))
                 {
                     valueString = Convert.ToString(data.Child("taxFare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripTaxFare = valueDouble;
@@ -385,7 +386,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("taxValue"))
                 {
                     valueString = Convert.ToString(data.Child("taxValue").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         TripTaxValue = valueDouble;
@@ -395,7 +396,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("cancelBalance"))
                 {
                     valueString = Convert.ToString(data.Child("cancelBalance").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         CancelBalance = valueDouble;
@@ -450,8 +451,8 @@ namespace ExpressDriver.DataModels
                 // stops the rest of the parsing.
                 if (data.HasChild("stop1Location") && data.Child("stop1Location") != null)
                 {
-                    Stop1LocationLat = double.Parse(data.Child("stop1Location").Child("latitude").Value.ToString());
-                    Stop1LocationLng = double.Parse(data.Child("stop1Location").Child("longitude").Value.ToString());
+                    Stop1LocationLat = double.Parse(data.Child("stop1Location").Child("latitude").Value.ToString(), CultureInfo.InvariantCulture);
+                    Stop1LocationLng = double.Parse(data.Child("stop1Location").Child("longitude").Value.ToString(), CultureInfo.InvariantCulture);
                 }
 
                 if (data.HasChild("hasStop2"))
@@ -467,8 +468,8 @@ namespace ExpressDriver.DataModels
 
                 if (data.HasChild("stop2Location") && data.Child("stop2Location") != null)
                 {
-                    Stop2LocationLat = double.Parse(data.Child("stop2Location").Child("latitude").Value.ToString());
-                    Stop2LocationLng = double.Parse(data.Child("stop2Location").Child("longitude").Value.ToString());
+                    Stop2LocationLat = double.Parse(data.Child("stop2Location").Child("latitude").Value.ToString(), CultureInfo.InvariantCulture);
+                    Stop2LocationLng = double.Parse(data.Child("stop2Location").Child("longitude").Value.ToString(), CultureInfo.InvariantCulture);
                 }
 
                 // Stop fares are read whatever the HasStop flags hold; they are not cleared when a
@@ -476,7 +477,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("stop1Fare"))
                 {
                     valueString = Convert.ToString(data.Child("stop1Fare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         Stop1FareValue = valueDouble;
@@ -486,7 +487,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("stop1TotalFare"))
                 {
                     valueString = Convert.ToString(data.Child("stop1TotalFare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         Stop1TotalFare = valueDouble;
@@ -496,7 +497,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("stop2Fare"))
                 {
                     valueString = Convert.ToString(data.Child("stop2Fare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         Stop2FareValue = valueDouble;
@@ -506,7 +507,7 @@ namespace ExpressDriver.DataModels
                 if (data.HasChild("stop2TotalFare"))
                 {
                     valueString = Convert.ToString(data.Child("stop2TotalFare").Value);
-                    successTry = double.TryParse(valueString, out valueDouble);
+                    successTry = double.TryParse(valueString, NumberStyles.Float, CultureInfo.InvariantCulture, out valueDouble);
                     if (successTry)
                     {
                         Stop2TotalFare = valueDouble;

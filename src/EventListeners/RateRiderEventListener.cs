@@ -4,6 +4,7 @@ using Firebase.Database;
 using Java.Util;
 using Microsoft.AppCenter.Crashes;
 using System;
+using System.Globalization;
 
 namespace ExpressDriver.EventListeners
 {
@@ -74,7 +75,7 @@ namespace ExpressDriver.EventListeners
                 // entry.
                 rateRiderModel.RateID = driverRef.Key;
                 HashMap inputValues = new HashMap();
-                inputValues.Put("ratingValue", Convert.ToString(rateRiderModel.RatingValue));
+                inputValues.Put("ratingValue", Convert.ToString(rateRiderModel.RatingValue, CultureInfo.InvariantCulture));
                 inputValues.Put("rideID", rateRiderModel.RiderID);
                 inputValues.Put("riderName", rateRiderModel.RiderName);
                 inputValues.Put("riderProfile", rateRiderModel.RiderProfile);

@@ -3,6 +3,7 @@ using ExpressDriver.Helpers;
 using Firebase.Database;
 using Microsoft.AppCenter.Crashes;
 using System;
+using System.Globalization;
 
 namespace ExpressDriver.EventListeners
 {
@@ -52,11 +53,11 @@ namespace ExpressDriver.EventListeners
                     model.Phone= snapshot.Child("phone").Value.ToString();
                 }
                 // The balance may be stored as text, as ResetCancelBalance writes it, so it is
-                // parsed from its string form using the device's culture. If parsing fails,
+                // parsed from its string form with a decimal point. If parsing fails,
                 // CancelBalance is set to 0.
                 if (snapshot.HasChild("cancelBalance") && !string.IsNullOrEmpty(Convert.ToString(snapshot.Child("cancelBalance").Value)))
                 {
-                    success = double.TryParse(Convert.ToString(snapshot.Child("cancelBalance").Value), out cancelBalance);
+                    success = double.TryParse(Convert.ToString(snapshot.Child("cancelBalance").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out cancelBalance);
                     model.CancelBalance = cancelBalance;
                 }
      

@@ -68,9 +68,9 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("basicFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("basicFare"))))
                     {
-                        // TryParse uses the current culture, so a value like "2.5" can fail to
-                        // parse, or parse differently, where the decimal separator is a comma.
-                        isParsed = double.TryParse(Convert.ToString(data.Child("basicFare").Value), out fare);
+                        // Fares are read with a decimal point, as stored, whatever the device's
+                        // culture.
+                        isParsed = double.TryParse(Convert.ToString(data.Child("basicFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.BasicFare = fare;
@@ -78,7 +78,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("tollFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("tollFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("tollFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("tollFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.TollFare = fare;
@@ -86,7 +86,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("taxFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("taxFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("taxFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("taxFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.TaxFare = fare;
@@ -94,7 +94,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("timeFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("timeFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("timeFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("timeFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.TimeFare = fare;
@@ -102,7 +102,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("shortDistanceStartAt") && !string.IsNullOrEmpty(Convert.ToString(data.Child("shortDistanceStartAt"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("shortDistanceStartAt").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("shortDistanceStartAt").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.ShortDistanceStartAt = fare;
@@ -110,7 +110,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("shortDistanceFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("shortDistanceFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("shortDistanceFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("shortDistanceFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.ShortDistanceFare = fare;
@@ -118,7 +118,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("regularFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("regularFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("regularFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("regularFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.RegularFare = fare;
@@ -153,7 +153,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range1From") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range1From"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range1From").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range1From").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range1From = fare;
@@ -161,7 +161,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range1To") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range1To"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range1To").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range1To").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range1To = fare;
@@ -169,7 +169,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range1Fare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range1Fare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range1Fare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range1Fare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range1Fare = fare;
@@ -177,7 +177,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range2From") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range2From"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range2From").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range2From").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range2From = fare;
@@ -185,7 +185,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range2To") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range2To"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range2To").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range2To").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range2To = fare;
@@ -193,7 +193,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range2Fare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range2Fare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range2Fare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range2Fare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range2Fare = fare;
@@ -201,7 +201,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range3From") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range3From"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range3From").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range3From").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range3From = fare;
@@ -209,7 +209,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range3To") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range3To"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range3To").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range3To").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range3To = fare;
@@ -217,7 +217,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range3Fare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range3Fare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range3Fare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range3Fare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range3Fare = fare;
@@ -226,7 +226,7 @@ namespace ExpressDriver.EventListeners
                     // Range 4 has only a lower bound and a fare; no range4To is read or cached.
                     if (data.HasChild("range4From") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range4From"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range4From").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range4From").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range4From = fare;
@@ -234,7 +234,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("range4Fare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("range4Fare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("range4Fare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("range4Fare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.Range4Fare = fare;
@@ -242,7 +242,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("cancelFee") && !string.IsNullOrEmpty(Convert.ToString(data.Child("cancelFee"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("cancelFee").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("cancelFee").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.CancelFee = fare;
@@ -250,7 +250,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("cancelRiderTimeStartAt") && !string.IsNullOrEmpty(Convert.ToString(data.Child("cancelRiderTimeStartAt"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("cancelRiderTimeStartAt").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("cancelRiderTimeStartAt").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.CancelRiderTimeStartAt = fare;
@@ -258,7 +258,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("stopFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("stopFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("stopFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("stopFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.StopFare = fare;
@@ -266,7 +266,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("referralRiderCommFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("referralRiderCommFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("referralRiderCommFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("referralRiderCommFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.ReferralRiderCommFare = fare;
@@ -274,7 +274,7 @@ namespace ExpressDriver.EventListeners
                     }
                     if (data.HasChild("referralDriverCommFare") && !string.IsNullOrEmpty(Convert.ToString(data.Child("referralDriverCommFare"))))
                     {
-                        isParsed = double.TryParse(Convert.ToString(data.Child("referralDriverCommFare").Value), out fare);
+                        isParsed = double.TryParse(Convert.ToString(data.Child("referralDriverCommFare").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out fare);
                         if (isParsed)
                         {
                             model.ReferralDriverCommFare = fare;
@@ -288,34 +288,34 @@ namespace ExpressDriver.EventListeners
                         // Every value is stored as a string, so readers of "faresetting" must
                         // parse it back, and the flags come back as "1" or "0".
                         editor.PutString("settingId", model.UID);
-                        // Convert.ToString(double) follows the current culture, so 2.5 may be
-                        // stored as "2,5" on some devices.
-                        editor.PutString("basicFare", Convert.ToString(model.BasicFare));
-                        editor.PutString("tollFare", Convert.ToString(model.TollFare));
-                        editor.PutString("taxFare", Convert.ToString(model.TaxFare));
-                        editor.PutString("timeFare", Convert.ToString(model.TimeFare));
-                        editor.PutString("shortDistanceStartAt", Convert.ToString(model.ShortDistanceStartAt));
-                        editor.PutString("shortDistanceFare", Convert.ToString(model.ShortDistanceFare));
-                        editor.PutString("regularFare", Convert.ToString(model.RegularFare));
+                        // Numbers are cached with a decimal point, e.g. 2.5 as "2.5", as their
+                        // readers parse them.
+                        editor.PutString("basicFare", Convert.ToString(model.BasicFare, CultureInfo.InvariantCulture));
+                        editor.PutString("tollFare", Convert.ToString(model.TollFare, CultureInfo.InvariantCulture));
+                        editor.PutString("taxFare", Convert.ToString(model.TaxFare, CultureInfo.InvariantCulture));
+                        editor.PutString("timeFare", Convert.ToString(model.TimeFare, CultureInfo.InvariantCulture));
+                        editor.PutString("shortDistanceStartAt", Convert.ToString(model.ShortDistanceStartAt, CultureInfo.InvariantCulture));
+                        editor.PutString("shortDistanceFare", Convert.ToString(model.ShortDistanceFare, CultureInfo.InvariantCulture));
+                        editor.PutString("regularFare", Convert.ToString(model.RegularFare, CultureInfo.InvariantCulture));
                         editor.PutString("timeFareEnabled", model.TimeFareEnabled ? "1" : "0");
                         editor.PutString("shortDistanceFareEnabled", model.ShortDistanceFareEnabled ? "1" : "0");
                         editor.PutString("fareRangesEnabled", model.FareRangesEnabled ? "1" : "0");
-                        editor.PutString("range1From", Convert.ToString(model.Range1From));
-                        editor.PutString("range1To", Convert.ToString(model.Range1To));
-                        editor.PutString("range1Fare", Convert.ToString(model.Range1Fare));
-                        editor.PutString("range2From", Convert.ToString(model.Range2From));
-                        editor.PutString("range2To", Convert.ToString(model.Range2To));
-                        editor.PutString("range2Fare", Convert.ToString(model.Range2Fare));
-                        editor.PutString("range3From", Convert.ToString(model.Range3From));
-                        editor.PutString("range3To", Convert.ToString(model.Range3To));
-                        editor.PutString("range3Fare", Convert.ToString(model.Range3Fare));
-                        editor.PutString("range4From", Convert.ToString(model.Range4From));
-                        editor.PutString("range4Fare", Convert.ToString(model.Range4Fare));
-                        editor.PutString("cancelFee", Convert.ToString(model.CancelFee));
-                        editor.PutString("cancelRiderTimeStartAt", Convert.ToString(model.CancelRiderTimeStartAt));
-                        editor.PutString("stopFare", Convert.ToString(model.StopFare));
-                        editor.PutString("referralDriverCommFare", Convert.ToString(model.ReferralDriverCommFare));
-                        editor.PutString("referralRiderCommFare", Convert.ToString(model.ReferralRiderCommFare));
+                        editor.PutString("range1From", Convert.ToString(model.Range1From, CultureInfo.InvariantCulture));
+                        editor.PutString("range1To", Convert.ToString(model.Range1To, CultureInfo.InvariantCulture));
+                        editor.PutString("range1Fare", Convert.ToString(model.Range1Fare, CultureInfo.InvariantCulture));
+                        editor.PutString("range2From", Convert.ToString(model.Range2From, CultureInfo.InvariantCulture));
+                        editor.PutString("range2To", Convert.ToString(model.Range2To, CultureInfo.InvariantCulture));
+                        editor.PutString("range2Fare", Convert.ToString(model.Range2Fare, CultureInfo.InvariantCulture));
+                        editor.PutString("range3From", Convert.ToString(model.Range3From, CultureInfo.InvariantCulture));
+                        editor.PutString("range3To", Convert.ToString(model.Range3To, CultureInfo.InvariantCulture));
+                        editor.PutString("range3Fare", Convert.ToString(model.Range3Fare, CultureInfo.InvariantCulture));
+                        editor.PutString("range4From", Convert.ToString(model.Range4From, CultureInfo.InvariantCulture));
+                        editor.PutString("range4Fare", Convert.ToString(model.Range4Fare, CultureInfo.InvariantCulture));
+                        editor.PutString("cancelFee", Convert.ToString(model.CancelFee, CultureInfo.InvariantCulture));
+                        editor.PutString("cancelRiderTimeStartAt", Convert.ToString(model.CancelRiderTimeStartAt, CultureInfo.InvariantCulture));
+                        editor.PutString("stopFare", Convert.ToString(model.StopFare, CultureInfo.InvariantCulture));
+                        editor.PutString("referralDriverCommFare", Convert.ToString(model.ReferralDriverCommFare, CultureInfo.InvariantCulture));
+                        editor.PutString("referralRiderCommFare", Convert.ToString(model.ReferralRiderCommFare, CultureInfo.InvariantCulture));
                         // Apply writes to disk asynchronously and reports no failure back to the
                         // caller.
                         editor.Apply();
@@ -340,13 +340,13 @@ namespace ExpressDriver.EventListeners
                 if (driverRef != null && model != null)
                 {
                     driverRef.Child("settingId").SetValue(Convert.ToString(model.UID));
-                    driverRef.Child("basicFare").SetValue(Convert.ToString(model.BasicFare));
-                    driverRef.Child("tollFare").SetValue(Convert.ToString(model.TollFare));
-                    driverRef.Child("taxFare").SetValue(Convert.ToString(model.TaxFare));
-                    driverRef.Child("timeFare").SetValue(Convert.ToString(model.TimeFare));
-                    driverRef.Child("shortDistanceStartAt").SetValue(Convert.ToString(model.ShortDistanceStartAt));
-                    driverRef.Child("shortDistanceFare").SetValue(Convert.ToString(model.ShortDistanceFare));
-                    driverRef.Child("regularFare").SetValue(Convert.ToString(model.RegularFare));
+                    driverRef.Child("basicFare").SetValue(Convert.ToString(model.BasicFare, CultureInfo.InvariantCulture));
+                    driverRef.Child("tollFare").SetValue(Convert.ToString(model.TollFare, CultureInfo.InvariantCulture));
+                    driverRef.Child("taxFare").SetValue(Convert.ToString(model.TaxFare, CultureInfo.InvariantCulture));
+                    driverRef.Child("timeFare").SetValue(Convert.ToString(model.TimeFare, CultureInfo.InvariantCulture));
+                    driverRef.Child("shortDistanceStartAt").SetValue(Convert.ToString(model.ShortDistanceStartAt, CultureInfo.InvariantCulture));
+                    driverRef.Child("shortDistanceFare").SetValue(Convert.ToString(model.ShortDistanceFare, CultureInfo.InvariantCulture));
+                    driverRef.Child("regularFare").SetValue(Convert.ToString(model.RegularFare, CultureInfo.InvariantCulture));
                     driverRef.Child("createdOn").SetValue(model.CreatedOn.ToString(@"yyyy-MM-dd HH:mm:ss"));
                     // Flags are written as numbers 1 or 0; OnDataChange still reads them as
                     // enabled because the value's string form is "1".

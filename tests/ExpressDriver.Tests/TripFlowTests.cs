@@ -1,3 +1,4 @@
+using System.Globalization;
 using Firebase.Database;
 using StandIn;
 using Xunit;
@@ -205,6 +206,33 @@ namespace ExpressDriver.Tests
             device.Do("tap btnMainTrip");
             device.Do("tap btnMainTrip");
             Assert.Contains("lblRateTripTripTotalFareValue \"104.2 ", device.Do("tap btnCollectPaymentDone"));
+        }
+
+        [Fact]
+        public void OnADecimalCommaDeviceStoredNumbersReadAndCreditAsWritten()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var device = AtMain();
+                device.Do("db set zenvira/admin/setting/fresetting/referralDriverCommFare \"2.5\"");
+                device.Do("db set mego/users/u1/cancelBalance \"3.5\"");
+                device.Do("db set zenvira/rideRequest/r1 " + Request().Replace("\"fares\":\"40\"", "\"fares\":\"40.5\""));
+                Assert.Contains("marker \"Tahrir Square\" at 30.0444,31.2357", device.Do("tap btnPickupRequestAcceptPickup"));
+                for (int i = 0; i < 3; i++) device.Do("tap btnMainTrip");
+                device.Do("tap btnCollectPaymentDone");
+                Assert.Equal("44", Json(device, "zenvira/rideRequest/r1/fares"));
+                Assert.Equal("\"3.5\"", Json(device, "zenvira/drivers/ref1/cashReferralBalance"));
+                device.Do("type rateBarRateTripRiderRateValue 4.5");
+                device.Do("tap btnRateTripRateTrip");
+                Assert.Contains("\"ratingValue\":\"4.5\"", Json(device, "mego/users/u1/rate"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
