@@ -326,7 +326,7 @@ namespace ExpressDriver
 
             if (collectPaymentFragment.CashReferralBalance.HasValue)
             {
-                AppDataHelper.GetDatabase().GetReference("zenvira/drivers/" + driverId).Child("cashReferralBalance").SetValue(Convert.ToString(collectPaymentFragment.CashReferralBalance.Value));
+                AppDataHelper.GetDatabase().GetReference("zenvira/drivers/" + driverId).Child("cashReferralBalance").SetValue(Convert.ToString(collectPaymentFragment.CashReferralBalance.Value, CultureInfo.InvariantCulture));
             }
             if (currentRide.TripOutstandingBalance > 0)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 using Android.App;
@@ -574,13 +575,13 @@ namespace ExpressDriver.Fragments
 
                         if (userData.HasChild("totalRating") && !string.IsNullOrEmpty(Convert.ToString(userData.Child("totalRating").Value)))
                         {
-                            eventRes = float.TryParse(Convert.ToString(userData.Child("totalRating").Value), out totalRaiting);
+                            eventRes = float.TryParse(Convert.ToString(userData.Child("totalRating").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out totalRaiting);
                         }
                         CurrentDriverModel.TotalRating = totalRaiting;
 
                         if (userData.HasChild("numRatings") && !string.IsNullOrEmpty(Convert.ToString(userData.Child("numRatings").Value)))
                         {
-                            eventRes = float.TryParse(Convert.ToString(userData.Child("numRatings").Value), out numRatings);
+                            eventRes = float.TryParse(Convert.ToString(userData.Child("numRatings").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out numRatings);
                         }
                         CurrentDriverModel.NumRatings = numRatings;
 

@@ -559,7 +559,7 @@ namespace ExpressDriver.Fragments
                             {
                                 // A fare that does not parse leaves TripFare at the model's
                                 // default rather than stopping the load.
-                                checkFloat = double.TryParse(Convert.ToString(ds.Child("fares").Value), out tripFare);
+                                checkFloat = double.TryParse(Convert.ToString(ds.Child("fares").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out tripFare);
                                 if (checkFloat == true)
                                     td.TripFare = tripFare;
                             }

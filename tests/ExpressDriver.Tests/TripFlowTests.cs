@@ -229,12 +229,14 @@ namespace ExpressDriver.Tests
                 var device = AtMain();
                 device.Do("db set zenvira/admin/setting/fresetting/referralDriverCommFare \"2.5\"");
                 device.Do("db set mego/users/u1/cancelBalance \"3.5\"");
+                device.Do("db set zenvira/drivers/drv1/cashReferralBalance \"50.5\"");
                 device.Do("db set zenvira/rideRequest/r1 " + Request().Replace("\"fares\":\"40\"", "\"fares\":\"40.5\""));
                 Assert.Contains("marker \"Tahrir Square\" at 30.0444,31.2357", device.Do("tap btnPickupRequestAcceptPickup"));
                 for (int i = 0; i < 3; i++) device.Do("tap btnMainTrip");
                 device.Do("tap btnCollectPaymentDone");
                 Assert.Equal("44", Json(device, "zenvira/rideRequest/r1/fares"));
                 Assert.Equal("\"3.5\"", Json(device, "zenvira/drivers/ref1/cashReferralBalance"));
+                Assert.Equal("\"6.5\"", Json(device, "zenvira/drivers/drv1/cashReferralBalance"));
                 device.Do("type rateBarRateTripRiderRateValue 4.5");
                 device.Do("tap btnRateTripRateTrip");
                 Assert.Contains("\"ratingValue\":\"4.5\"", Json(device, "mego/users/u1/rate"));
