@@ -52,8 +52,8 @@ namespace ExpressDriver.Activities
             try
             {
                 base.OnCreate(savedInstanceState);
-                // Dictionary.Add throws on a duplicate key, so the key is added only when absent.
-                // Later handlers therefore keep the first stored value.
+                // Dictionary.Add throws on a duplicate key, so the class name is added only when
+                // absent.
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
                     errorProperties.Add("ClassName", nameof(ExpressChangeMobileNoActivity));
@@ -66,11 +66,10 @@ namespace ExpressDriver.Activities
             {
                 this.ShowError(errorTitle,
                     string.Format(ERROR_TEMPLATE, ex.Message));
-                // Only the first failing method's name is recorded, because the key is never
-                // overwritten.
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                // Each failure sets the name of the method it happened in.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", nameof(OnCreate));
+                    errorProperties["MethodName"] = nameof(OnCreate);
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -192,9 +191,9 @@ namespace ExpressDriver.Activities
             {
                 this.ShowError(errorTitle,
                     string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", nameof(DriverEventListener_DataChange));
+                    errorProperties["MethodName"] = nameof(DriverEventListener_DataChange);
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -265,9 +264,9 @@ namespace ExpressDriver.Activities
             {
                 this.ShowError(errorTitle,
                     string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", nameof(ShowUpdateConfirmationDialog));
+                    errorProperties["MethodName"] = nameof(ShowUpdateConfirmationDialog);
                 }
                 Crashes.TrackError(ex, errorProperties);
             }

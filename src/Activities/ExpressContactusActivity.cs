@@ -53,12 +53,11 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                // errorProperties is shared by every handler and never cleared. The first failure
-                // sets "MethodName", and later failures keep that first value because of the
-                // ContainsKey check.
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                // errorProperties is shared by every handler and never cleared. Each failure
+                // sets "MethodName" to the method it happened in.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, errorProperties);
 
@@ -91,9 +90,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Crashes.TrackError(ex, errorProperties);
 
@@ -173,9 +172,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "RiderEventListener_DataChange");
+                    errorProperties["MethodName"] = "ContactusEventListener_DataChange";
                 }
                 Crashes.TrackError(ex, errorProperties);
 
@@ -202,9 +201,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
 
@@ -240,9 +239,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "StartSettingsActivity");
+                    errorProperties["MethodName"] = "StartSettingsActivity";
                 }
                 Crashes.TrackError(ex, errorProperties);
 

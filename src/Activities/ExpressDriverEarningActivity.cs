@@ -75,9 +75,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                // Because TryAdd never overwrites, MethodName keeps the first method that failed
-                // during this activity's lifetime.
-                errorProperties?.TryAdd("MethodName", nameof(OnCreate));
+                // Each failure sets MethodName to the method it happened in.
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(OnCreate);
                 Crashes.TrackError(e, errorProperties);
             }
         }
@@ -115,7 +114,7 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                errorProperties?.TryAdd("MethodName", nameof(ConnectUIControl));
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(ConnectUIControl);
                 Crashes.TrackError(e, errorProperties);
             }
         }
@@ -202,7 +201,7 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                errorProperties?.TryAdd("MethodName", nameof(TripDetailEventListener_DataChange));
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(TripDetailEventListener_DataChange);
                 Crashes.TrackError(ex, errorProperties);
             }
         }
@@ -225,7 +224,7 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                errorProperties?.TryAdd("MethodName", nameof(InitializeFirebase));
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(InitializeFirebase);
                 Crashes.TrackError(e, errorProperties);
             }
         }
@@ -417,7 +416,7 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                errorProperties?.TryAdd("MethodName", nameof(SetUIFromModel));
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(SetUIFromModel);
                 Crashes.TrackError(ex, errorProperties);
             }
         }
@@ -457,7 +456,7 @@ namespace ExpressDriver.Activities
             }
             catch (Exception e)
             {
-                errorProperties?.TryAdd("MethodName", nameof(ShowError));
+                if (errorProperties != null) errorProperties["MethodName"] = nameof(ShowError);
                 Crashes.TrackError(e, errorProperties);
             }
         }

@@ -92,9 +92,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -126,9 +126,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -217,9 +217,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -292,9 +292,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }

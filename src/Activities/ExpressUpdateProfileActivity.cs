@@ -114,7 +114,7 @@ namespace ExpressDriver.Activities
                 //To Set Current Class Name For Debugging
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
-                    errorProperties.Add("ClassName", "ExpressRegisterActivity");
+                    errorProperties.Add("ClassName", "ExpressUpdateProfileActivity");
                 }
                 errorTitle = Resources.GetString(Resource.String.text_error);
 
@@ -132,11 +132,10 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                // The MethodName key is added only once, so after the first error it keeps the
-                // name of the first method that failed.
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                // Each error sets the MethodName key to the method that failed.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -271,9 +270,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowDatePickerDialog");
+                    errorProperties["MethodName"] = "ShowDatePickerDialog";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -541,9 +540,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ChooseImage");
+                    errorProperties["MethodName"] = "ChooseImage";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -609,13 +608,13 @@ namespace ExpressDriver.Activities
             catch (IOException ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -674,9 +673,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "UploadProfileImageToStore");
+                    errorProperties["MethodName"] = "UploadProfileImageToStore";
                 }
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Crashes.TrackError(ex, errorProperties);
@@ -717,9 +716,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetImageUID");
+                    errorProperties["MethodName"] = "GetImageUID";
                 }
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Crashes.TrackError(ex, errorProperties);
@@ -770,9 +769,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveProfileData");
+                    errorProperties["MethodName"] = "SaveProfileData";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -1057,9 +1056,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -1134,9 +1133,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }

@@ -74,8 +74,8 @@ namespace ExpressDriver.Activities
         TaskCompletionListeners backImageDownLoadUrlListener = new TaskCompletionListeners();
 
         /// <summary>
-        /// These properties are shared by every handler. Because of the ContainsKey guards, the
-        /// first MethodName stays for the life of the activity, and later reports reuse it.
+        /// These properties are shared by every handler. Each failure sets MethodName to the
+        /// method it happened in.
         /// </summary>
         Dictionary<string, string> errorProperties = new Dictionary<string, string>(); //Empty dictionary of strings for error properties
 
@@ -115,9 +115,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -154,9 +154,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -274,9 +274,9 @@ namespace ExpressDriver.Activities
 
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -350,9 +350,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -384,16 +384,16 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
                     // The key is "resultCode", but the value stored is the request code, 2004 or
                     // 2005.
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -574,9 +574,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -633,9 +633,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -671,9 +671,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -711,9 +711,9 @@ namespace ExpressDriver.Activities
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -774,9 +774,9 @@ namespace ExpressDriver.Activities
             {
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
 
                 Crashes.TrackError(ex, errorProperties);

@@ -74,8 +74,7 @@ namespace ExpressDriver.Activities
             {
                 base.OnCreate(savedInstanceState);
                 // errorProperties lives as long as the activity and is shared by every handler.
-                // Keys are added only if absent, so a later error reports the MethodName of the
-                // first method that failed.
+                // Each error sets MethodName to the method that failed.
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
                     errorProperties.Add("ClassName", "ExpressUploadDocCarPhotoActivity");
@@ -92,9 +91,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -123,9 +122,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -223,9 +222,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -291,9 +290,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -323,14 +322,14 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 // The request code is recorded under the key "resultCode". Like "MethodName", it
-                // is added once per activity instance, so later errors keep the first value.
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                // is set by each failure, so it names the image that failed last.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -435,9 +434,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -474,9 +473,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -512,9 +511,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -552,9 +551,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -607,9 +606,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
 
                 Crashes.TrackError(ex, errorProperties);

@@ -65,9 +65,8 @@ namespace ExpressDriver.Activities
             {
                 base.OnCreate(savedInstanceState);
 
-                // errorProperties lasts as long as the activity and keys are only added when
-                // missing, so after the first error MethodName keeps naming the first method that
-                // failed.
+                // errorProperties lasts as long as the activity; each error sets MethodName to the
+                // method that failed.
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
                     errorProperties.Add("ClassName", "ExpressUploadDocCarTechnicalValidityActivity");
@@ -84,9 +83,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -115,9 +114,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -212,9 +211,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -269,9 +268,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -300,14 +299,14 @@ namespace ExpressDriver.Activities
             catch (System.IO.IOException e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
                     // The key says resultCode, but the value recorded is the request code.
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
 
                 Crashes.TrackError(e, errorProperties);
@@ -397,9 +396,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -440,9 +439,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -476,9 +475,9 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -515,9 +514,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -566,9 +565,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }

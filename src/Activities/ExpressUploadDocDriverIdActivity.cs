@@ -90,9 +90,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "OnCreate");
+                    this.errorProperties["MethodName"] = "OnCreate";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -122,9 +122,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "ConnectUIControl");
+                    this.errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -239,9 +239,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    this.errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -306,9 +306,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "OnActivityResult");
+                    this.errorProperties["MethodName"] = "OnActivityResult";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -339,13 +339,13 @@ namespace ExpressDriver.Activities
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 // Records the request code, so the report shows which side of the card failed.
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("resultCode"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("resultCode", requestCode.ToString());
+                    this.errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "GetBitmap");
+                    this.errorProperties["MethodName"] = "GetBitmap";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -484,9 +484,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "SaveDriverInfo");
+                    this.errorProperties["MethodName"] = "SaveDriverInfo";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -525,9 +525,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    this.errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -556,9 +556,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError(this.errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    this.errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -585,9 +585,9 @@ namespace ExpressDriver.Activities
             catch (System.Exception ex)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    this.errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -647,9 +647,9 @@ namespace ExpressDriver.Activities
             }
             catch (System.Exception ex)
             {
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "ShowError");
+                    this.errorProperties["MethodName"] = "ShowError";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, this.errorProperties);
             }
@@ -684,9 +684,8 @@ namespace ExpressDriver.Activities
         #region Event Handler
         /// <summary>
         /// Created by a field initializer, so it already exists when OnCreate runs. Every handler
-        /// checks ContainsKey before Add because Dictionary.Add throws on a duplicate key. The
-        /// first "MethodName" recorded stays for the life of the activity, and later reports carry
-        /// that first value.
+        /// sets "MethodName" to its own name before reporting, so each report names the method
+        /// that failed.
         /// </summary>
         private Dictionary<string, string> errorProperties = new Dictionary<string, string>();
         private TaskCompletionListeners driverIDFrontImageCompletionListener = new TaskCompletionListeners();

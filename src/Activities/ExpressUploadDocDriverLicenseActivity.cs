@@ -133,8 +133,8 @@ namespace ExpressDriver.Activities
             try
             {
                 base.OnCreate(savedInstanceState);
-                // Dictionary.Add throws on a duplicate key, hence the ContainsKey guards used
-                // throughout. Once a key is set, later calls do not replace its value.
+                // Dictionary.Add throws on a duplicate key, hence the ContainsKey guard. The
+                // handlers set MethodName by index, so each report names the method that failed.
                 if (errorProperties != null && !(errorProperties.ContainsKey("ClassName")))
                     errorProperties.Add("ClassName", "ExpressUploadDocDriverLicenseActivity");
                 // The title is read before the UI is built, so that later error dialogs in this
@@ -152,8 +152,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "OnCreate");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "OnCreate";
                 Crashes.TrackError(e, errorProperties);
             }
         }
@@ -189,8 +189,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 Crashes.TrackError(e, errorProperties);
             }
         }
@@ -306,8 +306,8 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 Crashes.TrackError(ex, errorProperties);
             }
         }
@@ -385,8 +385,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "OnActivityResult";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -414,11 +414,12 @@ namespace ExpressDriver.Activities
             catch (IOException e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                // These keys stay in the shared dictionary for later reports from this activity.
-                if (errorProperties != null && !(errorProperties.ContainsKey("resultCode")))
-                    errorProperties.Add("resultCode", requestCode.ToString());
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "GetBitmap");
+                // These keys are set by each failure and stay in the shared dictionary for later
+                // reports from this activity.
+                if (errorProperties != null)
+                    errorProperties["resultCode"] = requestCode.ToString();
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "GetBitmap";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -588,8 +589,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -633,8 +634,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -667,8 +668,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -697,8 +698,8 @@ namespace ExpressDriver.Activities
             catch (Exception e)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, e.Message));
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 Crashes.TrackError(e, errorProperties);
             }
 
@@ -762,8 +763,8 @@ namespace ExpressDriver.Activities
             }
             catch (Exception e)
             {
-                if (errorProperties != null && !(errorProperties.ContainsKey("MethodName")))
-                    errorProperties.Add("MethodName", "ShowError");
+                if (errorProperties != null)
+                    errorProperties["MethodName"] = "ShowError";
                 Crashes.TrackError(e, errorProperties);
             }
         }

@@ -12,8 +12,8 @@ namespace ExpressDriver.Activities
     public class ExpressUploadDocumentActivity : AppCompatActivity
     {
         /// <summary>
-        /// Context sent with each tracked error. Keys are only added when absent, so the first
-        /// method to fail keeps its "MethodName" for the life of this activity.
+        /// Context sent with each tracked error. Each failure sets "MethodName" to the method it
+        /// happened in.
         /// </summary>
         private Dictionary<string, string> errorProperties = new Dictionary<string, string>();
         private const string ERROR_TEMPLATE = "Unexpected Error while processing your request. Please contact the administrator with the following detail:{0}";
@@ -47,9 +47,9 @@ namespace ExpressDriver.Activities
                 // If the resource lookup above threw, errorTitle is still null and the dialog
                 // shows without a title.
                 this.ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "OnCreate");
+                    this.errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, this.errorProperties);
 
@@ -86,9 +86,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 this.ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "ConnectUIControl");
+                    this.errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Crashes.TrackError(ex, this.errorProperties);
 
@@ -121,9 +121,9 @@ namespace ExpressDriver.Activities
 
             catch (Exception ex)
             {
-                if (this.errorProperties != null && !this.errorProperties.ContainsKey("MethodName"))
+                if (this.errorProperties != null)
                 {
-                    this.errorProperties.Add("MethodName", "ShowError");
+                    this.errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, this.errorProperties);
             }
