@@ -589,11 +589,15 @@ namespace ExpressDriver.Activities
             try
             {
 
-                // CurrentDriverModel is set only by DriverEventListener_DataChange. If the
-                // snapshot has not arrived, or had no children, the model is null here and the
-                // assignments below throw into the catch.
+                // CurrentDriverModel is set by DriverEventListener_DataChange. If the snapshot
+                // has not arrived, or had no children, a model with just the uid carries the
+                // picked images; the update writes only the non-empty sides.
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
 
                     // Each side is overwritten only when a new photo was picked and encoded. A
                     // side that was not picked keeps the value that came from the database

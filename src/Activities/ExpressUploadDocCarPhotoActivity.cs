@@ -153,7 +153,7 @@ namespace ExpressDriver.Activities
         private void InitDriverEventListener()
         {
             // Without a connection the driver record is never loaded, so CurrentDriverModel stays
-            // null and saving later fails.
+            // null and saving later writes just the picked photo under the uid.
             if (!UtilityHelper.CheckInternetConnection(ApplicationContext))
             {
                 ShowError(Resources.GetString(Resource.String.errortitle), Resources.GetString(Resource.String.internetconnectionrequireddesc));
@@ -444,8 +444,7 @@ namespace ExpressDriver.Activities
         }
         /// <summary>
         /// CurrentDriverModel is only set once the driver listener delivers a snapshot with
-        /// children; if Submit runs before that, the assignment below throws and the error dialog
-        /// is shown instead of the confirmation.
+        /// children; if Submit runs before that, a model with just the uid carries the photo.
         /// </summary>
         private void SaveDriverInfoToDB()
         {
@@ -453,6 +452,10 @@ namespace ExpressDriver.Activities
             {
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     // Without a freshly picked image the existing model is written back unchanged
                     // and the confirmation still appears.
                     if (carFileUploaded && !string.IsNullOrEmpty(carFileBase64))

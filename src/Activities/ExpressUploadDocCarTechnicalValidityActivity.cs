@@ -414,7 +414,12 @@ namespace ExpressDriver.Activities
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
                     // CurrentDriverModel is set only by a DataChange event, so saving before the
-                    // profile has loaded fails on this line and is reported through the catch.
+                    // profile has loaded uses a model with just the uid; the update writes only
+                    // the picked image.
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     if (carTechnicalValidityFileUploaded && !string.IsNullOrEmpty(carTechnicalValidityFileBase64))
                     {
                         // The profile field named as a URL holds Base64 image data here, and

@@ -141,8 +141,8 @@ namespace ExpressDriver.Activities
         }
         private void InitDriverEventListener()
         {
-            // With no connection the driver record is never loaded. The screen stays usable, but
-            // saving then depends on CurrentDriverModel being set.
+            // With no connection the driver record is never loaded. The screen stays usable, and
+            // saving then writes just the picked image under the uid.
             if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
             {
                 ShowError(Resources.GetString(Resource.String.ErrorTitle), Resources.GetString(Resource.String.ErrorForNetworkConnection));
@@ -389,6 +389,12 @@ namespace ExpressDriver.Activities
             {
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    // Before the driver snapshot has arrived, a model with just the uid carries
+                    // the picked image.
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     // The stored field is named as a URL, but what gets written here is the Base64
                     // text of the picked image, so the picture itself lives in the database
                     // record. The model is only changed when a new image was picked in this
@@ -402,10 +408,8 @@ namespace ExpressDriver.Activities
                     {
                         driverEventListener = new DriverDetailEventListener();
                     }
-                    // CurrentDriverModel is set only by DataChange, so this relies on the driver
-                    // snapshot having arrived before the driver saves. A fresh listener is created
-                    // here when none exists, because InitDriverEventListener returns early with no
-                    // network or no signed-in user.
+                    // A fresh listener is created here when none exists, because
+                    // InitDriverEventListener returns early with no network or no signed-in user.
                     driverEventListener.UpdateDriverDrugDetectionUrl(CurrentDriverModel);
                     // The confirmation is shown right after the update call. It does not wait for
                     // the database write to complete.

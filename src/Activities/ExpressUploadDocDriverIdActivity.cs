@@ -498,6 +498,12 @@ namespace ExpressDriver.Activities
             {
                 if (this.firebaseAuth != null && !(string.IsNullOrEmpty(this.firebaseAuth.CurrentUser.Uid)))
                 {
+                    // Before the driver record has loaded, or when it has none, a model with just
+                    // the uid carries the picked images; the update writes only non-empty sides.
+                    if (this.CurrentDriverModel == null)
+                    {
+                        this.CurrentDriverModel = new DriverModel() { UID = this.firebaseAuth.CurrentUser.Uid };
+                    }
                     // The "Url" model fields hold Base64 image text, not links. A side is
                     // overwritten only when a new image was picked and converted in
                     // OnActivityResult; otherwise the value loaded from the profile is sent back

@@ -597,8 +597,8 @@ namespace ExpressDriver.Activities
         }
         /// <summary>
         /// Writes the newly picked images into the driver model and pushes it to the database.
-        /// CurrentDriverModel is assigned only once a snapshot with children has arrived, so it
-        /// must be loaded before this runs.
+        /// CurrentDriverModel is assigned only once a snapshot with children has arrived; before
+        /// that, a model with just the uid carries the picked images.
         /// </summary>
         private void SaveDriverInfoToDB()
         {
@@ -606,6 +606,10 @@ namespace ExpressDriver.Activities
             {
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     // A side is overwritten only when a new image was picked and encoded in this
                     // session. A side that was not picked keeps its stored value.
                     if(driverLicenseFrontFileUploaded && !string.IsNullOrEmpty(driverLicenseFrontFileBase64))

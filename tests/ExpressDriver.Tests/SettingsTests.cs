@@ -131,18 +131,20 @@ namespace ExpressDriver.Tests
             Assert.Contains("intent: android.intent.action.VIEW package=com.whatsapp data=https://api.whatsapp.com/send?phone=15550100000&text=", device.Do("tap btnContactusContactusViaWhatsup"));
         }
 
+        private static readonly (string menu, string pick, string submit, string field, string ok)[] DocumentScreens = {
+            ("btnUploadDocDriverId", "uploadDocDriverIdFrontBtn", "uploadDocDriverIdSubmit", "driverIDCardFrontUrl", "common_OK"),
+            ("btnUploadDocDriverLicense", "uploadDocDriverLicenseBackBtn", "uploadDocDriverLicenseSubmit", "driverLicenseCardBackUrl", "dialog_button_ok"),
+            ("btnUploadDocCarLicense", "uploadDocCarLicenseFrontBtn", "uploadDocCarLicenseSubmit", "carLicenseCardFrontUrl", "app_general_neutralBtnText"),
+            ("btnUploadDocCarTechanicalValidaty", "btnUploadCarTechnicalValidity", "btnUploadCarTechnicalValiditySubmit", "carTechnicalValidityUrl", "cancel"),
+            ("btnUploadDocDriverDrugDetection", "uploadDocDriverDrugDetectionBtn", "uploadDocDriverDrugDetectionSubmit", "driverDrugDetectionUrl", "okButtonText"),
+            ("btnUploadCarPhoto", "uploadDocCarPhotoBtn", "uploadDocCarPhotoSubmit", "carUrl", "cancel") };
+
         [Fact]
         public void EachDocumentScreenPreviewsAPickedImageAndSubmitsItsField()
         {
             var device = AtSettings();
             device.Do("tap btnSettingsUpdateDocument");
-            foreach (var (menu, pick, submit, field, ok) in new[] {
-                ("btnUploadDocDriverId", "uploadDocDriverIdFrontBtn", "uploadDocDriverIdSubmit", "driverIDCardFrontUrl", "common_OK"),
-                ("btnUploadDocDriverLicense", "uploadDocDriverLicenseBackBtn", "uploadDocDriverLicenseSubmit", "driverLicenseCardBackUrl", "dialog_button_ok"),
-                ("btnUploadDocCarLicense", "uploadDocCarLicenseFrontBtn", "uploadDocCarLicenseSubmit", "carLicenseCardFrontUrl", "app_general_neutralBtnText"),
-                ("btnUploadDocCarTechanicalValidaty", "btnUploadCarTechnicalValidity", "btnUploadCarTechnicalValiditySubmit", "carTechnicalValidityUrl", "cancel"),
-                ("btnUploadDocDriverDrugDetection", "uploadDocDriverDrugDetectionBtn", "uploadDocDriverDrugDetectionSubmit", "driverDrugDetectionUrl", "okButtonText"),
-                ("btnUploadCarPhoto", "uploadDocCarPhotoBtn", "uploadDocCarPhotoSubmit", "carUrl", "cancel") })
+            foreach (var (menu, pick, submit, field, ok) in DocumentScreens)
             {
                 device.Do("tap " + menu);
                 device.Do("tap " + pick);
@@ -154,6 +156,23 @@ namespace ExpressDriver.Tests
 
             device.Do("tap btnUploadDocDriverId");
             Assert.Contains("imgUploadDocDriverIdFront shows bitmap 4x3", device.Do("screen"));
+        }
+
+        [Fact]
+        public void ADocumentPickedWhileTheDriverRecordIsMissingIsStillSaved()
+        {
+            var device = AtSettings();
+            device.Do("tap btnSettingsUpdateDocument");
+            foreach (var (menu, pick, submit, field, ok) in DocumentScreens)
+            {
+                device.Do("db set zenvira/drivers/drv1 null");
+                device.Do("tap " + menu);
+                device.Do("tap " + pick);
+                device.Do("result photo.png");
+                Assert.DoesNotContain("Object reference", device.Do("tap " + submit));
+                Assert.Matches("^{\"" + field + "\":\"/9j/", Record(device));
+                device.Do("tap " + device.Str(ok));
+            }
         }
 
         [Fact]
