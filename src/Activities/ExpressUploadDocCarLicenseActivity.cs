@@ -424,9 +424,9 @@ namespace ExpressDriver.Activities
                     // Passing in the URL of the image already stored lets GetImageUID derive the
                     // file name from it. When the model has no front URL, it receives null.
                     string imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
-                    // The object path is <uid>/images/DriverIDFrontImage/<imageUID>, inside the
+                    // The object path is <uid>/images/CarLicenseFrontImage/<imageUID>, inside the
                     // bucket set in InitializeFirebase.
-                    StorageReference imageRef = folderRef.Child("images/DriverIDFrontImage/" + imageUID);
+                    StorageReference imageRef = folderRef.Child("images/CarLicenseFrontImage/" + imageUID);
 
                     ShowProgressDialogue();
 
@@ -504,9 +504,9 @@ namespace ExpressDriver.Activities
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
-                    // The same path layout as the front image, under DriverIDBackImage. The file
+                    // The same path layout as the front image, under CarLicenseBackImage. The file
                     // name comes from the existing back URL, or from null when there is none.
-                    StorageReference imageRef = folderRef.Child("images/DriverIDBackImage/" + imageUID);
+                    StorageReference imageRef = folderRef.Child("images/CarLicenseBackImage/" + imageUID);
 
                     ShowProgressDialogue();
                     //Upload logic

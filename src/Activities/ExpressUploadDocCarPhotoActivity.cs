@@ -362,7 +362,7 @@ namespace ExpressDriver.Activities
                     // GetImageUID receives the current CarUrl, or null when there is none, and its
                     // result names the stored object.
                     imageFolderName = UtilityHelper.GetImageUID(oldImageName);
-                    var imageRef = rootRef.Child("images/DriverIDFrontImage/" + imageFolderName);
+                    var imageRef = rootRef.Child("images/CarImage/" + imageFolderName);
 
                     ShowProgressDialogue();
 

@@ -333,9 +333,9 @@ namespace ExpressDriver.Activities
                     // An existing value is passed in so GetImageUID can reuse its identifier; when
                     // no picture exists it receives null.
                     var imageUID = UtilityHelper.GetImageUID(pictureAlreadyUploadUid);
-                    // The object path is built as {uid}/images/DriverIDFrontImage/{imageUID} under
-                    // the bucket root set in InitializeFirebase.
-                    var imageRef = childRef.Child("images/DriverIDFrontImage/" + imageUID);
+                    // The object path is built as {uid}/images/CarTechnicalValidityImage/{imageUID}
+                    // under the bucket root set in InitializeFirebase.
+                    var imageRef = childRef.Child("images/CarTechnicalValidityImage/" + imageUID);
 
                     ShowProgressDialogue();
                     var uploadTask = imageRef.PutFile(filePath).AddOnFailureListener(carTechnicalValidityImageCompletionListener).AddOnSuccessListener(carTechnicalValidityImageCompletionListener);

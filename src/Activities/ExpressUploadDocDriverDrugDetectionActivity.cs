@@ -314,7 +314,7 @@ namespace ExpressDriver.Activities
                     folder = firebaseAuth.CurrentUser.Uid;
                     var stRef = storageRef.Child(folder);
                     uid = UtilityHelper.GetImageUID(existingFilePath);
-                    var imageRef = stRef.Child("images/DriverIDFrontImage/" + uid);
+                    var imageRef = stRef.Child("images/DriverDrugDetectionImage/" + uid);
                     ShowProgressDialogue();
                     // The listeners are attached before the Successful and Failure handlers are
                     // subscribed. The field instances are reused, so each call adds another set of

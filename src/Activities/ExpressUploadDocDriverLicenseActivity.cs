@@ -452,7 +452,7 @@ namespace ExpressDriver.Activities
                     // The object name comes from the stored front value, so that an existing image
                     // can be reused as the target when one is already saved.
                     var imageUID = UtilityHelper.GetImageUID(oldImageUrl);
-                    var imageRef = userRef.Child("images/DriverIDFrontImage/" + imageUID);
+                    var imageRef = userRef.Child("images/DriverLicenseFrontImage/" + imageUID);
 
                     // The progress dialog stays open across the whole chain. It closes on upload
                     // failure or when the download URL arrives.
@@ -527,7 +527,7 @@ namespace ExpressDriver.Activities
 
                     uid = firebaseAuth.CurrentUser.Uid;
                     var userRef = storageRef.Child(uid);
-                    var imageRef = userRef.Child("images/DriverIDBackImage/" + imageUID);
+                    var imageRef = userRef.Child("images/driverLicenseBackImage/" + imageUID);
                     ShowProgressDialogue();
                     imageRef.PutFile(filePath).AddOnFailureListener(driverLicenseBackImageCompletionListener)
                             .AddOnSuccessListener(driverLicenseBackImageCompletionListener);
