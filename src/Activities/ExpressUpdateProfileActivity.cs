@@ -70,7 +70,7 @@ namespace ExpressDriver.Activities
 
         private DriverDetailEventListener driverEventListener;
         private DriverModel CurrentDriverModel;
-        private DateTime dateofBirth;
+        private DateTime? dateofBirth;
 
         private PhoneAuthProvider.ForceResendingToken mResendToken;
         private string errorTitle;
@@ -378,10 +378,10 @@ namespace ExpressDriver.Activities
                 return;
             }
 
-            // The compare ignores case. Only a changed number goes through phone verification, and
-            // in that path the profile is saved only after the new credential is applied to the
-            // user.
-            if (string.Compare(PrevMobileNo, txtEditPrfileMobileNumber.Text, true) != 0)
+            // The compare ignores case. Only a changed number, country code included, goes through
+            // phone verification, and in that path the profile is saved only after the new
+            // credential is applied to the user.
+            if (string.Compare(PrevMobileNo, txtEditPrfileMobileNumberCountryCode.Text + "." + txtEditPrfileMobileNumber.Text, true) != 0)
             {
                 ValidatePhoneNumber();
                 return;
@@ -739,7 +739,7 @@ namespace ExpressDriver.Activities
                     CurrentDriverModel.Phone = txtEditPrfileMobileNumberCountryCode.Text + "." + txtEditPrfileMobileNumber.Text;
                     // dateofBirth is set only by a successful parse in isValidForm or by loading
                     // the profile. With a blank field, the value from the last load or parse is
-                    // saved.
+                    // saved, or none when there was neither.
                     CurrentDriverModel.BirthDate = dateofBirth;
                     CurrentDriverModel.Country = txtEditPrfileCountry.Text;
                     if (currentSelectedCountry != null)
@@ -958,7 +958,12 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 string errorMessage = ex.Message;
-
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, errorMessage));
+                if (errorProperties != null)
+                {
+                    errorProperties["MethodName"] = "LoadStateByCountry";
+                }
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
@@ -1077,9 +1082,11 @@ namespace ExpressDriver.Activities
                 string[] splitted = CurrentDriverModel.Phone.Split('.');
                 txtEditPrfileFullName.Text = CurrentDriverModel.FullName;
                 txtEditPrfileMobileNumberCountryCode.Text = splitted[0];
-                // PrevMobileNo holds the number as loaded. The submit button compares the field
-                // against it to decide whether a text-message code is needed before saving.
-                txtEditPrfileMobileNumber.Text = PrevMobileNo = splitted[1];
+                // PrevMobileNo holds the stored "code.number" as loaded. The submit button compares
+                // the fields against it to decide whether a text-message code is needed before
+                // saving.
+                txtEditPrfileMobileNumber.Text = splitted[1];
+                PrevMobileNo = CurrentDriverModel.Phone;
 
                 if (CurrentDriverModel.BirthDate.HasValue)
                 {

@@ -176,7 +176,7 @@ namespace ExpressDriver.Tests
         }
 
         [Fact]
-        public void AfterACountryChangeTypedLettersFindTheNewCountrysState()
+        public void AfterACountryChangeTheNewDialCodeIsVerifiedAndTypedLettersFindTheNewCountrysState()
         {
             var device = TestDevice.SignedIn(TestDevice.DriverRecord.Replace("}", ",\"countryCode\":\"EG\",\"state\":\"C\"}"));
             Assert.Contains("dropEditProfileStates \"Cairo\"", device.Do("tap btnMainUpdateProfile"));
@@ -184,8 +184,14 @@ namespace ExpressDriver.Tests
             device.Do("country JO");
             Assert.Contains("\"Irbid\"", device.Do("type dropEditProfileStates Ir"));
             device.Do("select dropEditProfileStates 0");
-            device.Do("tap btnEditProfileSubmitBtn");
+            Assert.Contains("layoutEditProfileVerifyMobileNoMain", device.Do("tap btnEditProfileSubmitBtn"));
+            Assert.Equal("\"+20.1001234567\"", Record(device, "/phone"));
+
+            device.Do("type txtEditProfileVerfiyMobileOTPToken " + LastCode(device));
+            device.Do("tap editProfileSubmitPhoneBtn");
             Assert.Equal("\"IR\"", Record(device, "/state"));
+            Assert.Equal("\"+962.1001234567\"", Record(device, "/phone"));
+            Assert.Null(Record(device, "/birthDate"));
         }
 
         [Fact]
