@@ -230,9 +230,15 @@ namespace ExpressDriver.Activities
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                this.ShowError(errorTitle,
+                    string.Format(ERROR_TEMPLATE, ex.Message));
+                if (errorProperties != null)
+                {
+                    errorProperties["MethodName"] = nameof(SetUIFromModel);
+                }
+                Crashes.TrackError(ex, errorProperties);
             }
         }
         /// <summary>
@@ -295,12 +301,6 @@ namespace ExpressDriver.Activities
                     changeMobileResendOTPCodeBtn.Visibility = ViewStates.Gone;
                     break;
                 case ChangeMobileView.PhoneVerfication:
-                    // The new number is captured here, when the code-entry view opens, not when
-                    // the code is verified. It is stored as "code.number", the same dot form
-                    // SetUIFromModel splits, so the database keeps the dot.
-                    newMobileNo = txtChangeMobileNumberCountryCode.Text + "."
-                                                    + txtChangeMobileNumber.Text;
-
                     txtChangeMobileNumberLayout.Visibility = ViewStates.Gone;
                     txtChangeMobileNumberOldNumberLayout.Visibility = ViewStates.Gone;
                     txtChangeMobileNumberOldNumber.Visibility = ViewStates.Gone;
@@ -388,6 +388,12 @@ namespace ExpressDriver.Activities
             // Firebase receives the number without the dot separator. For example, "+91" and
             // "9876543210" become "+919876543210".
             var phoneNumber = txtChangeMobileNumberCountryCode.Text + txtChangeMobileNumber.Text;
+            // The new number is captured here, when its code is sent, so that an instant
+            // verification or a later code writes the number that was verified. It is stored
+            // as "code.number", the same dot form SetUIFromModel splits, so the database keeps
+            // the dot.
+            newMobileNo = txtChangeMobileNumberCountryCode.Text + "."
+                                            + txtChangeMobileNumber.Text;
 
             // A fresh callback object is created for each send. The handlers are then attached
             // only to that instance.
@@ -608,9 +614,13 @@ namespace ExpressDriver.Activities
                 currentUser = firebaseAuth.CurrentUser;
                 if (currentUser != null)
                 {
-                    // This writes newMobileNo, the dotted value captured when the code view
-                    // opened. driverEventListener exists only if InitDriverEventListener found a
-                    // signed-in user and a connection at startup.
+                    // This writes newMobileNo, the dotted value captured when the code was sent.
+                    // driverEventListener is missing when InitDriverEventListener found no
+                    // signed-in user or no connection at startup; a new one still writes.
+                    if (driverEventListener == null)
+                    {
+                        driverEventListener = new DriverDetailEventListener();
+                    }
                     driverEventListener.UpdateMobile(currentUser.Uid, newMobileNo);
                 }
                 // The confirmation dialog appears whenever an auth user exists. It does not wait

@@ -393,9 +393,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 // Closes the progress dialog because an exception between Show and Close would
-                // otherwise leave the non-cancelable dialog on screen. No message is shown here,
-                // so a failed send appears to the user only as the dialog disappearing.
+                // otherwise leave the non-cancelable dialog on screen, then shows the failure.
                 CloseProgressDialogue();
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Crashes.TrackError(ex);
             }
             return processResult;
