@@ -70,7 +70,7 @@ namespace ExpressDriver.Activities
 
         private DriverDetailEventListener driverEventListener;
         private DriverModel CurrentDriverModel;
-        private DateTime dateofBirth;
+        private DateTime? dateofBirth;
 
         private PhoneAuthProvider.ForceResendingToken mResendToken;
         private string errorTitle;
@@ -114,7 +114,7 @@ namespace ExpressDriver.Activities
                 //To Set Current Class Name For Debugging
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
-                    errorProperties.Add("ClassName", "ExpressRegisterActivity");
+                    errorProperties.Add("ClassName", "ExpressUpdateProfileActivity");
                 }
                 errorTitle = Resources.GetString(Resource.String.text_error);
 
@@ -132,11 +132,10 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                // The MethodName key is added only once, so after the first error it keeps the
-                // name of the first method that failed.
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                // Each error sets the MethodName key to the method that failed.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -271,9 +270,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowDatePickerDialog");
+                    errorProperties["MethodName"] = "ShowDatePickerDialog";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -379,10 +378,10 @@ namespace ExpressDriver.Activities
                 return;
             }
 
-            // The compare ignores case. Only a changed number goes through phone verification, and
-            // in that path the profile is saved only after the new credential is applied to the
-            // user.
-            if (string.Compare(PrevMobileNo, txtEditPrfileMobileNumber.Text, true) != 0)
+            // The compare ignores case. Only a changed number, country code included, goes through
+            // phone verification, and in that path the profile is saved only after the new
+            // credential is applied to the user.
+            if (string.Compare(PrevMobileNo, txtEditPrfileMobileNumberCountryCode.Text + "." + txtEditPrfileMobileNumber.Text, true) != 0)
             {
                 ValidatePhoneNumber();
                 return;
@@ -541,9 +540,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ChooseImage");
+                    errorProperties["MethodName"] = "ChooseImage";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -609,13 +608,13 @@ namespace ExpressDriver.Activities
             catch (IOException ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -674,9 +673,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "UploadProfileImageToStore");
+                    errorProperties["MethodName"] = "UploadProfileImageToStore";
                 }
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Crashes.TrackError(ex, errorProperties);
@@ -717,9 +716,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetImageUID");
+                    errorProperties["MethodName"] = "GetImageUID";
                 }
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Crashes.TrackError(ex, errorProperties);
@@ -740,7 +739,7 @@ namespace ExpressDriver.Activities
                     CurrentDriverModel.Phone = txtEditPrfileMobileNumberCountryCode.Text + "." + txtEditPrfileMobileNumber.Text;
                     // dateofBirth is set only by a successful parse in isValidForm or by loading
                     // the profile. With a blank field, the value from the last load or parse is
-                    // saved.
+                    // saved, or none when there was neither.
                     CurrentDriverModel.BirthDate = dateofBirth;
                     CurrentDriverModel.Country = txtEditPrfileCountry.Text;
                     if (currentSelectedCountry != null)
@@ -770,9 +769,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveProfileData");
+                    errorProperties["MethodName"] = "SaveProfileData";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -959,7 +958,12 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 string errorMessage = ex.Message;
-
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, errorMessage));
+                if (errorProperties != null)
+                {
+                    errorProperties["MethodName"] = "LoadStateByCountry";
+                }
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
@@ -1057,9 +1061,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -1078,9 +1082,11 @@ namespace ExpressDriver.Activities
                 string[] splitted = CurrentDriverModel.Phone.Split('.');
                 txtEditPrfileFullName.Text = CurrentDriverModel.FullName;
                 txtEditPrfileMobileNumberCountryCode.Text = splitted[0];
-                // PrevMobileNo holds the number as loaded. The submit button compares the field
-                // against it to decide whether a text-message code is needed before saving.
-                txtEditPrfileMobileNumber.Text = PrevMobileNo = splitted[1];
+                // PrevMobileNo holds the stored "code.number" as loaded. The submit button compares
+                // the fields against it to decide whether a text-message code is needed before
+                // saving.
+                txtEditPrfileMobileNumber.Text = splitted[1];
+                PrevMobileNo = CurrentDriverModel.Phone;
 
                 if (CurrentDriverModel.BirthDate.HasValue)
                 {
@@ -1134,9 +1140,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }

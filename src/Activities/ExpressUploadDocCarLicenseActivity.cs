@@ -74,8 +74,8 @@ namespace ExpressDriver.Activities
         TaskCompletionListeners backImageDownLoadUrlListener = new TaskCompletionListeners();
 
         /// <summary>
-        /// These properties are shared by every handler. Because of the ContainsKey guards, the
-        /// first MethodName stays for the life of the activity, and later reports reuse it.
+        /// These properties are shared by every handler. Each failure sets MethodName to the
+        /// method it happened in.
         /// </summary>
         Dictionary<string, string> errorProperties = new Dictionary<string, string>(); //Empty dictionary of strings for error properties
 
@@ -115,9 +115,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -154,9 +154,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -274,9 +274,9 @@ namespace ExpressDriver.Activities
 
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -350,9 +350,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -384,16 +384,16 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
                     // The key is "resultCode", but the value stored is the request code, 2004 or
                     // 2005.
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
 
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -424,9 +424,9 @@ namespace ExpressDriver.Activities
                     // Passing in the URL of the image already stored lets GetImageUID derive the
                     // file name from it. When the model has no front URL, it receives null.
                     string imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
-                    // The object path is <uid>/images/DriverIDFrontImage/<imageUID>, inside the
+                    // The object path is <uid>/images/CarLicenseFrontImage/<imageUID>, inside the
                     // bucket set in InitializeFirebase.
-                    StorageReference imageRef = folderRef.Child("images/DriverIDFrontImage/" + imageUID);
+                    StorageReference imageRef = folderRef.Child("images/CarLicenseFrontImage/" + imageUID);
 
                     ShowProgressDialogue();
 
@@ -504,9 +504,9 @@ namespace ExpressDriver.Activities
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
-                    // The same path layout as the front image, under DriverIDBackImage. The file
+                    // The same path layout as the front image, under CarLicenseBackImage. The file
                     // name comes from the existing back URL, or from null when there is none.
-                    StorageReference imageRef = folderRef.Child("images/DriverIDBackImage/" + imageUID);
+                    StorageReference imageRef = folderRef.Child("images/CarLicenseBackImage/" + imageUID);
 
                     ShowProgressDialogue();
                     //Upload logic
@@ -574,9 +574,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -589,11 +589,15 @@ namespace ExpressDriver.Activities
             try
             {
 
-                // CurrentDriverModel is set only by DriverEventListener_DataChange. If the
-                // snapshot has not arrived, or had no children, the model is null here and the
-                // assignments below throw into the catch.
+                // CurrentDriverModel is set by DriverEventListener_DataChange. If the snapshot
+                // has not arrived, or had no children, a model with just the uid carries the
+                // picked images; the update writes only the non-empty sides.
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
 
                     // Each side is overwritten only when a new photo was picked and encoded. A
                     // side that was not picked keeps the value that came from the database
@@ -633,9 +637,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -671,9 +675,9 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -711,9 +715,9 @@ namespace ExpressDriver.Activities
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -774,9 +778,9 @@ namespace ExpressDriver.Activities
             {
 
                 //ERROR PROPERTIES
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
 
                 Crashes.TrackError(ex, errorProperties);

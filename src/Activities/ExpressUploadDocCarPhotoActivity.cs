@@ -74,8 +74,7 @@ namespace ExpressDriver.Activities
             {
                 base.OnCreate(savedInstanceState);
                 // errorProperties lives as long as the activity and is shared by every handler.
-                // Keys are added only if absent, so a later error reports the MethodName of the
-                // first method that failed.
+                // Each error sets MethodName to the method that failed.
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
                     errorProperties.Add("ClassName", "ExpressUploadDocCarPhotoActivity");
@@ -92,9 +91,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -123,9 +122,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -154,7 +153,7 @@ namespace ExpressDriver.Activities
         private void InitDriverEventListener()
         {
             // Without a connection the driver record is never loaded, so CurrentDriverModel stays
-            // null and saving later fails.
+            // null and saving later writes just the picked photo under the uid.
             if (!UtilityHelper.CheckInternetConnection(ApplicationContext))
             {
                 ShowError(Resources.GetString(Resource.String.errortitle), Resources.GetString(Resource.String.internetconnectionrequireddesc));
@@ -223,9 +222,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -291,9 +290,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -323,14 +322,14 @@ namespace ExpressDriver.Activities
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 // The request code is recorded under the key "resultCode". Like "MethodName", it
-                // is added once per activity instance, so later errors keep the first value.
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                // is set by each failure, so it names the image that failed last.
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -363,7 +362,7 @@ namespace ExpressDriver.Activities
                     // GetImageUID receives the current CarUrl, or null when there is none, and its
                     // result names the stored object.
                     imageFolderName = UtilityHelper.GetImageUID(oldImageName);
-                    var imageRef = rootRef.Child("images/DriverIDFrontImage/" + imageFolderName);
+                    var imageRef = rootRef.Child("images/CarImage/" + imageFolderName);
 
                     ShowProgressDialogue();
 
@@ -435,9 +434,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -445,8 +444,7 @@ namespace ExpressDriver.Activities
         }
         /// <summary>
         /// CurrentDriverModel is only set once the driver listener delivers a snapshot with
-        /// children; if Submit runs before that, the assignment below throws and the error dialog
-        /// is shown instead of the confirmation.
+        /// children; if Submit runs before that, a model with just the uid carries the photo.
         /// </summary>
         private void SaveDriverInfoToDB()
         {
@@ -454,6 +452,10 @@ namespace ExpressDriver.Activities
             {
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     // Without a freshly picked image the existing model is written back unchanged
                     // and the confirmation still appears.
                     if (carFileUploaded && !string.IsNullOrEmpty(carFileBase64))
@@ -474,9 +476,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -512,9 +514,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -552,9 +554,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
 
                 Crashes.TrackError(ex, errorProperties);
@@ -607,9 +609,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
 
                 Crashes.TrackError(ex, errorProperties);

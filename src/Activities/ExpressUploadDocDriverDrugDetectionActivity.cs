@@ -70,9 +70,8 @@ namespace ExpressDriver.Activities
             try
             {
                 base.OnCreate(savedInstanceState);
-                // errorProperties is shared by every handler in this activity, and keys are only
-                // ever added, never replaced. Whichever method fails first fixes "MethodName" for
-                // later reports from this instance.
+                // errorProperties is shared by every handler in this activity. Each method that
+                // fails sets "MethodName" to its own name before reporting.
                 if (errorProperties != null && !errorProperties.ContainsKey("ClassName"))
                 {
                     errorProperties.Add("ClassName", "ExpressUploadDocDriverDrugDetectionActivity");
@@ -88,9 +87,9 @@ namespace ExpressDriver.Activities
                 // The error is shown before it is reported. errorTitle may still be null if the
                 // resource lookup itself failed.
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnCreate");
+                    errorProperties["MethodName"] = "OnCreate";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -116,9 +115,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -142,8 +141,8 @@ namespace ExpressDriver.Activities
         }
         private void InitDriverEventListener()
         {
-            // With no connection the driver record is never loaded. The screen stays usable, but
-            // saving then depends on CurrentDriverModel being set.
+            // With no connection the driver record is never loaded. The screen stays usable, and
+            // saving then writes just the picked image under the uid.
             if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
             {
                 ShowError(Resources.GetString(Resource.String.ErrorTitle), Resources.GetString(Resource.String.ErrorForNetworkConnection));
@@ -205,9 +204,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -258,9 +257,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "OnActivityResult");
+                    errorProperties["MethodName"] = "OnActivityResult";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -284,15 +283,15 @@ namespace ExpressDriver.Activities
             catch (System.IO.IOException ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("resultCode"))
+                if (errorProperties != null)
                 {
                     // The value recorded under "resultCode" is the request code passed in, not the
                     // activity result.
-                    errorProperties.Add("resultCode", requestCode.ToString());
+                    errorProperties["resultCode"] = requestCode.ToString();
                 }
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "GetBitmap");
+                    errorProperties["MethodName"] = "GetBitmap";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -315,7 +314,7 @@ namespace ExpressDriver.Activities
                     folder = firebaseAuth.CurrentUser.Uid;
                     var stRef = storageRef.Child(folder);
                     uid = UtilityHelper.GetImageUID(existingFilePath);
-                    var imageRef = stRef.Child("images/DriverIDFrontImage/" + uid);
+                    var imageRef = stRef.Child("images/DriverDrugDetectionImage/" + uid);
                     ShowProgressDialogue();
                     // The listeners are attached before the Successful and Failure handlers are
                     // subscribed. The field instances are reused, so each call adds another set of
@@ -375,9 +374,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfo");
+                    errorProperties["MethodName"] = "SaveDriverInfo";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -390,6 +389,12 @@ namespace ExpressDriver.Activities
             {
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
                 {
+                    // Before the driver snapshot has arrived, a model with just the uid carries
+                    // the picked image.
+                    if (CurrentDriverModel == null)
+                    {
+                        CurrentDriverModel = new DriverModel() { UID = firebaseAuth.CurrentUser.Uid };
+                    }
                     // The stored field is named as a URL, but what gets written here is the Base64
                     // text of the picked image, so the picture itself lives in the database
                     // record. The model is only changed when a new image was picked in this
@@ -403,10 +408,8 @@ namespace ExpressDriver.Activities
                     {
                         driverEventListener = new DriverDetailEventListener();
                     }
-                    // CurrentDriverModel is set only by DataChange, so this relies on the driver
-                    // snapshot having arrived before the driver saves. A fresh listener is created
-                    // here when none exists, because InitDriverEventListener returns early with no
-                    // network or no signed-in user.
+                    // A fresh listener is created here when none exists, because
+                    // InitDriverEventListener returns early with no network or no signed-in user.
                     driverEventListener.UpdateDriverDrugDetectionUrl(CurrentDriverModel);
                     // The confirmation is shown right after the update call. It does not wait for
                     // the database write to complete.
@@ -417,9 +420,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "SaveDriverInfoToDB");
+                    errorProperties["MethodName"] = "SaveDriverInfoToDB";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -452,9 +455,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowUpdateConfirmationDialog");
+                    errorProperties["MethodName"] = "ShowUpdateConfirmationDialog";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -487,9 +490,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError("Error", string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "uploadImagesToStorage");
+                    errorProperties["MethodName"] = "uploadImagesToStorage";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
@@ -537,9 +540,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
