@@ -182,15 +182,16 @@ namespace ExpressDriver.Activities
         }
 
         /// <summary>
-        /// Returns true only when all five permissions are already granted. Otherwise it starts the
-        /// system request and returns false, so callers abort. The user has to tap the sign-in
-        /// button again after granting, because OnRequestPermissionsResult does not resume sign-in.
+        /// Returns true only when all five permissions are already granted (storage write only
+        /// before Android 11, which never grants it). Otherwise it starts the system request and
+        /// returns false, so callers abort. The user has to tap the sign-in button again after
+        /// granting, because OnRequestPermissionsResult does not resume sign-in.
         /// </summary>
         bool CheckAppPermission()
         {
             bool status = false;
 
-            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted))
             {
                 status = false;
                 RequestPermissions(permissionGroupLocation, requestLocationId);
@@ -204,8 +205,8 @@ namespace ExpressDriver.Activities
         }
 
         /// <summary>
-        /// This only reports a refusal. If any of the five permissions is still missing after the
-        /// dialog, an error is shown and nothing else happens.
+        /// This only reports a refusal. If any of the five permissions (storage write only before
+        /// Android 11) is still missing after the dialog, an error is shown and nothing else happens.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
@@ -214,7 +215,7 @@ namespace ExpressDriver.Activities
                 base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
                 if (requestCode == requestLocationId)
                 {
-                    if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+                    if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted))
                     {
                         UtilityHelper.ShowError(errorTitle, Resources.GetString(Resource.String.location_permission_denied_message)
                             , Resources.GetString(Resource.String.generic_close_btn_label), this);
@@ -227,7 +228,7 @@ namespace ExpressDriver.Activities
             }
         }
 
-        private void BtnLoginContinue_Click(object sender, EventArgs e)
+        private async void BtnLoginContinue_Click(object sender, EventArgs e)
         {
             if (!isValidLoginForm())
                 return;
@@ -248,7 +249,7 @@ namespace ExpressDriver.Activities
 
             // If a signed-in user is still unverified, the verification flow decides whether to go
             // on. On its first call it sends a mail and returns false, so sign-in stops there.
-            if (firebaseAuth != null && firebaseAuth.CurrentUser != null && !firebaseAuth.CurrentUser.IsEmailVerified && !isEmailVefied())
+            if (firebaseAuth != null && firebaseAuth.CurrentUser != null && !firebaseAuth.CurrentUser.IsEmailVerified && !await isEmailVefied())
                 return;
 
             SigninWithEmail();
@@ -301,6 +302,7 @@ namespace ExpressDriver.Activities
             {
                 if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
                 {
+                    CloseProgressDialogue();
                     ShowError(Resources.GetString(Resource.String.generic_error_title), Resources.GetString(Resource.String.network_unavailable_error_message));
                     return;
                 }
@@ -606,6 +608,7 @@ namespace ExpressDriver.Activities
 
         private void DriverEventListener_Cancelled(object sender, EventArgs e)
         {
+            CloseProgressDialogue();
             if (sender != null && sender is DriverDetailEventListener)
             {
                 DriverDetailEventListener data = sender as DriverDetailEventListener;
@@ -708,7 +711,7 @@ namespace ExpressDriver.Activities
         /// verification flag read afterwards. It offers to resend the mail while the user is still
         /// unverified. Without network, or without a current user, it returns false.
         /// </summary>
-        private bool isEmailVefied()
+        private async System.Threading.Tasks.Task<bool> isEmailVefied()
         {
             if (!UtilityHelper.CheckInternetConnection(this.ApplicationContext))
             {
@@ -733,9 +736,9 @@ namespace ExpressDriver.Activities
                     }
                     else
                     {
-                        // Reload refreshes the user from Firebase. IsEmailVerified is read right
-                        // after this call.
-                        firebaseAuth.CurrentUser.Reload();
+                        // Reload refreshes the user from Firebase. IsEmailVerified is read once
+                        // the reload has finished.
+                        await firebaseAuth.CurrentUser.ReloadAsync();
 
                         isVerified = firebaseAuth.CurrentUser.IsEmailVerified;
 

@@ -89,18 +89,27 @@ namespace Firebase.Auth
     public class FirebaseUser : Java.Lang.Object
     {
         internal readonly AuthServer.Account Account;
-        internal FirebaseUser(AuthServer.Account account) { Account = account; }
+        private bool emailVerified;
+        internal FirebaseUser(AuthServer.Account account) { Account = account; emailVerified = account.EmailVerified; }
 
         public string Uid => Account.Uid;
         public string Email => Account.Email;
         public string DisplayName => Account.DisplayName;
         public string PhoneNumber => Account.Phone;
-        public bool IsEmailVerified => Account.EmailVerified;
+        /// <summary>As fetched at sign-in or by the last finished Reload, as on a device.</summary>
+        public bool IsEmailVerified => emailVerified;
         public IList<string> Providers => Account.Providers.ToList();
 
         private static AuthServer Server => Device.Current.Service<AuthServer>();
 
-        public Task Reload() => Task.FromResult(null);
+        public Task Reload()
+        {
+            var task = new Task();
+            Device.Current.Post(() => { emailVerified = Account.EmailVerified; task.SetResult(null); });
+            return task;
+        }
+
+        public System.Threading.Tasks.Task ReloadAsync() => Reload().AsAsync();
 
         public Task SendEmailVerification()
         {
@@ -127,7 +136,7 @@ namespace Firebase.Auth
                 if (Server.FindByEmail(email) is AuthServer.Account other && other != Account)
                     throw new FirebaseAuthUserCollisionException("ERROR_EMAIL_ALREADY_IN_USE", "The email address is already in use by another account.");
                 Account.Email = email;
-                Account.EmailVerified = false;
+                Account.EmailVerified = emailVerified = false;
                 return Task.FromResult(null);
             }
             catch (Java.Lang.Exception ex) { return Task.FromException(ex); }
@@ -171,7 +180,7 @@ namespace Firebase.Auth
 
         private static AuthServer Server => Device.Current.Service<AuthServer>();
 
-        public FirebaseUser CurrentUser => Server.Current == null ? null : new FirebaseUser(Server.Current);
+        public FirebaseUser CurrentUser => Server.User;
         public string Uid => Server.Current?.Uid;
 
         public Task SignInWithEmailAndPassword(string email, string password) => SignInWithCredential(EmailAuthProvider.GetCredential(email, password));
@@ -260,7 +269,11 @@ namespace Firebase.Auth
         private readonly Random random = new Random();
         private readonly Dictionary<string, (string Phone, string Code)> codes = new Dictionary<string, (string, string)>();
         public List<Account> Accounts { get; } = new List<Account>();
-        public Account Current { get; set; }
+        private Account current;
+        /// <summary>The signed-in account; signing in fetches its user afresh.</summary>
+        public Account Current { get => current; set { current = value; User = value == null ? null : new FirebaseUser(value); } }
+        /// <summary>The signed-in user as the app holds it, the same object until the next sign-in.</summary>
+        public FirebaseUser User { get; private set; }
 
         public Account FindByEmail(string email) =>
             Accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
