@@ -49,8 +49,8 @@ namespace ExpressDriver.Activities
             {
                 base.OnCreate(savedInstanceState);
                 errorTitle = Resources.GetString(Resource.String.error_title_internal);
-                // The ClassName and MethodName keys are only added once per instance, so after the
-                // first failure every later report keeps the first method's name.
+                // The ClassName key is only added once per instance; each failure sets MethodName
+                // to its own method, so every report names the method that failed.
                 if (errorProperties != null)
                 {
                     if (!errorProperties.ContainsKey("ClassName"))
@@ -69,11 +69,7 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, System.String.Format(ERROR_TEMPLATE, fnfe.Message));
                 if (errorProperties != null)
                 {
-                    if (!errorProperties.ContainsKey("MethodName"))
-                    {
-                        errorProperties.Add("MethodName",
-                            nameof(OnCreate));
-                    }
+                    errorProperties["MethodName"] = nameof(OnCreate);
                 }
                 Crashes.TrackError(fnfe, errorProperties);
             }
@@ -97,11 +93,7 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
                 if (errorProperties != null)
                 {
-                    if (!errorProperties.ContainsKey("MethodName"))
-                    {
-                        errorProperties.Add("MethodName",
-                            nameof(ConnectUIControl));
-                    }
+                    errorProperties["MethodName"] = nameof(ConnectUIControl);
                 }
                 Crashes.TrackError(fnfe, errorProperties);
             }
@@ -126,13 +118,14 @@ namespace ExpressDriver.Activities
         {
 
             bool permissionGang = false;
-            // All five permissions must be granted; if any one is missing, the whole group is
-            // requested again, including those already granted.
+            // All five permissions must be granted (storage write only before Android 11, which
+            // never grants it); if any one is missing, the whole group is requested again,
+            // including those already granted.
             if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted
-                || ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
+                || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted))
             {
                 permissionGang = false;
                 // The request is asynchronous and this method still returns false, so LoadUI runs
@@ -160,7 +153,7 @@ namespace ExpressDriver.Activities
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted
-                || ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
+                || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted))
                     {
                         UtilityHelper.ShowError(errorTitle, Resources.GetString(Resource.String.user_permission_denied), Resources.GetString(Resource.String.cancel), this);
                     }
@@ -188,10 +181,7 @@ namespace ExpressDriver.Activities
             {
                 if (errorProperties != null)
                 {
-                    if (!errorProperties.ContainsKey("MethodName"))
-                    {
-                        errorProperties.Add("MethodName", "SignoutFromFacebook");
-                    }
+                    errorProperties["MethodName"] = "SignoutFromFacebook";
                 }
                 Crashes.TrackError(fnfe, errorProperties);
             }
@@ -215,10 +205,7 @@ namespace ExpressDriver.Activities
             {
                 if (errorProperties != null)
                 {
-                    if (!errorProperties.ContainsKey("MethodName"))
-                    {
-                        errorProperties.Add("MethodName", "SignoutFromGoogle");
-                    }
+                    errorProperties["MethodName"] = "SignoutFromGoogle";
                 }
                 Crashes.TrackError(fnfe, errorProperties);
             }
@@ -260,10 +247,7 @@ namespace ExpressDriver.Activities
             {
                 if (errorProperties != null)
                 {
-                    if (!errorProperties.ContainsKey("MethodName"))
-                    {
-                        errorProperties.Add("MethodName", "ShowError");
-                    }
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Crashes.TrackError(fnfe, errorProperties);
             }

@@ -260,7 +260,7 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                errorProperties.Add("MethodName", "ShowError");
+                errorProperties["MethodName"] = "ShowError";
                 Crashes.TrackError(ex, errorProperties);
             }
         }

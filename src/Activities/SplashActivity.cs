@@ -74,9 +74,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ConnectUIControl");
+                    errorProperties["MethodName"] = "ConnectUIControl";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
@@ -92,9 +92,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "InitializeFirebase");
+                    errorProperties["MethodName"] = "InitializeFirebase";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
@@ -112,9 +112,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "LetsStartButton_Click");
+                    errorProperties["MethodName"] = "LetsStartButton_Click";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
@@ -127,7 +127,7 @@ namespace ExpressDriver.Activities
                 || AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted
                 || AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadContacts) != Android.Content.PM.Permission.Granted
                 || AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted
-                    || AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
+                    || (Build.VERSION.SdkInt < BuildVersionCodes.R && AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted))
             {
                 isAllPermissionGranted = false;
                 RequestPermissions(permissionGroupLocation, requestLocationId);
@@ -151,7 +151,7 @@ namespace ExpressDriver.Activities
                         AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted ||
                         AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadContacts) != Android.Content.PM.Permission.Granted ||
                         AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted ||
-                        AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
+                        (Build.VERSION.SdkInt < BuildVersionCodes.R && AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted))
                     {
                         UtilityHelper.ShowError(errorTitle, Resources.GetString(Resource.String.text_allpermissionnotallow), Resources.GetString(Resource.String.text_button_ok), this);
                         return;
@@ -161,6 +161,7 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
@@ -195,9 +196,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "InitRiderEventListener");
+                    errorProperties["MethodName"] = "InitRiderEventListener";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
@@ -238,9 +239,9 @@ namespace ExpressDriver.Activities
             catch (Exception ex)
             {
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "DriverEventListener_DataChange");
+                    errorProperties["MethodName"] = "DriverEventListener_DataChange";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
@@ -269,9 +270,9 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
+                if (errorProperties != null)
                 {
-                    errorProperties.Add("MethodName", "ShowError");
+                    errorProperties["MethodName"] = "ShowError";
                 }
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, errorProperties);
             }
