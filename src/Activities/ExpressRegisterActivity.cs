@@ -112,7 +112,7 @@ namespace ExpressDriver.Activities
         Helpers.RegisterView currentView;
         /// <summary>
         /// Holds "Phone", "Email", "Google" or "facebook", with the case shown. Every comparison
-        /// against it ignores case. An empty value counts as "no choice yet" when routing results.
+        /// against it ignores case.
         /// </summary>
         string sigininMethod = string.Empty;
         /// <summary>
@@ -121,9 +121,8 @@ namespace ExpressDriver.Activities
         /// </summary>
         Dictionary<string, string> errorProperties = new Dictionary<string, string>();
         /// <summary>
-        /// A single listener is shared by email sign-up and by phone, Google and Facebook sign-in.
-        /// Each of those paths adds its handlers with +=, so the handlers from earlier attempts
-        /// stay attached and run again on later results.
+        /// Email sign-up and phone, Google and Facebook sign-in each put a new listener here
+        /// before adding their handlers, so an earlier attempt's handlers never run again.
         /// </summary>
         TaskCompletionListeners registerTaskCompletionListener = new TaskCompletionListeners();
         TaskCompletionListeners driverImageCompletionListener = new TaskCompletionListeners();
@@ -442,16 +441,13 @@ namespace ExpressDriver.Activities
 
 
                 // A result whose request code is not one of this activity's own codes is treated
-                // as Facebook's while the sign-in method is unset or already "facebook". It is
-                // then handed to the Facebook callback manager and goes no further here.
-                if ((string.IsNullOrEmpty(sigininMethod)) || (string.Compare(sigininMethod, "facebook", true) == 0))
+                // as Facebook's, whatever method was tried before. It is then handed to the
+                // Facebook callback manager and goes no further here.
+                if (requestCode != PROFILE_IMAGE_REQUSET && requestCode != CAR_IMAGE_REQUSET && requestCode != DRIVERIDFRONT_IMAGE_REQUSET && requestCode != DRIVERIDBACK_IMAGE_REQUSET && requestCode != DRIVERLICENSEFRONT_IMAGE_REQUSET && requestCode != DRIVERLICENSEBACK_IMAGE_REQUSET && requestCode != CARLICENSEFRONT_IMAGE_REQUSET && requestCode != CARLICENSEBACK_IMAGE_REQUSET && requestCode != CARTECHNICALVALIDATY_IMAGE_REQUSET && requestCode != DRIVERDRUGDETECTION_IMAGE_REQUSET && requestCode != GOOGLE_SIGIN_REQUEST)
                 {
-                    if (requestCode != PROFILE_IMAGE_REQUSET && requestCode != CAR_IMAGE_REQUSET && requestCode != DRIVERIDFRONT_IMAGE_REQUSET && requestCode != DRIVERIDBACK_IMAGE_REQUSET && requestCode != DRIVERLICENSEFRONT_IMAGE_REQUSET && requestCode != DRIVERLICENSEBACK_IMAGE_REQUSET && requestCode != CARLICENSEFRONT_IMAGE_REQUSET && requestCode != CARLICENSEBACK_IMAGE_REQUSET && requestCode != CARTECHNICALVALIDATY_IMAGE_REQUSET && requestCode != DRIVERDRUGDETECTION_IMAGE_REQUSET && requestCode != GOOGLE_SIGIN_REQUEST)
-                    {
-                        sigininMethod = "facebook";
-                        callBackManager.OnActivityResult(requestCode, (int)resultCode, data);
-                        return;
-                    }
+                    sigininMethod = "facebook";
+                    callBackManager.OnActivityResult(requestCode, (int)resultCode, data);
+                    return;
                 }
                 // sigininMethod is set to "Google" before the sign-in intent starts, and the
                 // comparison ignores case.
@@ -883,6 +879,7 @@ namespace ExpressDriver.Activities
                 {
                     isColorPickerVisible = false;
                 };
+                isColorPickerVisible = true;
                 dialog.Show();
             }
 
@@ -2016,13 +2013,13 @@ namespace ExpressDriver.Activities
         }
 
         /// <summary>
-        /// Requests all five permissions only when none of them is granted. If even one is granted,
-        /// the method returns true and the caller goes on.
+        /// Requests all five permissions when any of them is missing (storage write only before
+        /// Android 11, which never grants it), and returns false so the caller stops.
         /// </summary>
         bool CheckRequiredPermission()
         {
             bool permissionPresent = false;
-            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted && ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted && ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted && ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted) || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted)
             {
                 permissionPresent = false;
                 RequestPermissions(permissionGroupLocation, requestLocationId);
@@ -2042,9 +2039,9 @@ namespace ExpressDriver.Activities
 
                 if (requestCode == requestLocationId)
                 {
-                    // After the prompt, a denial of any one of the five shows the
-                    // permission-required message.
-                    if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+                    // After the prompt, a denial of any one of the five (storage write only
+                    // before Android 11) shows the permission-required message.
+                    if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadContacts) != Permission.Granted || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Permission.Granted || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Permission.Granted))
                     {
                         UtilityHelper.ShowError(errorTitle, Resources.GetString(Resource.String.driver_permission_required), Resources.GetString(Resource.String.driver_permission_btn), this);
                     }
@@ -2762,8 +2759,8 @@ namespace ExpressDriver.Activities
                 string inputEmail = txtRegisterEmail.Text;
                 string inputPassword = txtRegisterPassword.Text;
 
-                // Adds to the shared listener on every call. Repeated attempts therefore make
-                // SaveDriverInfo run more than once per success.
+                // A new listener for each attempt, so SaveDriverInfo runs once per success.
+                registerTaskCompletionListener = new TaskCompletionListeners();
                 registerTaskCompletionListener.Successful += TaskCompletionListener_Success;
                 registerTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 ShowProgressDialogue();
@@ -2926,7 +2923,7 @@ namespace ExpressDriver.Activities
                     return;
                 }
 
-                if (carFileUploaded && driverIDFrontFileUploaded && driverIDBackFileUploaded && driverLicenseFrontFileUploaded && driverLicenseBackFileUploaded && carLicenseFrontFileUploaded && carLicenseBackFileUploaded && carTechnicalValidityFileUploaded && driverDrugDetectionFileUploaded && firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
+                if (carFileUploaded && driverIDFrontFileUploaded && driverIDBackFileUploaded && driverLicenseFrontFileUploaded && driverLicenseBackFileUploaded && carLicenseFrontFileUploaded && carLicenseBackFileUploaded && carTechnicalValidityFileUploaded && driverDrugDetectionFileUploaded && firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser?.Uid))
                 {
 
                     CurrentDriverModel.UID = firebaseAuth.CurrentUser.Uid;
@@ -2956,9 +2953,9 @@ namespace ExpressDriver.Activities
                     CurrentDriverModel.VehicleBrand = txtRegisterVehicleBrand.Text;
                     CurrentDriverModel.VehicleModel = txtRegisterVehicleModel.Text;
                     CurrentDriverModel.VehicleColor = txtRegisterVehicleColor;
-                    // Convert.ToInt32 works on ASCII digits. A year typed in the other digits the
-                    // year pattern accepts throws, and the catch below reports it.
-                    CurrentDriverModel.VehicleYear = Convert.ToInt32(txtRegisterVehicleYear.Text);
+                    // The year pattern accepts ASCII and Arabic-Indic digits; each counts by its
+                    // numeric value.
+                    CurrentDriverModel.VehicleYear = txtRegisterVehicleYear.Text.Aggregate(0, (year, digit) => year * 10 + (int)char.GetNumericValue(digit));
                     CurrentDriverModel.CarPlatNo = txtRegisterVehiclePlateNo.Text;
                     CurrentDriverModel.NationalId = txtRegisterNationalID.Text;
                     CurrentDriverModel.CarLicenseCardExpireDate = carLicenseExpireDate;
@@ -3156,6 +3153,7 @@ namespace ExpressDriver.Activities
         {
             try
             {
+                registerTaskCompletionListener = new TaskCompletionListeners();
                 registerTaskCompletionListener.Successful += TaskCompletionListener_PhoneSigninSuccess;
                 registerTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 ShowProgressDialogue();
@@ -3241,6 +3239,7 @@ namespace ExpressDriver.Activities
                 googleAccount = account;
                 // Firebase takes the Google ID token. The access token argument is null.
                 AuthCredential credential = GoogleAuthProvider.GetCredential(account.IdToken, null);
+                registerTaskCompletionListener = new TaskCompletionListeners();
                 registerTaskCompletionListener.Successful += TaskCompletionListener_OnGoogleSignInSuccess;
                 registerTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 ShowProgressDialogue();
@@ -3326,6 +3325,7 @@ namespace ExpressDriver.Activities
             {
                 LoginResult loginResult = result as LoginResult;
                 var credential = FacebookAuthProvider.GetCredential(loginResult.AccessToken.Token);
+                registerTaskCompletionListener = new TaskCompletionListeners();
                 registerTaskCompletionListener.Successful += TaskCompletionListener_OnFacebookSignInSuccess;
                 registerTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 firebaseAuth.SignInWithCredential(credential).AddOnSuccessListener(registerTaskCompletionListener).AddOnFailureListener(registerTaskCompletionListener);

@@ -39,7 +39,7 @@ namespace ExpressDriver.Tests
         }
 
         /// <summary>From the personal-info step to the SMS code, every step filled.</summary>
-        private static string ToPhoneVerification(Device device, bool licenceBack = true)
+        private static string ToPhoneVerification(Device device, bool licenceBack = true, string year = "2018")
         {
             Pick(device, "imgRegisterUpdateProfile");
             device.Do("type txtRegisterNationalID 29010200123456");
@@ -55,7 +55,7 @@ namespace ExpressDriver.Tests
             device.Do("type txtRegisterVehiclePlateNo 123-ABC");
             device.Do("type txtRegisterVehicleBrand Toyota");
             device.Do("type txtRegisterVehicleModel Corolla");
-            device.Do("type txtRegisterVehicleYear 2018");
+            device.Do("type txtRegisterVehicleYear " + year);
             device.Do("tap txtRegisterVehicleColorImgBtn");
             device.Do("color #ff0000");
             device.Do("tap txtRegisterDriverLicenseExpireDateImgBtn");
@@ -96,7 +96,7 @@ namespace ExpressDriver.Tests
             Assert.Contains("layoutRegisterPersonalInfo", device.Do("tap registerContinueEssentialInfoBtn"));
 
             var code = ToPhoneVerification(device);
-            Assert.Contains("verification code used to create the phone auth credential is invalid", EnterCode(device, code == "000000" ? "111111" : "000000"));
+            Assert.Single(Regex.Matches(EnterCode(device, code == "000000" ? "111111" : "000000"), "snackbar: The sms verification code used to create the phone auth credential is invalid"));
             Assert.Contains("[MainActivity]", EnterCode(device, code));
 
             var uid = device.Service<AuthServer>().FindByEmail("sam@example.com").Uid;
@@ -157,6 +157,9 @@ namespace ExpressDriver.Tests
             foreach (var (button, account) in new[] { ("registerMethodGoogleBtn", "gina@example.com Gina Driver"), ("registerMethodFaceBookBtn", "fay@example.com Fay Driver") })
             {
                 var device = AtMethodStep();
+                device.Do("tap registerMethodGoogleBtn");
+                device.Do("result cancel");
+                device.Do("tap " + device.Str("error_OK"));
                 device.Do("tap " + button);
                 var screen = device.Do("result " + account);
                 Assert.Contains("txtRegisterFullName \"" + account.Split(' ', 2)[1] + "\" disabled", screen);
@@ -181,9 +184,10 @@ namespace ExpressDriver.Tests
         public void APhoneDriversRecordIsUnderThePhoneAccount()
         {
             var device = PhoneDriverAtPersonalInfo();
-            Assert.Contains("[MainActivity]", EnterCode(device, ToPhoneVerification(device)));
+            Assert.Contains("[MainActivity]", EnterCode(device, ToPhoneVerification(device, year: "٢٠١٨")));
             var account = device.Service<AuthServer>().Accounts.Single(a => a.Phone == "+201001234567");
             Assert.Contains("\"signinMethod\":\"Phone\"", Record(device, account.Uid));
+            Assert.Contains("\"vehicleYear\":2018", Record(device, account.Uid));
         }
 
         [Fact]
