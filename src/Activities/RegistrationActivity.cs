@@ -57,8 +57,8 @@ namespace ExpressDriver.Activities
         /// </summary>
         private const string ERROR_TEMPLATE = "Unexpected Error while processing your request. Please contact the administrator with the following detail:{0}";
         /// <summary>
-        /// Each Firebase task has its own listener instance, kept for the activity's life and
-        /// shared by every call that uses it.
+        /// Each Firebase task has its own listener field. Every call puts a new listener there
+        /// before adding its handlers, so an earlier call's handlers never run again.
         /// </summary>
         TaskCompletionListeners googleTaskCompletionListener = new TaskCompletionListeners();
         TaskCompletionListeners fetachEmailTaskCompletionListener = new TaskCompletionListeners();
@@ -224,7 +224,7 @@ namespace ExpressDriver.Activities
             //See if you already have access to special permission if you do then no issue 
             //if you dont you need to get it
             if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted ||
-                ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted ||
+                (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted) ||
                 ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted
                 || ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted)
             {
@@ -370,6 +370,7 @@ namespace ExpressDriver.Activities
                 // This is an ID-token credential with no access token. The token exists only
                 // because the sign-in options requested it.
                 AuthCredential credential = GoogleAuthProvider.GetCredential(account.IdToken, null);
+                googleTaskCompletionListener = new TaskCompletionListeners();
                 googleTaskCompletionListener.Successful += TaskCompletionListener_OnGoogleSignInSuccess;
                 googleTaskCompletionListener.Failure += TaskCompletionListener_Failure;
                 mAuth.SignInWithCredential(credential).AddOnSuccessListener(googleTaskCompletionListener).AddOnFailureListener(googleTaskCompletionListener);
@@ -653,15 +654,19 @@ namespace ExpressDriver.Activities
         /// Creates or reuses the account before any upload, because every storage path and the
         /// database key are built from mAuth.CurrentUser.Uid. E-mail sign-up has no Firebase user
         /// yet, so uploads wait for CreateUserWithEmailAndPassword to succeed. Google sign-up is
-        /// already signed in by LoginWithFirebase, so its uploads start at once.
+        /// already signed in by LoginWithFirebase, and a resubmit after a failed upload keeps the
+        /// e-mail account made before, so their uploads start at once. Every submit uploads all
+        /// eight pictures afresh.
         /// </summary>
         private void register()
         {
             string error = Resources.GetString(Resource.String.unexceptederrmessage);
             try
             {
-                if (string.Compare(sigininMethod, "email", true) == 0)
+                driverImageSaved = driverIdCardFrontImagSaved = driverIdCardBackImagSaved = driverLicenseCardFrontImagSaved = driverLicenseCardBackImagSaved = carLicenseCardFrontImagSaved = carLicenseCardBackImagSaved = carImageSaved = false;
+                if (string.Compare(sigininMethod, "email", true) == 0 && string.Compare(mAuth.CurrentUser?.Email, email, true) != 0)
                 {
+                    taskCompletionListener = new TaskCompletionListeners();
                     mAuth.CreateUserWithEmailAndPassword(email, password)
                        .AddOnSuccessListener(this, taskCompletionListener)
                        .AddOnFailureListener(this, taskCompletionListener);
@@ -698,7 +703,8 @@ namespace ExpressDriver.Activities
                     };
                     return;
                 }
-                // Google path: the user is already signed in, so uploads start immediately.
+                // Google path, or an e-mail account already made: the user is signed in, so uploads
+                // start immediately.
                 CloseProgressDialogue();
                 UploadProfileImageToStore(filePath);
                 UploadDriverIDCardFrontImageToStore(driverIdCardFrontImagFilePath);
@@ -972,7 +978,8 @@ namespace ExpressDriver.Activities
         /// &lt;uid&gt;/images/&lt;kind&gt;/&lt;new GUID&gt;, so each call creates a new object and
         /// never overwrites an earlier one. When PutFile succeeds the download URL is requested.
         /// When the URL arrives, the Saved flag and URL field are set and RegisterDriver is called.
-        /// A failed PutFile only shows a snackbar.
+        /// A failed PutFile or download-URL request shows a snackbar and enables the save button
+        /// again.
         /// </summary>
         public void UploadProfileImageToStore(Android.Net.Uri filePath)
         {
@@ -984,13 +991,15 @@ namespace ExpressDriver.Activities
                 // For example, a new upload lands at "<uid>/images/ProfileImage/<guid>", where the
                 // guid comes from Guid.NewGuid().
                 StorageReference imageRef = storagetRef.Child("images/ProfileImage/" + Guid.NewGuid().ToString());
+                driverImageCompletionListener = new TaskCompletionListeners();
+                driverImageDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(driverImageCompletionListener).AddOnSuccessListener(driverImageCompletionListener);
 
                 driverImageCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverImageDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverImageDownLoadUrlListener).AddOnFailureListener(driverImageCompletionListener);
                     }
                 };
 
@@ -998,6 +1007,7 @@ namespace ExpressDriver.Activities
                 driverImageCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.driverimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 driverImageDownLoadUrlListener.Successful += (o, e) =>
@@ -1032,13 +1042,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/DriverIdCardFront/" + Guid.NewGuid().ToString());
+                driverIDCardFrontCompletionListener = new TaskCompletionListeners();
+                driverIDCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(driverIDCardFrontCompletionListener).AddOnSuccessListener(driverIDCardFrontCompletionListener);
 
                 driverIDCardFrontCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverIDCardFrontDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverIDCardFrontDownLoadUrlListener).AddOnFailureListener(driverIDCardFrontCompletionListener);
                     }
                 };
 
@@ -1046,6 +1058,7 @@ namespace ExpressDriver.Activities
                 driverIDCardFrontCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.driveidcardfrontimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 driverIDCardFrontDownLoadUrlListener.Successful += (o, e) =>
@@ -1076,13 +1089,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/DriverIdCardBack/" + Guid.NewGuid().ToString());
+                driverIDCardBackCompletionListener = new TaskCompletionListeners();
+                driverIDCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(driverIDCardBackCompletionListener).AddOnSuccessListener(driverIDCardBackCompletionListener);
 
                 driverIDCardBackCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverIDCardBackDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverIDCardBackDownLoadUrlListener).AddOnFailureListener(driverIDCardBackCompletionListener);
                     }
                 };
 
@@ -1090,6 +1105,7 @@ namespace ExpressDriver.Activities
                 driverIDCardBackCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.driveidcardbackimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 driverIDCardBackDownLoadUrlListener.Successful += (o, e) =>
@@ -1120,13 +1136,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/DriverLicenseCardFront/" + Guid.NewGuid().ToString());
+                driverLicenseCardFrontCompletionListener = new TaskCompletionListeners();
+                driverLicenseCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(driverLicenseCardFrontCompletionListener).AddOnSuccessListener(driverLicenseCardFrontCompletionListener);
 
                 driverLicenseCardFrontCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverLicenseCardFrontDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverLicenseCardFrontDownLoadUrlListener).AddOnFailureListener(driverLicenseCardFrontCompletionListener);
                     }
                 };
 
@@ -1134,6 +1152,7 @@ namespace ExpressDriver.Activities
                 driverLicenseCardFrontCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.driveLicenseCardfrontimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 driverLicenseCardFrontDownLoadUrlListener.Successful += (o, e) =>
@@ -1164,13 +1183,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/DriverLicenseCardBack/" + Guid.NewGuid().ToString());
+                driverLicenseCardBackCompletionListener = new TaskCompletionListeners();
+                driverLicenseCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(driverLicenseCardBackCompletionListener).AddOnSuccessListener(driverLicenseCardBackCompletionListener);
 
                 driverLicenseCardBackCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverLicenseCardBackDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(driverLicenseCardBackDownLoadUrlListener).AddOnFailureListener(driverLicenseCardBackCompletionListener);
                     }
                 };
 
@@ -1178,6 +1199,7 @@ namespace ExpressDriver.Activities
                 driverLicenseCardBackCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.driveLicenseCardbackimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 driverLicenseCardBackDownLoadUrlListener.Successful += (o, e) =>
@@ -1208,13 +1230,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/CarLicenseCardFront/" + Guid.NewGuid().ToString());
+                carLicenseCardFrontCompletionListener = new TaskCompletionListeners();
+                carLicenseCardFrontDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(carLicenseCardFrontCompletionListener).AddOnSuccessListener(carLicenseCardFrontCompletionListener);
 
                 carLicenseCardFrontCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(carLicenseCardFrontDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(carLicenseCardFrontDownLoadUrlListener).AddOnFailureListener(carLicenseCardFrontCompletionListener);
                     }
                 };
 
@@ -1222,6 +1246,7 @@ namespace ExpressDriver.Activities
                 carLicenseCardFrontCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.carLicenceCardfrontimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 carLicenseCardFrontDownLoadUrlListener.Successful += (o, e) =>
@@ -1252,13 +1277,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/CarLicenseCardBack/" + Guid.NewGuid().ToString());
+                carLicenseCardBackCompletionListener = new TaskCompletionListeners();
+                carLicenseCardBackDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(carLicenseCardBackCompletionListener).AddOnSuccessListener(carLicenseCardBackCompletionListener);
 
                 carLicenseCardBackCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(carLicenseCardBackDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(carLicenseCardBackDownLoadUrlListener).AddOnFailureListener(carLicenseCardBackCompletionListener);
                     }
                 };
 
@@ -1266,6 +1293,7 @@ namespace ExpressDriver.Activities
                 carLicenseCardBackCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.carLicenceCardbackimageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 carLicenseCardBackDownLoadUrlListener.Successful += (o, e) =>
@@ -1295,13 +1323,15 @@ namespace ExpressDriver.Activities
             {
                 StorageReference storagetRef = storageRef.Child(mAuth.CurrentUser.Uid);
                 StorageReference imageRef = storagetRef.Child("images/CarImage/" + Guid.NewGuid().ToString());
+                carImageCompletionListener = new TaskCompletionListeners();
+                carImageDownLoadUrlListener = new TaskCompletionListeners();
                 imageRef.PutFile(filePath).AddOnFailureListener(carImageCompletionListener).AddOnSuccessListener(carImageCompletionListener);
 
                 carImageCompletionListener.Successful += (o, e) =>
                 {
                     if (o != null && o is TaskCompletionListeners)
                     {
-                        imageRef.GetDownloadUrl().AddOnSuccessListener(carImageDownLoadUrlListener);
+                        imageRef.GetDownloadUrl().AddOnSuccessListener(carImageDownLoadUrlListener).AddOnFailureListener(carImageCompletionListener);
                     }
                 };
 
@@ -1309,6 +1339,7 @@ namespace ExpressDriver.Activities
                 carImageCompletionListener.Failure += (w, r) =>
                 {
                     Snackbar.Make(rootView, Resources.GetString(Resource.String.carImageuploaderrormessage), Snackbar.LengthShort).Show();
+                    saveSettingBtn.Enabled = true;
                 };
 
                 carImageDownLoadUrlListener.Successful += (o, e) =>

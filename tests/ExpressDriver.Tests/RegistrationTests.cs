@@ -285,5 +285,41 @@ namespace ExpressDriver.Tests
             Assert.Matches("\"carUrl\":\"https://localhost/v0/b/driver-console.example/o/" + uid + "%2Fimages%2FCarImage%2F[^\"]+\\?alt=media\"", Record(device, uid));
             Assert.Equal(uid, device.Preferences("userinfo")["uid"]);
         }
+
+        [Fact]
+        public void TheOlderSignUpIsSavedAgainAfterAFailedAccountOrUploadAndWritesOnce()
+        {
+            var device = TestDevice.SignedIn();
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            device.Do("tap clickToSignUp");
+            device.Do("tap register");
+            device.Do("type fullNameText Ann Lee");
+            device.Do("type phoneText +20.1009998887");
+            device.Do("type emailText driver@example.com");
+            device.Do("type passwordText Secret123");
+            device.Do("type registorcarplanetext 456-XY");
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".png");
+            System.IO.File.Copy("photo.png", picture);
+            device.Do("tap driverImageUploadButton");
+            device.Do("result " + picture);
+            foreach (var button in new[] { "driverIdCardFront", "driverIdCardBack", "driverLicenseCardFront", "driverLicenseCardBack", "carLicenseCardFront", "carLicenseCardBack", "carImage" })
+            {
+                Pick(device, button + "UploadButton");
+            }
+            Assert.Contains("The email address is already in use", device.Do("tap saveSettingBtn"));
+
+            device.Do("type emailText ann@example.com");
+            System.IO.File.Delete(picture);
+            Assert.Contains("snackbar: " + device.Str("driverimageuploaderrormessage"), device.Do("tap saveSettingBtn"));
+            Assert.Equal(7, device.Count("I/FirebaseStorage: stored"));
+
+            System.IO.File.Copy("photo.png", picture);
+            var screen = device.Do("tap saveSettingBtn");
+            System.IO.File.Delete(picture);
+            Assert.Contains("[MainActivity]", screen);
+            Assert.Single(Regex.Matches(screen, "snackbar: Driver is registered successfully"));
+            Assert.Equal(15, device.Count("I/FirebaseStorage: stored"));
+        }
     }
 }
