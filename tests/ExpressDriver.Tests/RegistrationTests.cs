@@ -39,7 +39,7 @@ namespace ExpressDriver.Tests
         }
 
         /// <summary>From the personal-info step to the SMS code, every step filled.</summary>
-        private static string ToPhoneVerification(Device device, bool licenceBack = true)
+        private static string ToPhoneVerification(Device device, bool licenceBack = true, string year = "2018")
         {
             Pick(device, "imgRegisterUpdateProfile");
             device.Do("type txtRegisterNationalID 29010200123456");
@@ -55,7 +55,7 @@ namespace ExpressDriver.Tests
             device.Do("type txtRegisterVehiclePlateNo 123-ABC");
             device.Do("type txtRegisterVehicleBrand Toyota");
             device.Do("type txtRegisterVehicleModel Corolla");
-            device.Do("type txtRegisterVehicleYear 2018");
+            device.Do("type txtRegisterVehicleYear " + year);
             device.Do("tap txtRegisterVehicleColorImgBtn");
             device.Do("color #ff0000");
             device.Do("tap txtRegisterDriverLicenseExpireDateImgBtn");
@@ -96,7 +96,7 @@ namespace ExpressDriver.Tests
             Assert.Contains("layoutRegisterPersonalInfo", device.Do("tap registerContinueEssentialInfoBtn"));
 
             var code = ToPhoneVerification(device);
-            Assert.Contains("verification code used to create the phone auth credential is invalid", EnterCode(device, code == "000000" ? "111111" : "000000"));
+            Assert.Single(Regex.Matches(EnterCode(device, code == "000000" ? "111111" : "000000"), "snackbar: The sms verification code used to create the phone auth credential is invalid"));
             Assert.Contains("[MainActivity]", EnterCode(device, code));
 
             var uid = device.Service<AuthServer>().FindByEmail("sam@example.com").Uid;
@@ -157,6 +157,9 @@ namespace ExpressDriver.Tests
             foreach (var (button, account) in new[] { ("registerMethodGoogleBtn", "gina@example.com Gina Driver"), ("registerMethodFaceBookBtn", "fay@example.com Fay Driver") })
             {
                 var device = AtMethodStep();
+                device.Do("tap registerMethodGoogleBtn");
+                device.Do("result cancel");
+                device.Do("tap " + device.Str("error_OK"));
                 device.Do("tap " + button);
                 var screen = device.Do("result " + account);
                 Assert.Contains("txtRegisterFullName \"" + account.Split(' ', 2)[1] + "\" disabled", screen);
@@ -181,9 +184,10 @@ namespace ExpressDriver.Tests
         public void APhoneDriversRecordIsUnderThePhoneAccount()
         {
             var device = PhoneDriverAtPersonalInfo();
-            Assert.Contains("[MainActivity]", EnterCode(device, ToPhoneVerification(device)));
+            Assert.Contains("[MainActivity]", EnterCode(device, ToPhoneVerification(device, year: "٢٠١٨")));
             var account = device.Service<AuthServer>().Accounts.Single(a => a.Phone == "+201001234567");
             Assert.Contains("\"signinMethod\":\"Phone\"", Record(device, account.Uid));
+            Assert.Contains("\"vehicleYear\":2018", Record(device, account.Uid));
         }
 
         [Fact]
@@ -280,6 +284,42 @@ namespace ExpressDriver.Tests
             var uid = device.Service<AuthServer>().FindByEmail("ann@example.com").Uid;
             Assert.Matches("\"carUrl\":\"https://localhost/v0/b/driver-console.example/o/" + uid + "%2Fimages%2FCarImage%2F[^\"]+\\?alt=media\"", Record(device, uid));
             Assert.Equal(uid, device.Preferences("userinfo")["uid"]);
+        }
+
+        [Fact]
+        public void TheOlderSignUpIsSavedAgainAfterAFailedAccountOrUploadAndWritesOnce()
+        {
+            var device = TestDevice.SignedIn();
+            device.Do("page 1");
+            device.Do("tap signoutBtn");
+            device.Do("tap clickToSignUp");
+            device.Do("tap register");
+            device.Do("type fullNameText Ann Lee");
+            device.Do("type phoneText +20.1009998887");
+            device.Do("type emailText driver@example.com");
+            device.Do("type passwordText Secret123");
+            device.Do("type registorcarplanetext 456-XY");
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".png");
+            System.IO.File.Copy("photo.png", picture);
+            device.Do("tap driverImageUploadButton");
+            device.Do("result " + picture);
+            foreach (var button in new[] { "driverIdCardFront", "driverIdCardBack", "driverLicenseCardFront", "driverLicenseCardBack", "carLicenseCardFront", "carLicenseCardBack", "carImage" })
+            {
+                Pick(device, button + "UploadButton");
+            }
+            Assert.Contains("The email address is already in use", device.Do("tap saveSettingBtn"));
+
+            device.Do("type emailText ann@example.com");
+            System.IO.File.Delete(picture);
+            Assert.Contains("snackbar: " + device.Str("driverimageuploaderrormessage"), device.Do("tap saveSettingBtn"));
+            Assert.Equal(7, device.Count("I/FirebaseStorage: stored"));
+
+            System.IO.File.Copy("photo.png", picture);
+            var screen = device.Do("tap saveSettingBtn");
+            System.IO.File.Delete(picture);
+            Assert.Contains("[MainActivity]", screen);
+            Assert.Single(Regex.Matches(screen, "snackbar: Driver is registered successfully"));
+            Assert.Equal(15, device.Count("I/FirebaseStorage: stored"));
         }
     }
 }
