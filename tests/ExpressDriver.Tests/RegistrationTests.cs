@@ -260,8 +260,8 @@ namespace ExpressDriver.Tests
             Assert.DoesNotContain(device.Str("driver_idback_required"), screen);
         }
 
-        [Fact]
-        public void TheOlderSignUpUploadsTheEightPicturesAndSavesTheRecordUnderTheNewUid()
+        /// <summary>The older sign-up screen, reached by signing out, with its fields filled in.</summary>
+        private static Device AtOlderSignUp(string email)
         {
             var device = TestDevice.SignedIn();
             device.Do("page 1");
@@ -270,9 +270,16 @@ namespace ExpressDriver.Tests
             device.Do("tap register");
             device.Do("type fullNameText Ann Lee");
             device.Do("type phoneText +20.1009998887");
-            device.Do("type emailText ann@example.com");
+            device.Do("type emailText " + email);
             device.Do("type passwordText Secret123");
             device.Do("type registorcarplanetext 456-XY");
+            return device;
+        }
+
+        [Fact]
+        public void TheOlderSignUpUploadsTheEightPicturesAndSavesTheRecordUnderTheNewUid()
+        {
+            var device = AtOlderSignUp("ann@example.com");
             Assert.Contains("snackbar: " + device.Str("driverimageerrormessage"), device.Do("tap saveSettingBtn"));
 
             foreach (var button in new[] { "driverImage", "driverIdCardFront", "driverIdCardBack", "driverLicenseCardFront", "driverLicenseCardBack", "carLicenseCardFront", "carLicenseCardBack", "carImage" })
@@ -289,16 +296,7 @@ namespace ExpressDriver.Tests
         [Fact]
         public void TheOlderSignUpIsSavedAgainAfterAFailedAccountOrUploadAndWritesOnce()
         {
-            var device = TestDevice.SignedIn();
-            device.Do("page 1");
-            device.Do("tap signoutBtn");
-            device.Do("tap clickToSignUp");
-            device.Do("tap register");
-            device.Do("type fullNameText Ann Lee");
-            device.Do("type phoneText +20.1009998887");
-            device.Do("type emailText driver@example.com");
-            device.Do("type passwordText Secret123");
-            device.Do("type registorcarplanetext 456-XY");
+            var device = AtOlderSignUp("driver@example.com");
             var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".png");
             System.IO.File.Copy("photo.png", picture);
             device.Do("tap driverImageUploadButton");
