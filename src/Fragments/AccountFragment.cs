@@ -463,9 +463,7 @@ namespace ExpressDriver.Fragments
             DataSnapshot userData = null;
             // The previous status comes from AppDataHelper rather than the snapshot. It is false
             // when nothing is stored.
-            bool hasPrevStatus = false;
             bool prevStatus = false;
-            bool eventRes = false;
             int cancelledTripcount = 0;
             float totalRaiting = 0.0f;
             float numRatings = 0.0f;
@@ -478,7 +476,6 @@ namespace ExpressDriver.Fragments
                     userData = dirverListnerObj.Snapshot;
                     if (!string.IsNullOrEmpty(AppDataHelper.GetPreviousStatus()))
                     {
-                        hasPrevStatus = true;
                         prevStatus = AppDataHelper.GetPreviousStatus().ConvertToBool();
                     }
 
@@ -564,7 +561,7 @@ namespace ExpressDriver.Fragments
                         // itself is not used.
                         if (userData.HasChild("cancelledTripCount") && !string.IsNullOrEmpty(Convert.ToString(userData.Child("cancelledTripCount").Value)))
                         {
-                            eventRes = int.TryParse(Convert.ToString(userData.Child("cancelledTripCount").Value), out cancelledTripcount);
+                            int.TryParse(Convert.ToString(userData.Child("cancelledTripCount").Value), out cancelledTripcount);
                         }
                         CurrentDriverModel.CancelledTripcount = cancelledTripcount;
 
@@ -575,13 +572,13 @@ namespace ExpressDriver.Fragments
 
                         if (userData.HasChild("totalRating") && !string.IsNullOrEmpty(Convert.ToString(userData.Child("totalRating").Value)))
                         {
-                            eventRes = float.TryParse(Convert.ToString(userData.Child("totalRating").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out totalRaiting);
+                            float.TryParse(Convert.ToString(userData.Child("totalRating").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out totalRaiting);
                         }
                         CurrentDriverModel.TotalRating = totalRaiting;
 
                         if (userData.HasChild("numRatings") && !string.IsNullOrEmpty(Convert.ToString(userData.Child("numRatings").Value)))
                         {
-                            eventRes = float.TryParse(Convert.ToString(userData.Child("numRatings").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out numRatings);
+                            float.TryParse(Convert.ToString(userData.Child("numRatings").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out numRatings);
                         }
                         CurrentDriverModel.NumRatings = numRatings;
 
