@@ -400,8 +400,6 @@ namespace ExpressDriver.Fragments
         {
             try
             {
-                Spinner spinner = (Spinner)sender;
-
                 // The bounds check keeps a position outside statusDictionary from throwing. The
                 // selection is then left as it was.
                 if ((e.Position >= 0) && (e.Position < statusDictionary.Count))
@@ -420,8 +418,6 @@ namespace ExpressDriver.Fragments
         {
             try
             {
-                Spinner spinner = (Spinner)sender;
-
                 // CurrentTripDetail is set to null after a save, so the guard keeps a later
                 // spinner event from dereferencing it. Position 0 is "All", which is no status.
                 if ((e.Position > 0) && (e.Position < statusDictionary.Count) && (CurrentTripDetail != null))
