@@ -341,12 +341,12 @@ namespace ExpressDriver.Fragments
         {
             try
             {
-                // Only a cancellation raised by a TripDetailEventListener is reported. Txn.Error
+                // Only a cancellation raised by a TripDetailEventListener is reported. Its Error
                 // may be null, in which case the detail part of the message is empty.
                 if (sender != null && sender is TripDetailEventListener)
                 {
-                    TripDetailEventListener txn = (sender as TripDetailEventListener);
-                    ShowError("Error", string.Format(ERROR_TEMPLATE, txn.Error?.Message));
+                    TripDetailEventListener listener = (sender as TripDetailEventListener);
+                    ShowError("Error", string.Format(ERROR_TEMPLATE, listener.Error?.Message));
 
                     return;
                 }
@@ -364,8 +364,8 @@ namespace ExpressDriver.Fragments
             {
                 if (sender != null && sender is TripDetailEventListener)
                 {
-                    TripDetailEventListener txn = (sender as TripDetailEventListener);
-                    OnTripDetailDataChange(txn.Snapshot);
+                    TripDetailEventListener listener = (sender as TripDetailEventListener);
+                    OnTripDetailDataChange(listener.Snapshot);
 
                     return;
                 }
@@ -446,9 +446,9 @@ namespace ExpressDriver.Fragments
                     return string.Empty;
                 }
 
-                char[] a = s.ToCharArray();
-                a[0] = char.ToUpper(a[0]);
-                return new string(a);
+                char[] chars = s.ToCharArray();
+                chars[0] = char.ToUpper(chars[0]);
+                return new string(chars);
             }
             catch (Exception ex)
             {
@@ -464,18 +464,18 @@ namespace ExpressDriver.Fragments
             {
                 if (sender != null && sender is DatePickerChangeDataEventListener)
                 {
-                    DatePickerChangeDataEventListener txn = (sender as DatePickerChangeDataEventListener);
+                    DatePickerChangeDataEventListener listener = (sender as DatePickerChangeDataEventListener);
                     // The flags tell which text field should receive the picked date, because both
                     // buttons share the same listener.
                     if (isFromDateClicked == true)
                     {
                         // The month is added back by one to turn the picker's 0-based month into a
                         // DateTime month.
-                        tripSearchStartDateText.EditText.Text = new DateTime(txn.SelectedYear, txn.SelectedMonth + 1, txn.SelectedDayOfMonth).ToString("dd-MM-yyyy");
+                        tripSearchStartDateText.EditText.Text = new DateTime(listener.SelectedYear, listener.SelectedMonth + 1, listener.SelectedDayOfMonth).ToString("dd-MM-yyyy");
                     }
                     if (isEndDateClicked == true)
                     {
-                        tripSearchEndDateText.EditText.Text = new DateTime(txn.SelectedYear, txn.SelectedMonth + 1, txn.SelectedDayOfMonth).ToString("dd-MM-yyyy");
+                        tripSearchEndDateText.EditText.Text = new DateTime(listener.SelectedYear, listener.SelectedMonth + 1, listener.SelectedDayOfMonth).ToString("dd-MM-yyyy");
                     }
                 }
             }
