@@ -50,8 +50,7 @@ namespace ExpressDriver.Adapter
                 string item = datasource[position];
 
                 TextView txtNavigationStepText = (TextView)view.FindViewById(Resource.Id.txtNavigationStepText);
-                // SdkInt is cast to int so it compares with the API level number 24.
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     // ToString keeps only the plain characters, so any styling from the HTML tags
                     // is dropped before display.
