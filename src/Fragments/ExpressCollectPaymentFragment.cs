@@ -136,8 +136,7 @@ namespace ExpressDriver.Fragments
                 // ride is kept and displayed as it is.
                 if (RideDetail.TripTaxValue > 0)
                 {
-                    var finalTaxFare = RideDetail.TripFare * (RideDetail.TripTaxValue / 100);
-                    RideDetail.TripTaxFare = finalTaxFare;
+                    RideDetail.TripTaxFare = RideDetail.TripFare * (RideDetail.TripTaxValue / 100);
                 }
 
                 lblCollectPaymentTaxValue.Text = RideDetail.TripTaxFare.ToString("0.##") + " " + Android.App.Application.Context.Resources.GetString(Resource.String.lblCurrency);

@@ -81,8 +81,7 @@ namespace ExpressDriver.Fragments
                 // only, and overwrites TripTaxFare on the shared RideDetails.
                 if (RideDetail.TripTaxValue > 0)
                 {
-                    var finalTaxFare = RideDetail.TripFare * (RideDetail.TripTaxValue / 100);
-                    RideDetail.TripTaxFare = finalTaxFare;
+                    RideDetail.TripTaxFare = RideDetail.TripFare * (RideDetail.TripTaxValue / 100);
                 }
 
                 // The total is the one the payment screen stored, with the stop fares and after the
