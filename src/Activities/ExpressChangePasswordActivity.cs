@@ -202,7 +202,7 @@ namespace ExpressDriver.Activities
                 {
                     // The Firebase exception text is shown as it stands. If no exception is
                     // attached, the generic "error updating record" text is used.
-                    errorMessage = ((Throwable)(sender as TaskCompletionListeners).failureException).Message;
+                    errorMessage = (sender as TaskCompletionListeners).failureException.Message;
                 }
                 ShowError(errorTitle, errorMessage);
             }
