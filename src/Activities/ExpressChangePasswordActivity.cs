@@ -229,14 +229,14 @@ namespace ExpressDriver.Activities
                     var completeTask = (sender as TaskCompletionListeners).completeTask;
                     if (completeTask.IsSuccessful == true)
                     {
-                        var tLis = new TaskCompletionListeners();
-                        tLis.Successful += SignInTaskCompletionListener_Success;
-                        tLis.Failure += AuthCompletionListener_Failure;
+                        var signInCompletionListener = new TaskCompletionListeners();
+                        signInCompletionListener.Successful += SignInTaskCompletionListener_Success;
+                        signInCompletionListener.Failure += AuthCompletionListener_Failure;
                         // The account signs in again with the new password. This also confirms
                         // that the stored password really changed before success is shown.
                         firebaseAuth.SignInWithEmailAndPassword(txtChangePasswordEmail.Text, txtChangePasswordNewPassword.Text)
-                            .AddOnSuccessListener(tLis)
-                            .AddOnFailureListener(tLis);
+                            .AddOnSuccessListener(signInCompletionListener)
+                            .AddOnFailureListener(signInCompletionListener);
                     }
                 }
 
