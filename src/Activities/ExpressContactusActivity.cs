@@ -259,7 +259,7 @@ namespace ExpressDriver.Activities
             }
             // The result is unused here. SendEmail has already shown the success or error dialog
             // itself.
-            var sendOk = await SendEmail();
+            await SendEmail();
         }
 
         private void BtnContactusContactusViaWhatsup_Click(object sender, EventArgs e)
