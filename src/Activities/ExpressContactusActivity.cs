@@ -312,14 +312,14 @@ namespace ExpressDriver.Activities
         }
         bool whatsappInstalledOrNot(string packageName)
         {
-            Intent pm = null;
+            Intent launchIntent = null;
             bool installed = false;
             try
             {
                 // GetLaunchIntentForPackage returns null when no launchable package has that name,
                 // so a null result is what marks WhatsApp as not installed.
-                pm = PackageManager.GetLaunchIntentForPackage(packageName);
-                if (pm != null)
+                launchIntent = PackageManager.GetLaunchIntentForPackage(packageName);
+                if (launchIntent != null)
                     installed = true;
             }
             catch (PackageManager.NameNotFoundException)
