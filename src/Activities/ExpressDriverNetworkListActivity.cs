@@ -351,7 +351,6 @@ namespace ExpressDriver.Activities
         {
 
             DriverModel capturedtripDetail = null;
-            string tripDetailKey = string.Empty;
             try
             {
                 // The list is cleared before the sender check, so an unexpected sender or an empty

@@ -210,7 +210,6 @@ namespace ExpressDriver.Activities
         {
 
             TripDetailModel capturedtripDetail = null;
-            string tripDetailKey = string.Empty;
             try
             {
                 // Cleared first, so each snapshot fully replaces the list, and an empty result
