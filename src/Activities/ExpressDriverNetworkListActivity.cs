@@ -132,14 +132,11 @@ namespace ExpressDriver.Activities
 
 
 
-                // Raw resource ids are used here instead of Resource.Id names; they only match
-                // while the generated resource ids stay the same, and a mismatch gives null and a
-                // NullReferenceException on the next line.
-                tripHistoryBackBtn = FindViewById<ImageView>(2131296717);
+                tripHistoryBackBtn = FindViewById<ImageView>(Resource.Id.tripHistoryBackBtn);
                 tripHistoryBackBtn.Click += TripHistoryBackBtn_Click;
 
                 historyViewAdapter = new ExpressNetworkDriverAdapter(this, tripDetailsList);
-                tripHistoryTripList = FindViewById<ListView>(2131296925);
+                tripHistoryTripList = FindViewById<ListView>(Resource.Id.tripHistoryTripList);
                 tripHistoryTripList.Adapter = historyViewAdapter;
 
                 // Must run before InitTripEventListener, which needs currentUser and CurrentUserId
