@@ -52,7 +52,7 @@ namespace ExpressDriver.Activities
         private const string ERROR_TEMPLATE = "Unexpected Error while processing your request. Please contact the administrator with the following detail:{0}";
 
         string errorTitle;
-        List<DriverModel> tripDetailsList;
+        List<DriverModel> networkDriverList;
         /// <summary>
         /// Shared by every handler in this activity; once a key is added it stays, so later reports
         /// keep the first MethodName recorded, not the method that actually failed.
@@ -62,8 +62,8 @@ namespace ExpressDriver.Activities
         TextView txtNetworkDriverReferCodeValue;
         TextView txtNetworkDriverMoreSharingOption;
         ListView tripHistoryTripList;
-        DriverCodeCheckEventListener tripDetailEventListener;
-        ExpressNetworkDriverAdapter historyViewAdapter;
+        DriverCodeCheckEventListener driverCodeCheckEventListener;
+        ExpressNetworkDriverAdapter networkDriverAdapter;
         Button btnNetworkDriverReferCodeShareWithWhatsup;
 
 
@@ -116,7 +116,7 @@ namespace ExpressDriver.Activities
 
                 // The adapter below is built on this exact list instance; later refreshes must
                 // clear and refill it, never replace it, or the ListView stops seeing updates.
-                tripDetailsList = new List<DriverModel>();
+                networkDriverList = new List<DriverModel>();
 
                 txtNetworkDriverReferCodeValue = FindViewById<TextView>(Resource.Id.txtNetworkDriverReferCodeValue);
 
@@ -135,14 +135,14 @@ namespace ExpressDriver.Activities
                 tripHistoryBackBtn = FindViewById<ImageView>(Resource.Id.tripHistoryBackBtn);
                 tripHistoryBackBtn.Click += TripHistoryBackBtn_Click;
 
-                historyViewAdapter = new ExpressNetworkDriverAdapter(this, tripDetailsList);
+                networkDriverAdapter = new ExpressNetworkDriverAdapter(this, networkDriverList);
                 tripHistoryTripList = FindViewById<ListView>(Resource.Id.tripHistoryTripList);
-                tripHistoryTripList.Adapter = historyViewAdapter;
+                tripHistoryTripList.Adapter = networkDriverAdapter;
 
-                // Must run before InitTripEventListener, which needs currentUser and CurrentUserId
-                // and skips the query when either is missing.
+                // Must run before InitDriverCodeCheckEventListener, which needs currentUser and
+                // CurrentUserId and skips the query when either is missing.
                 InitializeFirebase();
-                InitTripEventListener();
+                InitDriverCodeCheckEventListener();
 
             }
             catch (Exception ex)
@@ -258,7 +258,7 @@ namespace ExpressDriver.Activities
             }
 
         }
-        private void InitTripEventListener()
+        private void InitDriverCodeCheckEventListener()
         {
             // With no connection, the listener is never attached, so the list stays empty until
             // the activity is opened again.
@@ -271,12 +271,12 @@ namespace ExpressDriver.Activities
             // A signed-out user gets no query and no message: the screen simply stays empty.
             if (currentUser != null && !string.IsNullOrEmpty(CurrentUserId))
             {
-                tripDetailEventListener = new DriverCodeCheckEventListener();
-                tripDetailEventListener.DataChange += TripDetailEventListener_DataChange;
-                tripDetailEventListener.Cancelled += TripDetailEventListener_Cancelled;
+                driverCodeCheckEventListener = new DriverCodeCheckEventListener();
+                driverCodeCheckEventListener.DataChange += DriverCodeCheckEventListener_DataChange;
+                driverCodeCheckEventListener.Cancelled += DriverCodeCheckEventListener_Cancelled;
                 // Loads the drivers linked to this user's id; results arrive later through
                 // DataChange or Cancelled.
-                tripDetailEventListener.CreateAssociatedDriverList(CurrentUserId);
+                driverCodeCheckEventListener.CreateAssociatedDriverList(CurrentUserId);
             }
 
         }
@@ -332,7 +332,7 @@ namespace ExpressDriver.Activities
                 Crashes.TrackError(ex, errorProperties);
             }
         }
-        private void TripDetailEventListener_Cancelled(object sender, EventArgs e)
+        private void DriverCodeCheckEventListener_Cancelled(object sender, EventArgs e)
         {
             if (sender != null && sender is DriverCodeCheckEventListener)
             {
@@ -344,15 +344,15 @@ namespace ExpressDriver.Activities
             }
         }
 
-        private void TripDetailEventListener_DataChange(object sender, EventArgs e)
+        private void DriverCodeCheckEventListener_DataChange(object sender, EventArgs e)
         {
 
-            DriverModel capturedtripDetail = null;
+            DriverModel networkDriver = null;
             try
             {
                 // The list is cleared before the sender check, so an unexpected sender or an empty
                 // snapshot leaves the list empty rather than stale.
-                tripDetailsList.Clear();
+                networkDriverList.Clear();
                 if (sender != null && sender is DriverCodeCheckEventListener)
                 {
                     DriverCodeCheckEventListener eventListener = sender as DriverCodeCheckEventListener;
@@ -363,15 +363,15 @@ namespace ExpressDriver.Activities
                         IEnumerable<DataSnapshot> dataSnapshotList = eventListener.Snapshot.Children.ToEnumerable<DataSnapshot>();
                         foreach (DataSnapshot snapshot in dataSnapshotList)
                         {
-                            capturedtripDetail = new DriverModel(snapshot);
-                            tripDetailsList.Add(capturedtripDetail);
+                            networkDriver = new DriverModel(snapshot);
+                            networkDriverList.Add(networkDriver);
 
                         }
 
                     }
                 }
                 // Called even when nothing was added, so the ListView shows the emptied list.
-                historyViewAdapter.NotifyDataSetChanged();
+                networkDriverAdapter.NotifyDataSetChanged();
             }
             catch (Exception ex)
             {
