@@ -21,9 +21,9 @@ namespace ExpressDriver.Activities
         private const string ERROR_TEMPLATE = "Unexpected Error while processing your request. Please contact the administrator with the following detail:{0}";
         private string errorTitle;
         private ImageView contactusBackBtn;
-        private DriverDetailEventListener contactusEventListener;
-        private List<NotificationModel> contactusList;
-        private ExpressNotificationViewAdapter contactusViewAdapter;
+        private DriverDetailEventListener notificationEventListener;
+        private List<NotificationModel> notificationList;
+        private ExpressNotificationViewAdapter notificationViewAdapter;
         private ListView contactusContactList;
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -46,7 +46,7 @@ namespace ExpressDriver.Activities
         {
             try
             {
-                contactusList = new List<NotificationModel>();
+                notificationList = new List<NotificationModel>();
                 // Set here instead of in OnCreate, so the handlers below have a title only once
                 // this line has run.
                 errorTitle = Resources.GetString(Resource.String.error_title_internal);
@@ -54,10 +54,10 @@ namespace ExpressDriver.Activities
                 contactusBackBtn.Click += ContactusBackBtn_Click;
                 // The adapter holds this same list object, so DataChange refills it in place and
                 // only needs NotifyDataSetChanged, not a new adapter.
-                contactusViewAdapter = new ExpressNotificationViewAdapter(this, contactusList);
+                notificationViewAdapter = new ExpressNotificationViewAdapter(this, notificationList);
                 contactusContactList = FindViewById<ListView>(Resource.Id.contactusContactList);
-                contactusContactList.Adapter = contactusViewAdapter;
-                InitContactusEventListener();
+                contactusContactList.Adapter = notificationViewAdapter;
+                InitNotificationEventListener();
             }
             catch (Exception fnfe)
             {
@@ -66,7 +66,7 @@ namespace ExpressDriver.Activities
             }
         }
 
-        private void InitContactusEventListener()
+        private void InitNotificationEventListener()
         {
             var isNetworkEnable = UtilityHelper.CheckInternetConnection(ApplicationContext);
 
@@ -82,47 +82,47 @@ namespace ExpressDriver.Activities
                 // stays empty with no message.
                 if (firebaseUser != null && !string.IsNullOrEmpty(firebaseUser.Uid))
                 {
-                    contactusEventListener = new DriverDetailEventListener();
-                    contactusEventListener.DataChange += ContactusEventListener_DataChange;
-                    contactusEventListener.Cancelled += ContactusEventListener_Cancelled;
-                    contactusEventListener.GetNotification(firebaseUser.Uid);
+                    notificationEventListener = new DriverDetailEventListener();
+                    notificationEventListener.DataChange += NotificationEventListener_DataChange;
+                    notificationEventListener.Cancelled += NotificationEventListener_Cancelled;
+                    notificationEventListener.GetNotification(firebaseUser.Uid);
                 }
             }
         }
 
-        private void ContactusEventListener_Cancelled(object sender, EventArgs e)
+        private void NotificationEventListener_Cancelled(object sender, EventArgs e)
         {
             if (sender != null && sender is DriverDetailEventListener)
             {
-                DriverDetailEventListener contctsEventListener = sender as DriverDetailEventListener;
+                DriverDetailEventListener eventListener = sender as DriverDetailEventListener;
                 // Error may be null, in which case the template is formatted with an empty detail.
-                ShowError("Error", String.Format(ERROR_TEMPLATE, contctsEventListener.Error?.Message));
+                ShowError("Error", String.Format(ERROR_TEMPLATE, eventListener.Error?.Message));
             }
         }
 
-        private void ContactusEventListener_DataChange(object sender, EventArgs e)
+        private void NotificationEventListener_DataChange(object sender, EventArgs e)
         {
             try
             {
                 // Cleared first so each snapshot replaces the list instead of adding to it; if the
                 // snapshot is empty, the list is shown empty.
-                contactusList.Clear();
+                notificationList.Clear();
                 if (sender != null && sender is DriverDetailEventListener)
                 {
-                    DriverDetailEventListener contctsEventListener = sender as DriverDetailEventListener;
+                    DriverDetailEventListener eventListener = sender as DriverDetailEventListener;
                     // A null value or a node without children leaves the list empty instead of
                     // building models from it.
-                    if (contctsEventListener.Snapshot.Value != null && contctsEventListener.Snapshot.HasChildren)
+                    if (eventListener.Snapshot.Value != null && eventListener.Snapshot.HasChildren)
                     {
-                        var snapshotIterator = contctsEventListener.Snapshot.Children.ToEnumerable();
+                        var snapshotIterator = eventListener.Snapshot.Children.ToEnumerable();
                         foreach (var snapshot in snapshotIterator)
                         {
-                            NotificationModel contactusDetails = new NotificationModel(snapshot);
-                            contactusList.Add(contactusDetails);
+                            NotificationModel notification = new NotificationModel(snapshot);
+                            notificationList.Add(notification);
                         }
                     }
                 }
-                contactusViewAdapter.NotifyDataSetChanged();
+                notificationViewAdapter.NotifyDataSetChanged();
             }
             catch (Exception fnfe)
             {
@@ -163,11 +163,11 @@ namespace ExpressDriver.Activities
             {
                 // The listener is detached and the handlers are removed before leaving, so later
                 // database changes do not reach a finished activity.
-                if (contactusEventListener != null)
+                if (notificationEventListener != null)
                 {
-                    contactusEventListener.RemoveEventListener();
-                    contactusEventListener.DataChange -= ContactusEventListener_DataChange;
-                    contactusEventListener.Cancelled -= ContactusEventListener_Cancelled;
+                    notificationEventListener.RemoveEventListener();
+                    notificationEventListener.DataChange -= NotificationEventListener_DataChange;
+                    notificationEventListener.Cancelled -= NotificationEventListener_Cancelled;
                 }
                 if (contactusBackBtn != null)
                 {
