@@ -154,10 +154,10 @@ namespace ExpressDriver.Activities
 
         private void ContactusBackBtn_Click(object sender, EventArgs e)
         {
-            StartSettingsActivity();
+            StartMainActivity();
         }
 
-        private void StartSettingsActivity()
+        private void StartMainActivity()
         {
             try
             {
