@@ -33,12 +33,12 @@ namespace ExpressDriver.Activities
                 SetContentView(Resource.Layout.ExpressNotificationView);
                 ConnectUIControl();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
                 // errorTitle is only set in ConnectUIControl, so a failure before that shows a
                 // dialog with no title.
-                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
-                Crashes.TrackError(fnfe, null);
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, ex.Message));
+                Crashes.TrackError(ex, null);
             }
         }
 
@@ -59,10 +59,10 @@ namespace ExpressDriver.Activities
                 contactusContactList.Adapter = notificationViewAdapter;
                 InitNotificationEventListener();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
-                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
-                Crashes.TrackError(fnfe, null);
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, ex.Message));
+                Crashes.TrackError(ex, null);
             }
         }
 
@@ -124,10 +124,10 @@ namespace ExpressDriver.Activities
                 }
                 notificationViewAdapter.NotifyDataSetChanged();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
-                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
-                Crashes.TrackError(fnfe, null);
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, ex.Message));
+                Crashes.TrackError(ex, null);
             }
         }
 
@@ -145,10 +145,10 @@ namespace ExpressDriver.Activities
                 });
                 alert.Show();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
 
-                Crashes.TrackError(fnfe, null);
+                Crashes.TrackError(ex, null);
             }
         }
 
@@ -178,10 +178,10 @@ namespace ExpressDriver.Activities
                 StartActivity(typeof(MainActivity));
                 this.Finish();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
-                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
-                Crashes.TrackError(fnfe, null);
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, ex.Message));
+                Crashes.TrackError(ex, null);
             }
         }
     }
