@@ -55,7 +55,7 @@ namespace ExpressDriver.Activities
             SetContentView(Resource.Layout.express_settings_layout);
             ConnectUIControl();
             InitializeFirebase();
-            InitRiderEventListener();
+            InitDriverEventListener();
         }
 
         private void ConnectUIControl()
@@ -117,8 +117,8 @@ namespace ExpressDriver.Activities
             }
         }
 
-        #region Rider Event Listener
-        private void InitRiderEventListener()
+        #region Driver Event Listener
+        private void InitDriverEventListener()
         {
             // With no signed-in user, no listener is created and the buttons keep the visibility
             // set in the layout.
