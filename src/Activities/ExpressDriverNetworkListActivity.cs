@@ -378,7 +378,7 @@ namespace ExpressDriver.Activities
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 if (errorProperties != null && !errorProperties.ContainsKey("MethodName"))
                 {
-                    errorProperties.Add("MethodName", "TripDetailEventListener_DataChange");
+                    errorProperties.Add("MethodName", "DriverCodeCheckEventListener_DataChange");
                 }
                 Crashes.TrackError(ex, errorProperties);
             }
