@@ -147,10 +147,6 @@ namespace ExpressDriver.DataModels
             // valueDouble and valueInt are reused for every field; each is read only when its
             // TryParse succeeded.
             double valueDouble = 0; int valueInt; bool successTry;
-            // These two date formats are never read here; dates go through
-            // UtilityHelper.ConvertToDateTime.
-            string dateFormat = "dd/MM/yyyy HH:mm:ss";
-            string createdAtDateFormat = "yyyy-MM-dd HH:mm:ss";
             string valueString = string.Empty;
 
             try
@@ -160,7 +156,7 @@ namespace ExpressDriver.DataModels
                     errorProperties.Add("className", "TripDetailModel");
                 }
                 // UID is the node key, not a child value.
-                UID = Convert.ToString(data.Key);
+                UID = data.Key;
                 // Read without a HasChild check; an absent status gives a null Value, and
                 // Convert.ToString(null) gives an empty string.
                 Status = Convert.ToString(data.Child("status").Value);
