@@ -43,7 +43,7 @@ namespace ExpressDriver.Helpers
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 retBool = false;
             }
@@ -83,7 +83,7 @@ namespace ExpressDriver.Helpers
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
 
@@ -107,7 +107,7 @@ namespace ExpressDriver.Helpers
                 {
                     retDate = DateTime.ParseExact(inputValue, acceptableDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                 }
-                catch (System.FormatException ex)
+                catch (System.FormatException)
                 {
 
                     // Only a FormatException from the first pattern leads to the second attempt;
