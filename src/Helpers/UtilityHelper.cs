@@ -101,7 +101,7 @@ namespace ExpressDriver.Helpers
             var acceptableDateFormat1 = "yyyy-MM-dd HH:mm:ss";
             DateTime? retDate = null;
 
-            if (!string.IsNullOrEmpty(Convert.ToString(inputValue)) && (!string.IsNullOrWhiteSpace(inputValue)))
+            if (!string.IsNullOrEmpty(inputValue) && (!string.IsNullOrWhiteSpace(inputValue)))
             {
                 try
                 {
@@ -188,7 +188,6 @@ namespace ExpressDriver.Helpers
         public static bool CheckGPS(Context applicationContext)
         {
             bool gpsEnabled = false;
-            bool networkEnabled = false;
             if (applicationContext == null)
             {
                 return gpsEnabled;
@@ -210,7 +209,7 @@ namespace ExpressDriver.Helpers
 
                 try
                 {
-                    networkEnabled = service.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
+                    service.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
                 }
                 catch (System.Exception ex)
                 {
