@@ -37,7 +37,6 @@ namespace ExpressDriver.EventListeners
         {
             Snapshot = snapshot;
             double cancelBalance = 0;
-            bool success = false;
             // A missing or childless node raises no event at all, so DataChange handlers are never
             // called for it.
             if (Snapshot != null && Snapshot.HasChildren)
@@ -57,7 +56,7 @@ namespace ExpressDriver.EventListeners
                 // CancelBalance is set to 0.
                 if (snapshot.HasChild("cancelBalance") && !string.IsNullOrEmpty(Convert.ToString(snapshot.Child("cancelBalance").Value)))
                 {
-                    success = double.TryParse(Convert.ToString(snapshot.Child("cancelBalance").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out cancelBalance);
+                    double.TryParse(Convert.ToString(snapshot.Child("cancelBalance").Value), NumberStyles.Float, CultureInfo.InvariantCulture, out cancelBalance);
                     model.CancelBalance = cancelBalance;
                 }
      

@@ -78,10 +78,9 @@ namespace ExpressDriver.EventListeners
         public Transaction.Result DoTransaction(MutableData currentData)
         {
             double currentBalance = 0;
-            bool isValid = false;
             if (!string.IsNullOrEmpty(Convert.ToString(currentData.Value)))
             {
-                isValid = double.TryParse(Convert.ToString(currentData.Value), NumberStyles.Float, CultureInfo.InvariantCulture, out currentBalance);
+                double.TryParse(Convert.ToString(currentData.Value), NumberStyles.Float, CultureInfo.InvariantCulture, out currentBalance);
             }
 
             // For example, a stored "12.5" with a fee of 5 is written back as the string
