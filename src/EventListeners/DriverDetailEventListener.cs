@@ -414,10 +414,10 @@ namespace ExpressDriver.EventListeners
                 // called.
                 if (isListenerForSingleValue)
 				{
-					((Query)driverRef).AddListenerForSingleValueEvent(this);
+					driverRef.AddListenerForSingleValueEvent(this);
 				} else
 				{
-					((Query)driverRef).AddValueEventListener(this);
+					driverRef.AddValueEventListener(this);
 				}
 			}
 			catch (System.Exception ex)
@@ -434,7 +434,7 @@ namespace ExpressDriver.EventListeners
 				// Reads all notifications under this driver in one snapshot.
 				driverRef = listenerRef = database.GetReference("zenvira/notification/" + driverId);
 
-				((Query)driverRef).AddListenerForSingleValueEvent(this);
+				driverRef.AddListenerForSingleValueEvent(this);
 			}
 			catch (System.Exception ex)
 			{
