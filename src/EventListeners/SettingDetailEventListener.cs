@@ -339,7 +339,7 @@ namespace ExpressDriver.EventListeners
                 // null then.
                 if (driverRef != null && model != null)
                 {
-                    driverRef.Child("settingId").SetValue(Convert.ToString(model.UID));
+                    driverRef.Child("settingId").SetValue(model.UID);
                     driverRef.Child("basicFare").SetValue(Convert.ToString(model.BasicFare, CultureInfo.InvariantCulture));
                     driverRef.Child("tollFare").SetValue(Convert.ToString(model.TollFare, CultureInfo.InvariantCulture));
                     driverRef.Child("taxFare").SetValue(Convert.ToString(model.TaxFare, CultureInfo.InvariantCulture));

@@ -84,7 +84,7 @@ namespace ExpressDriver.EventListeners
             try
             {
                 database = AppDataHelper.GetDatabase();
-                driverRef = database.GetReference("zenvira/rideRequest" + @"/" + Convert.ToString(tripId));
+                driverRef = database.GetReference("zenvira/rideRequest" + @"/" + tripId);
             }
             catch (System.Exception e)
             {
