@@ -104,7 +104,7 @@ namespace ExpressDriver.Helpers
             // On API 26 and later a notification is only shown if its channel exists before
             // Notify. The id here must match the one passed to the Builder. Creating an existing
             // channel again does not change its importance.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 //notification channel for OREO
 
