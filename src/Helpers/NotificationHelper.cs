@@ -108,10 +108,10 @@ namespace ExpressDriver.Helpers
             {
                 //notification channel for OREO
 
-                var chan1 = new NotificationChannel("COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNEL", "COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNELNAME", NotificationImportance.High);
+                var channel = new NotificationChannel("COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNEL", "COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNELNAME", NotificationImportance.High);
 
               
-                notificationManager.CreateNotificationChannel(chan1);
+                notificationManager.CreateNotificationChannel(channel);
             }
             notificationManager.Notify(notificationId, mBuilder.Build());
         }
