@@ -15,7 +15,7 @@ namespace ExpressDriver.EventListeners
         public event EventHandler<FirebaseMessageTokenEventArgs> TokenReceived;
 
         /// <summary>
-        /// The Successful handler below is never attached to this listener in the shown code.
+        /// The Successful handler below is never attached to this listener.
         /// </summary>
         TaskCompletionListeners GetTokenCompletionListener= new TaskCompletionListeners();
 
