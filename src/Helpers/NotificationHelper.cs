@@ -104,14 +104,14 @@ namespace ExpressDriver.Helpers
             // On API 26 and later a notification is only shown if its channel exists before
             // Notify. The id here must match the one passed to the Builder. Creating an existing
             // channel again does not change its importance.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 //notification channel for OREO
 
-                var chan1 = new NotificationChannel("COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNEL", "COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNELNAME", NotificationImportance.High);
+                var channel = new NotificationChannel("COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNEL", "COMEXPRESSDRIVER_NOTIFICATION_NEWREQUEST_CHANNELNAME", NotificationImportance.High);
 
               
-                notificationManager.CreateNotificationChannel(chan1);
+                notificationManager.CreateNotificationChannel(channel);
             }
             notificationManager.Notify(notificationId, mBuilder.Build());
         }

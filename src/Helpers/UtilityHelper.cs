@@ -43,7 +43,7 @@ namespace ExpressDriver.Helpers
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 retBool = false;
             }
@@ -83,7 +83,7 @@ namespace ExpressDriver.Helpers
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
             }
 
@@ -101,13 +101,13 @@ namespace ExpressDriver.Helpers
             var acceptableDateFormat1 = "yyyy-MM-dd HH:mm:ss";
             DateTime? retDate = null;
 
-            if (!string.IsNullOrEmpty(Convert.ToString(inputValue)) && (!string.IsNullOrWhiteSpace(inputValue)))
+            if (!string.IsNullOrEmpty(inputValue) && (!string.IsNullOrWhiteSpace(inputValue)))
             {
                 try
                 {
                     retDate = DateTime.ParseExact(inputValue, acceptableDateFormat, System.Globalization.CultureInfo.InvariantCulture);
                 }
-                catch (System.FormatException ex)
+                catch (System.FormatException)
                 {
 
                     // Only a FormatException from the first pattern leads to the second attempt;
@@ -188,7 +188,6 @@ namespace ExpressDriver.Helpers
         public static bool CheckGPS(Context applicationContext)
         {
             bool gpsEnabled = false;
-            bool networkEnabled = false;
             if (applicationContext == null)
             {
                 return gpsEnabled;
@@ -210,7 +209,7 @@ namespace ExpressDriver.Helpers
 
                 try
                 {
-                    networkEnabled = service.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
+                    service.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
                 }
                 catch (System.Exception ex)
                 {
