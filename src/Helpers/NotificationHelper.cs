@@ -88,7 +88,7 @@ namespace ExpressDriver.Helpers
 
             // On API 16 and later the custom layout supplies title, message and icon; below that
             // the standard title and text fields are used.
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 //custom design layout
                 mBuilder = mBuilder.SetContent(getCustomDesign(context, title, message));

@@ -253,7 +253,7 @@ namespace Android.OS
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
     }
 
-    public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30 }
+    public enum BuildVersionCodes { JellyBean = 16, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30 }
 
     public static class Build
     {
