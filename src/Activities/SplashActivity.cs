@@ -86,7 +86,7 @@ namespace ExpressDriver.Activities
         {
             try
             {
-                var app = AppDataHelper.GetDatabase();
+                AppDataHelper.GetDatabase();
                 firebaseAuth = Firebase.Auth.FirebaseAuth.Instance;
             }
             catch (Exception ex)
