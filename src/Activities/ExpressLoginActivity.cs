@@ -351,8 +351,6 @@ namespace ExpressDriver.Activities
         {
             bool isValid = true;
 
-            string strRegex = @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z";
-
             string password = txtLoginPassword.EditText.Text.Trim();
             if (string.IsNullOrEmpty(password) || string.IsNullOrWhiteSpace(password))
             {
@@ -383,7 +381,7 @@ namespace ExpressDriver.Activities
                 // address.
                 try
                 {
-                    MailAddress m = new MailAddress(password);
+                    new MailAddress(password);
 
                     isValidEmail = true;
                 }
@@ -836,7 +834,6 @@ namespace ExpressDriver.Activities
             string message;
             string cancelbtnlabel = Resources.GetString(Resource.String.generic_close_btn_label);
             string title = Resources.GetString(Resource.String.email_verification_title);
-            string proceedlabel = Resources.GetString(Resource.String.email_verification_message);
             try
             {
                 CloseProgressDialogue();
