@@ -362,9 +362,8 @@ namespace ExpressDriver.Activities
                 }
             }
 
-            // From here on, the variable holds the e-mail text, not the password.
-            password = txtLoginEmail.EditText.Text.Trim();
-            if (string.IsNullOrEmpty(password) || string.IsNullOrWhiteSpace(password))
+            string email = txtLoginEmail.EditText.Text.Trim();
+            if (string.IsNullOrEmpty(email) || string.IsNullOrWhiteSpace(email))
             {
                 txtLoginEmail.Error = Resources.GetString(Resource.String.login_email_blank_error);
 
@@ -381,7 +380,7 @@ namespace ExpressDriver.Activities
                 // address.
                 try
                 {
-                    new MailAddress(password);
+                    new MailAddress(email);
 
                     isValidEmail = true;
                 }
