@@ -145,7 +145,7 @@ namespace ExpressDriver.Activities
                 resetPasswordTaskCompletionListener.Failure += ResetPasswordTaskCompletionListener_Failure;
                 // One listener object receives both outcomes. The progress dialog opened above is
                 // closed by whichever handler runs.
-                var resetPasswordTask = firebaseAuth.SendPasswordResetEmail(emailAddress)
+                firebaseAuth.SendPasswordResetEmail(emailAddress)
                     .AddOnSuccessListener(resetPasswordTaskCompletionListener)
                     .AddOnFailureListener(resetPasswordTaskCompletionListener);
             }
