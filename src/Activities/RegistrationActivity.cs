@@ -541,7 +541,6 @@ namespace ExpressDriver.Activities
         {
             try
             {
-                string error = Resources.GetString(Resource.String.unexceptederrmessage);
                 uiLayout.Visibility = ViewStates.Visible;
                 userRegisterLayout.Visibility = ViewStates.Gone;
                 EnableEmailRegisterUI(enabled);
