@@ -612,7 +612,7 @@ namespace ExpressDriver.Activities
             try
             {
                 // ImageDecoder exists only from API 29 (Q). Older devices use the MediaStore call.
-                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Q)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
                 }
