@@ -1762,7 +1762,7 @@ namespace ExpressDriver.Activities
                 // The first two digits of the current year are added as another century prefix
                 // when the suffix string does not already contain them. For example, 2031 adds
                 // "20", and the pattern then accepts four-digit years starting 18, 19, 20 or 21.
-                var strDate = DateTime.Now.Year.ToString().ToString().Substring(0, 2);
+                var strDate = DateTime.Now.Year.ToString().Substring(0, 2);
                 if (!defaultYear.Contains(strDate))
                 {
                     year = year + "|" + strDate;
