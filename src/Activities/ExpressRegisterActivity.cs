@@ -1665,11 +1665,10 @@ namespace ExpressDriver.Activities
                     stateNameAdapter.Filter.InvokeFilter(dropEditProfileStates.Text, dropEditProfileStates);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Errors here are dropped without a message. The state list then keeps its
                 // previous contents.
-                var errorMessage = ex.Message;
             }
         }
 
@@ -3279,9 +3278,6 @@ namespace ExpressDriver.Activities
 
         private void SetGoogleUI(GoogleSignInAccount account)
         {
-            var name = account.DisplayName;
-            name = account.FamilyName;
-
             txtRegisterFullName.Text = account.DisplayName;
             txtRegisterFullName.Enabled = false;
             txtRegisterEmail.Text = account.Email;
