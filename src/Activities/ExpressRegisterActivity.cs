@@ -1677,7 +1677,7 @@ namespace ExpressDriver.Activities
 
             var formStatus = true;
             bool isMatch;
-            string pattern = null;
+            string fieldText = null;
             // Expects "+<1 to 3 digits>.<4 to 14 digits>", optionally followed by "x" and an
             // extension. For example, "+44" and "12345" join into "+44.12345", which matches.
             string phoneNumberpattern = "^\\+[\\u0660-\\u06690-9]{1,3}\\.[\\u0660-\\u06690-9]{4,14}(?:x.+)?$";
@@ -1686,8 +1686,8 @@ namespace ExpressDriver.Activities
             // in the listed non-ASCII digits.
             string nationalIDpattern = "^(2|3)[\\u0660-\\u06690-9][\\u0660-\\u06690-9][\\u0660-\\u06610-1][\\u0660-\\u06690-9][\\u0660-\\u06630-3][\\u0660-\\u06690-9](01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88|٠١|٠٢|٠٣|٠٤|١١|١٢|١٣|١٤|١٥|١٦|١٧|١٨|١٩|٢١|٢٢|٢٣|٢٤|٢٥|٢٦|٢٧|٢٨|٢٩|٣١|٣٢|٣٣|٣٤|٣٥|٨٨)\\d\\d\\d\\d\\d$";
 
-            pattern = txtRegisterNationalID.Text;
-            if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+            fieldText = txtRegisterNationalID.Text;
+            if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
             {
                 txtRegisterNationalID.Error = Resources.GetString(Resource.String.driver_NationalID_required);
                 if (formStatus)
@@ -1695,7 +1695,7 @@ namespace ExpressDriver.Activities
             }
             else
             {
-                isMatch = Regex.IsMatch(pattern, nationalIDpattern, RegexOptions.IgnoreCase);
+                isMatch = Regex.IsMatch(fieldText, nationalIDpattern, RegexOptions.IgnoreCase);
                 if (!isMatch)
                 {
                     txtRegisterNationalID.Error = Resources.GetString(Resource.String.driver_NationalID_invalid);
@@ -1708,8 +1708,8 @@ namespace ExpressDriver.Activities
 
             // The dial code and the number are joined with "." only to fit the pattern above. The
             // SMS verification request joins them with no separator.
-            pattern = txtRegisterMobileNumberCountryCode.Text + "." + txtRegisterMobileNumber.Text;
-            isMatch = Regex.IsMatch(pattern, phoneNumberpattern, RegexOptions.IgnoreCase);
+            fieldText = txtRegisterMobileNumberCountryCode.Text + "." + txtRegisterMobileNumber.Text;
+            isMatch = Regex.IsMatch(fieldText, phoneNumberpattern, RegexOptions.IgnoreCase);
             if (!isMatch)
             {
                 txtRegisterMobileNumber.Error = Resources.GetString(Resource.String.invalid_phone_detail);
@@ -1717,14 +1717,14 @@ namespace ExpressDriver.Activities
                     formStatus = false;
             }
 
-            pattern = txtRegisterDateofBirth.Text;
+            fieldText = txtRegisterDateofBirth.Text;
             try
             {
                 // A blank birth date is accepted and dateofBirth keeps its previous value, which
                 // is default(DateTime) until a date is parsed.
-                if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
-                    dateofBirth = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                    dateofBirth = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 }
             }
             catch (FormatException)
@@ -1746,7 +1746,7 @@ namespace ExpressDriver.Activities
         {
             var formStatus = true;
             bool isMatch;
-            string pattern = null;
+            string fieldText = null;
             // Plate form: 3 or 4 digits, a hyphen, then 2 to 5 letters or spaces, e.g. "123-AB".
             string plateNoPattern = "^[\\u0660-\\u06690-9]{3,4}-[\\u0621-\\u064A\\u0660-\\u0669a-zA-Z ]{2,5}$";
             // The year pattern is built in two parts, so a century prefix can be inserted between
@@ -1768,18 +1768,18 @@ namespace ExpressDriver.Activities
                 }
                 string yearPattern = year + defaultYear;
 
-                pattern = txtRegisterCarLicenseExpireDate.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterCarLicenseExpireDate.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterCarLicenseExpireDate.Error = Resources.GetString(Resource.String.license_expire_date_required);
                     if (formStatus)
                         formStatus = false;
                 }
-                else if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                else if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
                     try
                     {
-                        carLicenseExpireDate = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                        carLicenseExpireDate = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -1795,18 +1795,18 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterDriverLicenseExpireDate.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterDriverLicenseExpireDate.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterDriverLicenseExpireDate.Error = Resources.GetString(Resource.String.driver_license_expire_date_required);
                     if (formStatus)
                         formStatus = false;
                 }
-                else if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                else if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
                     try
                     {
-                        driverLicenseExpireDate = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                        driverLicenseExpireDate = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -1822,8 +1822,8 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterVehiclePlateNo.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehiclePlateNo.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehiclePlateNo.Error = Resources.GetString(Resource.String.plateno_required);
                     if (formStatus)
@@ -1831,7 +1831,7 @@ namespace ExpressDriver.Activities
                 }
                 else
                 {
-                    isMatch = Regex.IsMatch(pattern, plateNoPattern, RegexOptions.IgnoreCase);
+                    isMatch = Regex.IsMatch(fieldText, plateNoPattern, RegexOptions.IgnoreCase);
                     if (!isMatch)
                     {
                         txtRegisterVehiclePlateNo.Error = Resources.GetString(Resource.String.Invalid_plateno);
@@ -1840,8 +1840,8 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterVehicleBrand.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleBrand.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleBrand.Error = Resources.GetString(Resource.String.brand_required);
                     if (formStatus)
@@ -1849,16 +1849,16 @@ namespace ExpressDriver.Activities
                 }
 
 
-                pattern = txtRegisterVehicleModel.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleModel.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleModel.Error = Resources.GetString(Resource.String.model_required);
                     if (formStatus)
                         formStatus = false;
                 }
 
-                pattern = txtRegisterVehicleYear.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleYear.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleYear.Error = Resources.GetString(Resource.String.year_required);
                     if (formStatus)
@@ -1866,7 +1866,7 @@ namespace ExpressDriver.Activities
                 }
                 else
                 {
-                    isMatch = Regex.IsMatch(pattern, yearPattern, RegexOptions.IgnoreCase);
+                    isMatch = Regex.IsMatch(fieldText, yearPattern, RegexOptions.IgnoreCase);
                     if (!isMatch)
                     {
                         txtRegisterVehicleYear.Error = Resources.GetString(Resource.String.invalid_year);
