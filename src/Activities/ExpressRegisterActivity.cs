@@ -1569,8 +1569,8 @@ namespace ExpressDriver.Activities
             string confirmPass = txtRegisterConfirmPassword.Text;
             // The comparison is case-sensitive: passwords that differ only in letter case do not
             // match.
-            var isValidPassword = string.Compare(password, confirmPass, false);
-            if (isValidPassword != 0)
+            var passwordComparison = string.Compare(password, confirmPass, false);
+            if (passwordComparison != 0)
             {
                 txtRegisterConfirmPassword.Error = Resources.GetString(Resource.String.mismatch_password_error);
                 if (formStatus)
@@ -1578,9 +1578,8 @@ namespace ExpressDriver.Activities
             }
             else if (txtRegisterPassword.Visibility == ViewStates.Visible)
             {
-                strResultemail = txtRegisterPassword.Text;
-                IsEmailType = Regex.IsMatch(strResultemail, passwordPattern);
-                if (!IsEmailType)
+                bool isPasswordType = Regex.IsMatch(password, passwordPattern);
+                if (!isPasswordType)
                 {
                     txtRegisterPassword.Error = Resources.GetString(Resource.String.invalid_password_type);
                     if (formStatus)
