@@ -117,7 +117,7 @@ namespace ExpressDriver.Activities
         private bool CheckLocationPermission()
         {
 
-            bool permissionGang = false;
+            bool isAllPermissionGranted = false;
             // All five permissions must be granted (storage write only before Android 11, which
             // never grants it); if any one is missing, the whole group is requested again,
             // including those already granted.
@@ -127,16 +127,16 @@ namespace ExpressDriver.Activities
                 || ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReadExternalStorage) != Android.Content.PM.Permission.Granted
                 || (Build.VERSION.SdkInt < BuildVersionCodes.R && ContextCompat.CheckSelfPermission(this, Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted))
             {
-                permissionGang = false;
+                isAllPermissionGranted = false;
                 // The request is asynchronous and this method still returns false, so LoadUI runs
                 // later from OnRequestPermissionsResult rather than from ConnectUIControl.
                 this.RequestPermissions(permissionGroupLocation, requestLocationId);
             }
             else
             {
-                permissionGang = true;
+                isAllPermissionGranted = true;
             }
-            return permissionGang;
+            return isAllPermissionGranted;
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
