@@ -612,7 +612,7 @@ namespace ExpressDriver.Activities
             try
             {
                 // ImageDecoder exists only from API 29 (Q). Older devices use the MediaStore call.
-                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Q)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
                 }
@@ -1569,8 +1569,8 @@ namespace ExpressDriver.Activities
             string confirmPass = txtRegisterConfirmPassword.Text;
             // The comparison is case-sensitive: passwords that differ only in letter case do not
             // match.
-            var isValidPassword = string.Compare(password, confirmPass, false);
-            if (isValidPassword != 0)
+            var passwordComparison = string.Compare(password, confirmPass, false);
+            if (passwordComparison != 0)
             {
                 txtRegisterConfirmPassword.Error = Resources.GetString(Resource.String.mismatch_password_error);
                 if (formStatus)
@@ -1578,9 +1578,8 @@ namespace ExpressDriver.Activities
             }
             else if (txtRegisterPassword.Visibility == ViewStates.Visible)
             {
-                strResultemail = txtRegisterPassword.Text;
-                IsEmailType = Regex.IsMatch(strResultemail, passwordPattern);
-                if (!IsEmailType)
+                bool isPasswordType = Regex.IsMatch(password, passwordPattern);
+                if (!isPasswordType)
                 {
                     txtRegisterPassword.Error = Resources.GetString(Resource.String.invalid_password_type);
                     if (formStatus)
@@ -1665,11 +1664,10 @@ namespace ExpressDriver.Activities
                     stateNameAdapter.Filter.InvokeFilter(dropEditProfileStates.Text, dropEditProfileStates);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Errors here are dropped without a message. The state list then keeps its
                 // previous contents.
-                var errorMessage = ex.Message;
             }
         }
 
@@ -1678,7 +1676,7 @@ namespace ExpressDriver.Activities
 
             var formStatus = true;
             bool isMatch;
-            string pattern = null;
+            string fieldText = null;
             // Expects "+<1 to 3 digits>.<4 to 14 digits>", optionally followed by "x" and an
             // extension. For example, "+44" and "12345" join into "+44.12345", which matches.
             string phoneNumberpattern = "^\\+[\\u0660-\\u06690-9]{1,3}\\.[\\u0660-\\u06690-9]{4,14}(?:x.+)?$";
@@ -1687,8 +1685,8 @@ namespace ExpressDriver.Activities
             // in the listed non-ASCII digits.
             string nationalIDpattern = "^(2|3)[\\u0660-\\u06690-9][\\u0660-\\u06690-9][\\u0660-\\u06610-1][\\u0660-\\u06690-9][\\u0660-\\u06630-3][\\u0660-\\u06690-9](01|02|03|04|11|12|13|14|15|16|17|18|19|21|22|23|24|25|26|27|28|29|31|32|33|34|35|88|٠١|٠٢|٠٣|٠٤|١١|١٢|١٣|١٤|١٥|١٦|١٧|١٨|١٩|٢١|٢٢|٢٣|٢٤|٢٥|٢٦|٢٧|٢٨|٢٩|٣١|٣٢|٣٣|٣٤|٣٥|٨٨)\\d\\d\\d\\d\\d$";
 
-            pattern = txtRegisterNationalID.Text;
-            if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+            fieldText = txtRegisterNationalID.Text;
+            if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
             {
                 txtRegisterNationalID.Error = Resources.GetString(Resource.String.driver_NationalID_required);
                 if (formStatus)
@@ -1696,7 +1694,7 @@ namespace ExpressDriver.Activities
             }
             else
             {
-                isMatch = Regex.IsMatch(pattern, nationalIDpattern, RegexOptions.IgnoreCase);
+                isMatch = Regex.IsMatch(fieldText, nationalIDpattern, RegexOptions.IgnoreCase);
                 if (!isMatch)
                 {
                     txtRegisterNationalID.Error = Resources.GetString(Resource.String.driver_NationalID_invalid);
@@ -1709,8 +1707,8 @@ namespace ExpressDriver.Activities
 
             // The dial code and the number are joined with "." only to fit the pattern above. The
             // SMS verification request joins them with no separator.
-            pattern = txtRegisterMobileNumberCountryCode.Text + "." + txtRegisterMobileNumber.Text;
-            isMatch = Regex.IsMatch(pattern, phoneNumberpattern, RegexOptions.IgnoreCase);
+            fieldText = txtRegisterMobileNumberCountryCode.Text + "." + txtRegisterMobileNumber.Text;
+            isMatch = Regex.IsMatch(fieldText, phoneNumberpattern, RegexOptions.IgnoreCase);
             if (!isMatch)
             {
                 txtRegisterMobileNumber.Error = Resources.GetString(Resource.String.invalid_phone_detail);
@@ -1718,14 +1716,14 @@ namespace ExpressDriver.Activities
                     formStatus = false;
             }
 
-            pattern = txtRegisterDateofBirth.Text;
+            fieldText = txtRegisterDateofBirth.Text;
             try
             {
                 // A blank birth date is accepted and dateofBirth keeps its previous value, which
                 // is default(DateTime) until a date is parsed.
-                if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
-                    dateofBirth = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                    dateofBirth = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 }
             }
             catch (FormatException)
@@ -1747,7 +1745,7 @@ namespace ExpressDriver.Activities
         {
             var formStatus = true;
             bool isMatch;
-            string pattern = null;
+            string fieldText = null;
             // Plate form: 3 or 4 digits, a hyphen, then 2 to 5 letters or spaces, e.g. "123-AB".
             string plateNoPattern = "^[\\u0660-\\u06690-9]{3,4}-[\\u0621-\\u064A\\u0660-\\u0669a-zA-Z ]{2,5}$";
             // The year pattern is built in two parts, so a century prefix can be inserted between
@@ -1762,25 +1760,25 @@ namespace ExpressDriver.Activities
                 // The first two digits of the current year are added as another century prefix
                 // when the suffix string does not already contain them. For example, 2031 adds
                 // "20", and the pattern then accepts four-digit years starting 18, 19, 20 or 21.
-                var strDate = DateTime.Now.Year.ToString().ToString().Substring(0, 2);
+                var strDate = DateTime.Now.Year.ToString().Substring(0, 2);
                 if (!defaultYear.Contains(strDate))
                 {
                     year = year + "|" + strDate;
                 }
                 string yearPattern = year + defaultYear;
 
-                pattern = txtRegisterCarLicenseExpireDate.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterCarLicenseExpireDate.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterCarLicenseExpireDate.Error = Resources.GetString(Resource.String.license_expire_date_required);
                     if (formStatus)
                         formStatus = false;
                 }
-                else if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                else if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
                     try
                     {
-                        carLicenseExpireDate = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                        carLicenseExpireDate = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -1796,18 +1794,18 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterDriverLicenseExpireDate.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterDriverLicenseExpireDate.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterDriverLicenseExpireDate.Error = Resources.GetString(Resource.String.driver_license_expire_date_required);
                     if (formStatus)
                         formStatus = false;
                 }
-                else if (!string.IsNullOrEmpty(pattern) && !string.IsNullOrWhiteSpace(pattern))
+                else if (!string.IsNullOrEmpty(fieldText) && !string.IsNullOrWhiteSpace(fieldText))
                 {
                     try
                     {
-                        driverLicenseExpireDate = DateTime.ParseExact(pattern, "dd/MM/yyyy", CultureInfo.InvariantCulture);
+                        driverLicenseExpireDate = DateTime.ParseExact(fieldText, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -1823,8 +1821,8 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterVehiclePlateNo.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehiclePlateNo.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehiclePlateNo.Error = Resources.GetString(Resource.String.plateno_required);
                     if (formStatus)
@@ -1832,7 +1830,7 @@ namespace ExpressDriver.Activities
                 }
                 else
                 {
-                    isMatch = Regex.IsMatch(pattern, plateNoPattern, RegexOptions.IgnoreCase);
+                    isMatch = Regex.IsMatch(fieldText, plateNoPattern, RegexOptions.IgnoreCase);
                     if (!isMatch)
                     {
                         txtRegisterVehiclePlateNo.Error = Resources.GetString(Resource.String.Invalid_plateno);
@@ -1841,8 +1839,8 @@ namespace ExpressDriver.Activities
                     }
                 }
 
-                pattern = txtRegisterVehicleBrand.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleBrand.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleBrand.Error = Resources.GetString(Resource.String.brand_required);
                     if (formStatus)
@@ -1850,16 +1848,16 @@ namespace ExpressDriver.Activities
                 }
 
 
-                pattern = txtRegisterVehicleModel.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleModel.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleModel.Error = Resources.GetString(Resource.String.model_required);
                     if (formStatus)
                         formStatus = false;
                 }
 
-                pattern = txtRegisterVehicleYear.Text;
-                if (string.IsNullOrEmpty(pattern) || string.IsNullOrWhiteSpace(pattern))
+                fieldText = txtRegisterVehicleYear.Text;
+                if (string.IsNullOrEmpty(fieldText) || string.IsNullOrWhiteSpace(fieldText))
                 {
                     txtRegisterVehicleYear.Error = Resources.GetString(Resource.String.year_required);
                     if (formStatus)
@@ -1867,7 +1865,7 @@ namespace ExpressDriver.Activities
                 }
                 else
                 {
-                    isMatch = Regex.IsMatch(pattern, yearPattern, RegexOptions.IgnoreCase);
+                    isMatch = Regex.IsMatch(fieldText, yearPattern, RegexOptions.IgnoreCase);
                     if (!isMatch)
                     {
                         txtRegisterVehicleYear.Error = Resources.GetString(Resource.String.invalid_year);
@@ -3279,9 +3277,6 @@ namespace ExpressDriver.Activities
 
         private void SetGoogleUI(GoogleSignInAccount account)
         {
-            var name = account.DisplayName;
-            name = account.FamilyName;
-
             txtRegisterFullName.Text = account.DisplayName;
             txtRegisterFullName.Enabled = false;
             txtRegisterEmail.Text = account.Email;
