@@ -62,16 +62,16 @@ namespace ExpressDriver.Activities
                 SetContentView(Resource.Layout.ExpressLoginRegisterView);
                 ConnectUIControl();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
                 // If base.OnCreate or the resource lookup throws first, errorTitle is still null
                 // and the dialog shows no title.
-                ShowError(errorTitle, System.String.Format(ERROR_TEMPLATE, fnfe.Message));
+                ShowError(errorTitle, System.String.Format(ERROR_TEMPLATE, ex.Message));
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = nameof(OnCreate);
                 }
-                Crashes.TrackError(fnfe, errorProperties);
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
@@ -88,14 +88,14 @@ namespace ExpressDriver.Activities
                     LoadUI();
                 }
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
-                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, fnfe.Message));
+                ShowError(errorTitle, String.Format(ERROR_TEMPLATE, ex.Message));
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = nameof(ConnectUIControl);
                 }
-                Crashes.TrackError(fnfe, errorProperties);
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
@@ -163,11 +163,11 @@ namespace ExpressDriver.Activities
                     }
                 }
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
                 // Errors here are tracked without errorProperties, so these reports carry no class
                 // or method name.
-                Crashes.TrackError(fnfe, null);
+                Crashes.TrackError(ex, null);
             }
         }
 
@@ -177,13 +177,13 @@ namespace ExpressDriver.Activities
             {
                 LoginManager.Instance.LogOut();
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = "SignoutFromFacebook";
                 }
-                Crashes.TrackError(fnfe, errorProperties);
+                Crashes.TrackError(ex, errorProperties);
             }
 
             // Each provider has its own try block, so a Facebook failure still lets the Google
@@ -201,13 +201,13 @@ namespace ExpressDriver.Activities
                     .Build();
                 Auth.GoogleSignInApi.SignOut(googleAPIClient);
             }
-            catch (Exception fnfe)
+            catch (Exception ex)
             {
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = "SignoutFromGoogle";
                 }
-                Crashes.TrackError(fnfe, errorProperties);
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
@@ -243,13 +243,13 @@ namespace ExpressDriver.Activities
                 });
                 alert.Show();
             }
-            catch (System.Exception fnfe)
+            catch (System.Exception ex)
             {
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = "ShowError";
                 }
-                Crashes.TrackError(fnfe, errorProperties);
+                Crashes.TrackError(ex, errorProperties);
             }
         }
 
