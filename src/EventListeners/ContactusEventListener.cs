@@ -12,7 +12,7 @@ namespace ExpressDriver.EventListeners
     {
 
         FirebaseDatabase database;
-        DatabaseReference driverRef;
+        DatabaseReference contactusRef;
 
         public event EventHandler Cancelled;
         public event EventHandler DataChange;
@@ -35,10 +35,10 @@ namespace ExpressDriver.EventListeners
 
         public void RemoveEventListener()
         {
-            if (driverRef != null)
+            if (contactusRef != null)
             {
-                driverRef.RemoveEventListener(this);
-                driverRef = null;
+                contactusRef.RemoveEventListener(this);
+                contactusRef = null;
                 database = null;
             }
         }
@@ -52,8 +52,8 @@ namespace ExpressDriver.EventListeners
         public void CreateContactusListener()
         {
             database = AppDataHelper.GetDatabase();
-            driverRef = database.GetReference("zenvira/admin/contactus");
-            driverRef.AddListenerForSingleValueEvent(this);
+            contactusRef = database.GetReference("zenvira/admin/contactus");
+            contactusRef.AddListenerForSingleValueEvent(this);
         }
 
 

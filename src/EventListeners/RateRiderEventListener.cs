@@ -22,7 +22,7 @@ namespace ExpressDriver.EventListeners
 
 
         FirebaseDatabase database;
-        DatabaseReference driverRef;
+        DatabaseReference riderRateRef;
         RateRiderModel rateRiderModel;
         public void OnCancelled(DatabaseError error)
         {
@@ -42,14 +42,14 @@ namespace ExpressDriver.EventListeners
 
 
         /// <summary>
-        /// Once driverRef is cleared, calling this again does nothing.
+        /// Once riderRateRef is cleared, calling this again does nothing.
         /// </summary>
         public void RemoveEventListener()
         {
-            if (driverRef != null)
+            if (riderRateRef != null)
             {
-                driverRef.RemoveEventListener(this);
-                driverRef = null;
+                riderRateRef.RemoveEventListener(this);
+                riderRateRef = null;
                 database = null;
             }
 
@@ -70,10 +70,10 @@ namespace ExpressDriver.EventListeners
 
                 // Push() makes a new child with a unique key, so each call adds an entry instead
                 // of overwriting one.
-                driverRef = database.GetReference($"mego/users/{rateRiderModel.RiderID}/rate").Push();
+                riderRateRef = database.GetReference($"mego/users/{rateRiderModel.RiderID}/rate").Push();
                 // The generated key goes back onto the model so the caller can refer to this
                 // entry.
-                rateRiderModel.RateID = driverRef.Key;
+                rateRiderModel.RateID = riderRateRef.Key;
                 HashMap inputValues = new HashMap();
                 inputValues.Put("ratingValue", Convert.ToString(rateRiderModel.RatingValue, CultureInfo.InvariantCulture));
                 inputValues.Put("rideID", rateRiderModel.RiderID);
@@ -87,7 +87,7 @@ namespace ExpressDriver.EventListeners
 
                 // SetValue completes asynchronously; the catch only sees errors thrown while the
                 // write is being issued.
-                driverRef.SetValue(inputValues);
+                riderRateRef.SetValue(inputValues);
             }
             catch (Exception ex)
             {

@@ -25,7 +25,7 @@ namespace ExpressDriver.EventListeners
 
 
         FirebaseDatabase database;
-        DatabaseReference driverRef;
+        DatabaseReference riderRef;
         string rideId;
         public void OnCancelled(DatabaseError error)
         {
@@ -70,10 +70,10 @@ namespace ExpressDriver.EventListeners
 
         public void RemoveEventListener()
         {
-            if (driverRef != null)
+            if (riderRef != null)
             {
-                driverRef.RemoveEventListener(this);
-                driverRef = null;
+                riderRef.RemoveEventListener(this);
+                riderRef = null;
                 database = null;
             }
 
@@ -88,9 +88,9 @@ namespace ExpressDriver.EventListeners
         {
             
             database = AppDataHelper.GetDatabase();
-            driverRef = database.GetReference($"mego/users/{userId}");
+            riderRef = database.GetReference($"mego/users/{userId}");
             // Stored as the string "0", the same text form that OnDataChange parses.
-            driverRef.Child("cancelBalance").SetValue(Convert.ToString(0));
+            riderRef.Child("cancelBalance").SetValue(Convert.ToString(0));
         }
 
         public void Create(string userId)
@@ -98,9 +98,9 @@ namespace ExpressDriver.EventListeners
             try
             {
                 database = AppDataHelper.GetDatabase();
-                driverRef = database.GetReference($"mego/users/{userId}");
+                riderRef = database.GetReference($"mego/users/{userId}");
                 // This read fires once; no further updates arrive.
-                driverRef.AddListenerForSingleValueEvent(this);
+                riderRef.AddListenerForSingleValueEvent(this);
 
             }
             catch (Exception ex)

@@ -30,7 +30,7 @@ namespace ExpressDriver.EventListeners
         /// </summary>
         ISharedPreferencesEditor editor;
         private FirebaseDatabase database;
-        private DatabaseReference driverRef;
+        private DatabaseReference settingRef;
         public event EventHandler Cancelled;
         public event EventHandler DataChange;
         public DatabaseError Error { get; private set; }
@@ -335,23 +335,23 @@ namespace ExpressDriver.EventListeners
         {
             try
             {
-                // Does nothing before Create or after RemoveEventListener, because driverRef is
+                // Does nothing before Create or after RemoveEventListener, because settingRef is
                 // null then.
-                if (driverRef != null && model != null)
+                if (settingRef != null && model != null)
                 {
-                    driverRef.Child("settingId").SetValue(model.UID);
-                    driverRef.Child("basicFare").SetValue(Convert.ToString(model.BasicFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("tollFare").SetValue(Convert.ToString(model.TollFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("taxFare").SetValue(Convert.ToString(model.TaxFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("timeFare").SetValue(Convert.ToString(model.TimeFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("shortDistanceStartAt").SetValue(Convert.ToString(model.ShortDistanceStartAt, CultureInfo.InvariantCulture));
-                    driverRef.Child("shortDistanceFare").SetValue(Convert.ToString(model.ShortDistanceFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("regularFare").SetValue(Convert.ToString(model.RegularFare, CultureInfo.InvariantCulture));
-                    driverRef.Child("createdOn").SetValue(model.CreatedOn.ToString(@"yyyy-MM-dd HH:mm:ss"));
+                    settingRef.Child("settingId").SetValue(model.UID);
+                    settingRef.Child("basicFare").SetValue(Convert.ToString(model.BasicFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("tollFare").SetValue(Convert.ToString(model.TollFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("taxFare").SetValue(Convert.ToString(model.TaxFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("timeFare").SetValue(Convert.ToString(model.TimeFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("shortDistanceStartAt").SetValue(Convert.ToString(model.ShortDistanceStartAt, CultureInfo.InvariantCulture));
+                    settingRef.Child("shortDistanceFare").SetValue(Convert.ToString(model.ShortDistanceFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("regularFare").SetValue(Convert.ToString(model.RegularFare, CultureInfo.InvariantCulture));
+                    settingRef.Child("createdOn").SetValue(model.CreatedOn.ToString(@"yyyy-MM-dd HH:mm:ss"));
                     // Flags are written as numbers 1 or 0; OnDataChange still reads them as
                     // enabled because the value's string form is "1".
-                    driverRef.Child("timeFareEnabled").SetValue(model.TimeFareEnabled ? 1 : 0);
-                    driverRef.Child("shortDistanceFareEnabled").SetValue(model.ShortDistanceFareEnabled ? 1 : 0);
+                    settingRef.Child("timeFareEnabled").SetValue(model.TimeFareEnabled ? 1 : 0);
+                    settingRef.Child("shortDistanceFareEnabled").SetValue(model.ShortDistanceFareEnabled ? 1 : 0);
                 }
             }
             catch (System.Exception e)
@@ -360,14 +360,14 @@ namespace ExpressDriver.EventListeners
             }
         }
         /// <summary>
-        /// Safe to call more than once; later calls find driverRef null and do nothing.
+        /// Safe to call more than once; later calls find settingRef null and do nothing.
         /// </summary>
         public void RemoveEventListener()
         {
-            if (driverRef != null)
+            if (settingRef != null)
             {
-                driverRef.RemoveEventListener(this);
-                driverRef = null;
+                settingRef.RemoveEventListener(this);
+                settingRef = null;
                 database = null;
             }
         }
@@ -386,14 +386,14 @@ namespace ExpressDriver.EventListeners
                     editor = preferences.Edit();
                 }
                 database = AppDataHelper.GetDatabase();
-                driverRef = database.GetReference("zenvira/admin/setting/fresetting");
+                settingRef = database.GetReference("zenvira/admin/setting/fresetting");
                 if (isListenerForSingleValue)
                 {
-                    driverRef.AddListenerForSingleValueEvent(this);
+                    settingRef.AddListenerForSingleValueEvent(this);
                 }
                 else
                 {
-                    driverRef.AddValueEventListener(this);
+                    settingRef.AddValueEventListener(this);
                 }
             }
             catch (System.Exception e)

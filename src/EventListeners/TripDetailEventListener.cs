@@ -19,7 +19,7 @@ namespace ExpressDriver.EventListeners
     public class TripDetailEventListener : Java.Lang.Object, IValueEventListener
     {
         private FirebaseDatabase database;
-        private DatabaseReference driverRef;
+        private DatabaseReference tripRef;
         Query tripListQueryRef;
         public event EventHandler Cancelled;
         public event EventHandler DataChange;
@@ -42,14 +42,14 @@ namespace ExpressDriver.EventListeners
             try
             {
                 database = AppDataHelper.GetDatabase();
-                driverRef = database.GetReference("zenvira/rideRequest");
+                tripRef = database.GetReference("zenvira/rideRequest");
                 if (listenerForSingleValue)
                 {
-                    driverRef.AddListenerForSingleValueEvent(this);
+                    tripRef.AddListenerForSingleValueEvent(this);
                 }
                 else
                 {
-                    driverRef.AddValueEventListener(this);
+                    tripRef.AddValueEventListener(this);
                 }
             }
             catch (System.Exception e)
@@ -58,17 +58,17 @@ namespace ExpressDriver.EventListeners
             }
         }
         /// <summary>
-        /// Only works after Create(tripId) has pointed driverRef at a single trip; after the
+        /// Only works after Create(tripId) has pointed tripRef at a single trip; after the
         /// parameterless Create it would write status and fares on the rideRequest root.
         /// </summary>
         public void Update(TripDetailModel model)
         {
             try
             {
-                if (driverRef != null && model != null)
+                if (tripRef != null && model != null)
                 {
-                    driverRef.Child("status").SetValue(model.Status);
-                    driverRef.Child("fares").SetValue(model.TripFare);
+                    tripRef.Child("status").SetValue(model.Status);
+                    tripRef.Child("fares").SetValue(model.TripFare);
                 }
             }
             catch (System.Exception e)
@@ -84,7 +84,7 @@ namespace ExpressDriver.EventListeners
             try
             {
                 database = AppDataHelper.GetDatabase();
-                driverRef = database.GetReference("zenvira/rideRequest" + @"/" + tripId);
+                tripRef = database.GetReference("zenvira/rideRequest" + @"/" + tripId);
             }
             catch (System.Exception e)
             {
@@ -124,15 +124,15 @@ namespace ExpressDriver.EventListeners
         }
 
         /// <summary>
-        /// Query listeners set through tripListQueryRef are never removed here; only driverRef is
+        /// Query listeners set through tripListQueryRef are never removed here; only tripRef is
         /// cleared.
         /// </summary>
         public void RemoveEventListener()
         {
-            if (driverRef != null)
+            if (tripRef != null)
             {
-                driverRef.RemoveEventListener(this);
-                driverRef = null;
+                tripRef.RemoveEventListener(this);
+                tripRef = null;
                 database = null;
             }
         }
