@@ -905,8 +905,8 @@ namespace ExpressDriver.Activities
         {
             if (sender != null && sender is DriverCodeCheckEventListener)
             {
-                var driverCodeEventTask = (sender as DriverCodeCheckEventListener);
-                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, driverCodeEventTask.Error?.Message));
+                var driverCodeListener = (sender as DriverCodeCheckEventListener);
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, driverCodeListener.Error?.Message));
             }
         }
 
@@ -921,12 +921,12 @@ namespace ExpressDriver.Activities
             {
                 if (sender != null && sender is DriverCodeCheckEventListener)
                 {
-                    var driverCodeEventTask = (sender as DriverCodeCheckEventListener);
-                    if (driverCodeEventTask.Snapshot != null && driverCodeEventTask.Snapshot.HasChildren && driverCodeEventTask.Snapshot.Value != null)
+                    var driverCodeListener = (sender as DriverCodeCheckEventListener);
+                    if (driverCodeListener.Snapshot != null && driverCodeListener.Snapshot.HasChildren && driverCodeListener.Snapshot.Value != null)
                     {
-                        if (driverCodeEventTask.Snapshot.Value != null && driverCodeEventTask.Snapshot.HasChildren)
+                        if (driverCodeListener.Snapshot.Value != null && driverCodeListener.Snapshot.HasChildren)
                         {
-                            var detailChildren = driverCodeEventTask.Snapshot.Children.ToEnumerable<DataSnapshot>();
+                            var detailChildren = driverCodeListener.Snapshot.Children.ToEnumerable<DataSnapshot>();
                             // Every child is visited in turn. The referral values and the error
                             // state come from the last child handled, and UpdateUI may run once
                             // for each matching child.
