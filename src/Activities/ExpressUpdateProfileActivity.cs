@@ -519,7 +519,6 @@ namespace ExpressDriver.Activities
         /// </summary>
         private void SaveUserToDb()
         {
-            //Step 2
             SaveProfileData();
         }
 
@@ -585,7 +584,6 @@ namespace ExpressDriver.Activities
 
         /// <summary>
         ///To Get Image Bitmap
-        //Step 1
         /// </summary>
         /// <param name="bitmap"></param>
         /// <returns></returns>
@@ -623,7 +621,6 @@ namespace ExpressDriver.Activities
 
         /// <summary>
         /// To Save User Profile Image To Firebase Database
-        //Step 2
         /// </summary>
         public void UploadProfileImageToStore(Android.Net.Uri filePath)
         {
@@ -871,7 +868,6 @@ namespace ExpressDriver.Activities
         /// <summary>
         /// To Moveto Main Activity
         /// </summary>
-        //Final
         private void StartMainActivity()
         {
             // Finish removes this screen, so Back from the main screen does not return to the edit
@@ -1121,7 +1117,6 @@ namespace ExpressDriver.Activities
         /// </summary>
         /// <param name="title"></param>
         /// <param name="errorMessage"></param>
-        //Final
         public void ShowError(string title, string errorMessage)
         {
             try
