@@ -594,7 +594,7 @@ namespace ExpressDriver.Activities
             {
                 // ImageDecoder exists from API 29. Older devices use
                 // MediaStore.Images.Media.GetBitmap.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
                 }

@@ -369,7 +369,7 @@ namespace ExpressDriver.Activities
             {
                 // ImageDecoder needs API 29 or higher. Older devices fall back to the MediaStore
                 // call instead.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     //Version 29 or greater
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));

@@ -308,7 +308,7 @@ namespace ExpressDriver.Activities
             Bitmap bitMap = null;
             try
             {
-                if ((int)Build.VERSION.SdkInt < 29)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
                 {
                     bitMap = MediaStore.Images.Media.GetBitmap(ContentResolver, imagePath);
                 }

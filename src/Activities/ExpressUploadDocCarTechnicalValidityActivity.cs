@@ -284,7 +284,7 @@ namespace ExpressDriver.Activities
             {
                 // API 29 (Android 10) and later decode through ImageDecoder; older releases use
                 // the MediaStore helper, which was deprecated in that release.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap =
                             ImageDecoder.DecodeBitmap(

@@ -271,7 +271,7 @@ namespace ExpressDriver.Activities
             {
                 // API 29 is Android 10. From that level on, the image is decoded through
                 // ImageDecoder, and older devices use the MediaStore call instead.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(this.ContentResolver, imagePath));
                 }

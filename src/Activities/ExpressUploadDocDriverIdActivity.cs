@@ -325,7 +325,7 @@ namespace ExpressDriver.Activities
             {
                 // API 29 and later use ImageDecoder. Older versions use
                 // MediaStore.Images.Media.GetBitmap, which later API levels mark obsolete.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     ImageDecoder.Source source = ImageDecoder.CreateSource(this.ContentResolver, imagePath);
                     value = ImageDecoder.DecodeBitmap(source);

@@ -402,7 +402,7 @@ namespace ExpressDriver.Activities
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
                 }
