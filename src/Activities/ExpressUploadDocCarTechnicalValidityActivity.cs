@@ -248,7 +248,7 @@ namespace ExpressDriver.Activities
 
                 // Only results for this screen's request code with a selected URI are handled;
                 // cancelled pickers and the unused 2005 code are ignored.
-                if (requestCode == CARTECHNICALVALIDATY_IMAGE_REQUSET && (int)resultCode == ((int)Result.Ok) && data != null && data.Data != null)
+                if (requestCode == CARTECHNICALVALIDATY_IMAGE_REQUSET && resultCode == Result.Ok && data != null && data.Data != null)
                 {
 
                     carTechnicalValidityFilePath = data.Data;
@@ -338,7 +338,7 @@ namespace ExpressDriver.Activities
                     var imageRef = childRef.Child("images/CarTechnicalValidityImage/" + imageUID);
 
                     ShowProgressDialogue();
-                    var uploadTask = imageRef.PutFile(filePath).AddOnFailureListener(carTechnicalValidityImageCompletionListener).AddOnSuccessListener(carTechnicalValidityImageCompletionListener);
+                    imageRef.PutFile(filePath).AddOnFailureListener(carTechnicalValidityImageCompletionListener).AddOnSuccessListener(carTechnicalValidityImageCompletionListener);
 
                     // The handlers are attached after PutFile has already started; each call to
                     // this method adds another set to the same listener fields, so a second upload
