@@ -16,7 +16,6 @@ using Microsoft.AppCenter.Crashes;
 using ExpressDriver.Helpers;
 using ExpressDriver.EventListeners;
 using Android.Runtime;
-using Converter = System.Convert;
 using StorageReference = Firebase.Storage.StorageReference;
 using DataSnapshot = Firebase.Database.DataSnapshot;
 
@@ -370,7 +369,7 @@ namespace ExpressDriver.Activities
                             carTechnicalValidityFileSaved = true;
                             // successResult is the download URI object; Convert.ToString turns it
                             // into its string form.
-                            carTechnicalValidityFileDownloadUrl = Converter.ToString(((TaskCompletionListeners)o).successResult);
+                            carTechnicalValidityFileDownloadUrl = Convert.ToString(((TaskCompletionListeners)o).successResult);
                             Snackbar.Make(layoutUploadDocCarTechnicalValidityRootView, Resources.GetString(Resource.String.savefilesuccess), Snackbar.LengthShort).Show();
                             SaveDriverInfo();
                         }
