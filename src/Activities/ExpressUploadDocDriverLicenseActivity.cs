@@ -23,8 +23,6 @@ using Android.Content.PM;
 using Google.Android.Material.Snackbar;
 using ExpressDriver.Helpers;
 using System.Net.Sockets;
-using Android.Runtime;
-using Android.Content.Res;
 
 
 
