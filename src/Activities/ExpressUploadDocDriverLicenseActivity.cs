@@ -274,7 +274,7 @@ namespace ExpressDriver.Activities
         {
             if (sender != null && sender is DriverDetailEventListener)
             {
-                DriverDetailEventListener result = sender as DriverDetailEventListener; ;
+                DriverDetailEventListener result = sender as DriverDetailEventListener;
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, result.Error?.Message));
 
             }
@@ -291,7 +291,7 @@ namespace ExpressDriver.Activities
             {
                 if (sender != null && sender is DriverDetailEventListener)
                 {
-                    DriverDetailEventListener result = sender as DriverDetailEventListener; ;
+                    DriverDetailEventListener result = sender as DriverDetailEventListener;
                     if (result.Snapshot.Value != null && result.Snapshot.HasChildren)
                     {
                         DataSnapshot snapshot = result.Snapshot;
