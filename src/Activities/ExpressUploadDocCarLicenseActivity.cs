@@ -132,22 +132,22 @@ namespace ExpressDriver.Activities
                 layoutUploadDocCarLicenseRootView = (LinearLayout)FindViewById(Resource.Id.layoutUploadDocCarLicenseRootView);
 
                 imgUploadDocCarLicenseNavigationBackBtn = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseNavigationBackBtn);
-                imgUploadDocCarLicenseNavigationBackBtn.Click += ImgUploadDocDriverLicenseBackBtn_Click;
+                imgUploadDocCarLicenseNavigationBackBtn.Click += ImgUploadDocCarLicenseNavigationBackBtn_Click;
 
                 imgUploadDocCarLicenseFront = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseFront);
-                imgUploadDocCarLicenseFront.Click += ImgUploadDocDriverLicenseFront_Click;
+                imgUploadDocCarLicenseFront.Click += ImgUploadDocCarLicenseFront_Click;
 
                 imgUploadDocCarLicenseBack = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseBack);
-                imgUploadDocCarLicenseBack.Click += ImgUploadDocDriverLicenseBack_Click;
+                imgUploadDocCarLicenseBack.Click += ImgUploadDocCarLicenseBack_Click;
 
                 uploadDocCarLicenseFrontBtn = (Button)FindViewById(Resource.Id.uploadDocCarLicenseFrontBtn);
-                uploadDocCarLicenseFrontBtn.Click += UploadDocDriverLicenseFrontBtn_Click;
+                uploadDocCarLicenseFrontBtn.Click += UploadDocCarLicenseFrontBtn_Click;
 
                 uploadDocCarLicenseBackBtn = (Button)FindViewById(Resource.Id.uploadDocCarLicenseBackBtn);
-                uploadDocCarLicenseBackBtn.Click += UploadDocDriverLicenseBackBtn_Click;
+                uploadDocCarLicenseBackBtn.Click += UploadDocCarLicenseBackBtn_Click;
 
                 uploadDocCarLicenseSubmit = (Button)FindViewById(Resource.Id.uploadDocCarLicenseSubmit);
-                uploadDocCarLicenseSubmit.Click += UploadDocDriverLicenseSubmit_Click;
+                uploadDocCarLicenseSubmit.Click += UploadDocCarLicenseSubmit_Click;
             }
             catch (Exception ex)
             {
@@ -684,7 +684,7 @@ namespace ExpressDriver.Activities
             }
         }
 
-        void UploadDocDriverLicenseSubmit_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseSubmit_Click(object sender, EventArgs e)
         {
             if (!UtilityHelper.CheckInternetConnection(ApplicationContext))
             {
@@ -724,27 +724,27 @@ namespace ExpressDriver.Activities
             }
         }
 
-        void UploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseBackBtn_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEBACK_IMAGE_REQUSET);
         }
 
-        void UploadDocDriverLicenseFrontBtn_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseFrontBtn_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEFRONT_IMAGE_REQUSET);
         }
 
-        void ImgUploadDocDriverLicenseBack_Click(object sender, EventArgs e)
+        void ImgUploadDocCarLicenseBack_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEBACK_IMAGE_REQUSET);
         }
 
-        void ImgUploadDocDriverLicenseFront_Click(object sender, EventArgs e)
+        void ImgUploadDocCarLicenseFront_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEFRONT_IMAGE_REQUSET);
         }       
 
-        private void ImgUploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        private void ImgUploadDocCarLicenseNavigationBackBtn_Click(object sender, EventArgs e)
         {
             StartUploadDocumentActivity();
         }
