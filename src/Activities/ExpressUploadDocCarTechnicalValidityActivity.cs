@@ -98,7 +98,7 @@ namespace ExpressDriver.Activities
                 layoutUploadDocCarTechnicalValidityRootView = FindViewById<LinearLayout>(Resource.Id.layoutUploadDocCarTechnicalValidityRootView);
 
                 imgUploadDocCarTechnicalValidityNavigationBackBtn = FindViewById<ImageView>(Resource.Id.imgUploadDocCarTechnicalValidityNavigationBackBtn);
-                imgUploadDocCarTechnicalValidityNavigationBackBtn.Click += ImgUploadDocDriverLicenseBackBtn_Click;
+                imgUploadDocCarTechnicalValidityNavigationBackBtn.Click += ImgUploadDocCarTechnicalValidityNavigationBackBtn_Click;
 
                 imgUploadDocCarTechnicalValidity = FindViewById<ImageView>(Resource.Id.imgUploadDocCarTechnicalValidity);
                 imgUploadDocCarTechnicalValidity.Click += ImgUploadDocCarTechnicalValidity_Click;
@@ -536,7 +536,7 @@ namespace ExpressDriver.Activities
             ChooseImage(CARTECHNICALVALIDATY_IMAGE_REQUSET);
         }
 
-        private void ImgUploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        private void ImgUploadDocCarTechnicalValidityNavigationBackBtn_Click(object sender, EventArgs e)
         {
             StartUploadDocumentActivity();
         }
