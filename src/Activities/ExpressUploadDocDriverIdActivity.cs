@@ -224,8 +224,8 @@ namespace ExpressDriver.Activities
                         // previous value and can stay null.
                         if (eventListener.Snapshot.HasChildren)
                         {
-                            DataSnapshot schoolSnapshot = eventListener.Snapshot;
-                            DriverModel model = new DriverModel(schoolSnapshot);
+                            DataSnapshot driverSnapshot = eventListener.Snapshot;
+                            DriverModel model = new DriverModel(driverSnapshot);
 
                             // Replaced on every data change, including the one caused by our own
                             // update. Edits made to the old model before this point are not
