@@ -232,7 +232,7 @@ namespace ExpressDriver.Activities
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            Bitmap selectedImagePath = null;
+            Bitmap selectedImage = null;
             try
             {
                 base.OnActivityResult(requestCode, resultCode, data);
@@ -243,14 +243,14 @@ namespace ExpressDriver.Activities
                     // The URI is kept together with the Base64 text because UploadImagesToStorage
                     // needs both the flag and the path before it saves.
                     driverDrugDetectionFilePath = data.Data;
-                    selectedImagePath = GetBitmap(driverDrugDetectionFilePath, requestCode);
-                    if (selectedImagePath != null)
+                    selectedImage = GetBitmap(driverDrugDetectionFilePath, requestCode);
+                    if (selectedImage != null)
                     {
-                        imgUploadDocDriverDrugDetection.SetImageBitmap(selectedImagePath);
+                        imgUploadDocDriverDrugDetection.SetImageBitmap(selectedImage);
                         // This flag is set only after the bitmap decoded, so a picked file that
                         // cannot be read leaves the earlier image and state in place.
                         driverDrugDetectionFileUploaded = true;
-                        driverDrugDetectionFileBase64 = UtilityHelper.ConvertImageToBase64(selectedImagePath);
+                        driverDrugDetectionFileBase64 = UtilityHelper.ConvertImageToBase64(selectedImage);
                     }
                 }
             }
