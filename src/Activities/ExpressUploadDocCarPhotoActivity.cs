@@ -346,7 +346,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string path = string.Empty;
-                string imageFolderName = string.Empty;
+                string imageUID = string.Empty;
                 string oldImageName = null;
 
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
@@ -361,8 +361,8 @@ namespace ExpressDriver.Activities
 
                     // GetImageUID receives the current CarUrl, or null when there is none, and its
                     // result names the stored object.
-                    imageFolderName = UtilityHelper.GetImageUID(oldImageName);
-                    var imageRef = rootRef.Child("images/CarImage/" + imageFolderName);
+                    imageUID = UtilityHelper.GetImageUID(oldImageName);
+                    var imageRef = rootRef.Child("images/CarImage/" + imageUID);
 
                     ShowProgressDialogue();
 
