@@ -407,7 +407,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string currentFirebaseUserUID = string.Empty;
-                string existingProfileUrl = null;
+                string existingImageUrl = null;
 
                 // If the user is signed out, CurrentUser is null and reading Uid throws, so the
                 // catch handles it. The progress dialog has not been opened at that point.
@@ -416,14 +416,14 @@ namespace ExpressDriver.Activities
 
                     if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.CarLicenseCardFrontUrl))
                     {
-                        existingProfileUrl = CurrentDriverModel.CarLicenseCardFrontUrl;
+                        existingImageUrl = CurrentDriverModel.CarLicenseCardFrontUrl;
                     }
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
                     // Passing in the URL of the image already stored lets GetImageUID derive the
                     // file name from it. When the model has no front URL, it receives null.
-                    string imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
+                    string imageUID = UtilityHelper.GetImageUID(existingImageUrl);
                     // The object path is <uid>/images/CarLicenseFrontImage/<imageUID>, inside the
                     // bucket set in InitializeFirebase.
                     StorageReference imageRef = folderRef.Child("images/CarLicenseFrontImage/" + imageUID);
@@ -489,7 +489,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string currentFirebaseUserUID = string.Empty;
-                string existingProfileUrl = null;
+                string existingImageUrl = null;
 
                 string imageUID = string.Empty;
 
@@ -497,10 +497,10 @@ namespace ExpressDriver.Activities
                 {
                     if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.CarLicenseCardBackUrl))
                     {
-                        existingProfileUrl = CurrentDriverModel.CarLicenseCardBackUrl;
+                        existingImageUrl = CurrentDriverModel.CarLicenseCardBackUrl;
                     }
 
-                    imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
+                    imageUID = UtilityHelper.GetImageUID(existingImageUrl);
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
