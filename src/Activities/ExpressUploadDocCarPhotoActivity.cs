@@ -374,7 +374,7 @@ namespace ExpressDriver.Activities
 
                     carImageCompletionListener.Successful += (o, ea) =>
                     {
-                        if (o is TaskCompletionListeners listener)
+                        if (o is TaskCompletionListeners)
                         {
                             imageRef.GetDownloadUrl().AddOnSuccessListener(carImageDownLoadUrlListener);
                         }
