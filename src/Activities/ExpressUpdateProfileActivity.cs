@@ -953,8 +953,7 @@ namespace ExpressDriver.Activities
             }
             catch (Exception ex)
             {
-                string errorMessage = ex.Message;
-                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, errorMessage));
+                ShowError(errorTitle, string.Format(ERROR_TEMPLATE, ex.Message));
                 if (errorProperties != null)
                 {
                     errorProperties["MethodName"] = "LoadStateByCountry";
