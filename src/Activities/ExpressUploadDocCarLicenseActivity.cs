@@ -132,22 +132,22 @@ namespace ExpressDriver.Activities
                 layoutUploadDocCarLicenseRootView = (LinearLayout)FindViewById(Resource.Id.layoutUploadDocCarLicenseRootView);
 
                 imgUploadDocCarLicenseNavigationBackBtn = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseNavigationBackBtn);
-                imgUploadDocCarLicenseNavigationBackBtn.Click += ImgUploadDocDriverLicenseBackBtn_Click;
+                imgUploadDocCarLicenseNavigationBackBtn.Click += ImgUploadDocCarLicenseNavigationBackBtn_Click;
 
                 imgUploadDocCarLicenseFront = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseFront);
-                imgUploadDocCarLicenseFront.Click += ImgUploadDocDriverLicenseFront_Click;
+                imgUploadDocCarLicenseFront.Click += ImgUploadDocCarLicenseFront_Click;
 
                 imgUploadDocCarLicenseBack = (ImageView)FindViewById(Resource.Id.imgUploadDocCarLicenseBack);
-                imgUploadDocCarLicenseBack.Click += ImgUploadDocDriverLicenseBack_Click;
+                imgUploadDocCarLicenseBack.Click += ImgUploadDocCarLicenseBack_Click;
 
                 uploadDocCarLicenseFrontBtn = (Button)FindViewById(Resource.Id.uploadDocCarLicenseFrontBtn);
-                uploadDocCarLicenseFrontBtn.Click += UploadDocDriverLicenseFrontBtn_Click;
+                uploadDocCarLicenseFrontBtn.Click += UploadDocCarLicenseFrontBtn_Click;
 
                 uploadDocCarLicenseBackBtn = (Button)FindViewById(Resource.Id.uploadDocCarLicenseBackBtn);
-                uploadDocCarLicenseBackBtn.Click += UploadDocDriverLicenseBackBtn_Click;
+                uploadDocCarLicenseBackBtn.Click += UploadDocCarLicenseBackBtn_Click;
 
                 uploadDocCarLicenseSubmit = (Button)FindViewById(Resource.Id.uploadDocCarLicenseSubmit);
-                uploadDocCarLicenseSubmit.Click += UploadDocDriverLicenseSubmit_Click;
+                uploadDocCarLicenseSubmit.Click += UploadDocCarLicenseSubmit_Click;
             }
             catch (Exception ex)
             {
@@ -369,7 +369,7 @@ namespace ExpressDriver.Activities
             {
                 // ImageDecoder needs API 29 or higher. Older devices fall back to the MediaStore
                 // call instead.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     //Version 29 or greater
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
@@ -407,7 +407,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string currentFirebaseUserUID = string.Empty;
-                string existingProfileUrl = null;
+                string existingImageUrl = null;
 
                 // If the user is signed out, CurrentUser is null and reading Uid throws, so the
                 // catch handles it. The progress dialog has not been opened at that point.
@@ -416,14 +416,14 @@ namespace ExpressDriver.Activities
 
                     if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.CarLicenseCardFrontUrl))
                     {
-                        existingProfileUrl = CurrentDriverModel.CarLicenseCardFrontUrl;
+                        existingImageUrl = CurrentDriverModel.CarLicenseCardFrontUrl;
                     }
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
                     // Passing in the URL of the image already stored lets GetImageUID derive the
                     // file name from it. When the model has no front URL, it receives null.
-                    string imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
+                    string imageUID = UtilityHelper.GetImageUID(existingImageUrl);
                     // The object path is <uid>/images/CarLicenseFrontImage/<imageUID>, inside the
                     // bucket set in InitializeFirebase.
                     StorageReference imageRef = folderRef.Child("images/CarLicenseFrontImage/" + imageUID);
@@ -489,7 +489,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string currentFirebaseUserUID = string.Empty;
-                string existingProfileUrl = null;
+                string existingImageUrl = null;
 
                 string imageUID = string.Empty;
 
@@ -497,10 +497,10 @@ namespace ExpressDriver.Activities
                 {
                     if (CurrentDriverModel != null && !string.IsNullOrEmpty(CurrentDriverModel.CarLicenseCardBackUrl))
                     {
-                        existingProfileUrl = CurrentDriverModel.CarLicenseCardBackUrl;
+                        existingImageUrl = CurrentDriverModel.CarLicenseCardBackUrl;
                     }
 
-                    imageUID = UtilityHelper.GetImageUID(existingProfileUrl);
+                    imageUID = UtilityHelper.GetImageUID(existingImageUrl);
 
                     currentFirebaseUserUID = firebaseAuth.CurrentUser.Uid;
                     StorageReference folderRef = storageRef.Child(currentFirebaseUserUID);
@@ -684,7 +684,7 @@ namespace ExpressDriver.Activities
             }
         }
 
-        void UploadDocDriverLicenseSubmit_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseSubmit_Click(object sender, EventArgs e)
         {
             if (!UtilityHelper.CheckInternetConnection(ApplicationContext))
             {
@@ -724,27 +724,27 @@ namespace ExpressDriver.Activities
             }
         }
 
-        void UploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseBackBtn_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEBACK_IMAGE_REQUSET);
         }
 
-        void UploadDocDriverLicenseFrontBtn_Click(object sender, EventArgs e)
+        void UploadDocCarLicenseFrontBtn_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEFRONT_IMAGE_REQUSET);
         }
 
-        void ImgUploadDocDriverLicenseBack_Click(object sender, EventArgs e)
+        void ImgUploadDocCarLicenseBack_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEBACK_IMAGE_REQUSET);
         }
 
-        void ImgUploadDocDriverLicenseFront_Click(object sender, EventArgs e)
+        void ImgUploadDocCarLicenseFront_Click(object sender, EventArgs e)
         {
             ChooseImage(CARLICENSEFRONT_IMAGE_REQUSET);
         }       
 
-        private void ImgUploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        private void ImgUploadDocCarLicenseNavigationBackBtn_Click(object sender, EventArgs e)
         {
             StartUploadDocumentActivity();
         }

@@ -308,7 +308,7 @@ namespace ExpressDriver.Activities
             Bitmap bitMap = null;
             try
             {
-                if ((int)Build.VERSION.SdkInt < 29)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
                 {
                     bitMap = MediaStore.Images.Media.GetBitmap(ContentResolver, imagePath);
                 }
@@ -346,7 +346,7 @@ namespace ExpressDriver.Activities
             try
             {
                 string path = string.Empty;
-                string imageFolderName = string.Empty;
+                string imageUID = string.Empty;
                 string oldImageName = null;
 
                 if (firebaseAuth != null && !string.IsNullOrEmpty(firebaseAuth.CurrentUser.Uid))
@@ -361,8 +361,8 @@ namespace ExpressDriver.Activities
 
                     // GetImageUID receives the current CarUrl, or null when there is none, and its
                     // result names the stored object.
-                    imageFolderName = UtilityHelper.GetImageUID(oldImageName);
-                    var imageRef = rootRef.Child("images/CarImage/" + imageFolderName);
+                    imageUID = UtilityHelper.GetImageUID(oldImageName);
+                    var imageRef = rootRef.Child("images/CarImage/" + imageUID);
 
                     ShowProgressDialogue();
 
@@ -374,7 +374,7 @@ namespace ExpressDriver.Activities
 
                     carImageCompletionListener.Successful += (o, ea) =>
                     {
-                        if (o is TaskCompletionListeners listener)
+                        if (o is TaskCompletionListeners)
                         {
                             imageRef.GetDownloadUrl().AddOnSuccessListener(carImageDownLoadUrlListener);
                         }

@@ -16,7 +16,6 @@ using Microsoft.AppCenter.Crashes;
 using ExpressDriver.Helpers;
 using ExpressDriver.EventListeners;
 using Android.Runtime;
-using Converter = System.Convert;
 using StorageReference = Firebase.Storage.StorageReference;
 using DataSnapshot = Firebase.Database.DataSnapshot;
 
@@ -99,7 +98,7 @@ namespace ExpressDriver.Activities
                 layoutUploadDocCarTechnicalValidityRootView = FindViewById<LinearLayout>(Resource.Id.layoutUploadDocCarTechnicalValidityRootView);
 
                 imgUploadDocCarTechnicalValidityNavigationBackBtn = FindViewById<ImageView>(Resource.Id.imgUploadDocCarTechnicalValidityNavigationBackBtn);
-                imgUploadDocCarTechnicalValidityNavigationBackBtn.Click += ImgUploadDocDriverLicenseBackBtn_Click;
+                imgUploadDocCarTechnicalValidityNavigationBackBtn.Click += ImgUploadDocCarTechnicalValidityNavigationBackBtn_Click;
 
                 imgUploadDocCarTechnicalValidity = FindViewById<ImageView>(Resource.Id.imgUploadDocCarTechnicalValidity);
                 imgUploadDocCarTechnicalValidity.Click += ImgUploadDocCarTechnicalValidity_Click;
@@ -248,7 +247,7 @@ namespace ExpressDriver.Activities
 
                 // Only results for this screen's request code with a selected URI are handled;
                 // cancelled pickers and the unused 2005 code are ignored.
-                if (requestCode == CARTECHNICALVALIDATY_IMAGE_REQUSET && (int)resultCode == ((int)Result.Ok) && data != null && data.Data != null)
+                if (requestCode == CARTECHNICALVALIDATY_IMAGE_REQUSET && resultCode == Result.Ok && data != null && data.Data != null)
                 {
 
                     carTechnicalValidityFilePath = data.Data;
@@ -284,7 +283,7 @@ namespace ExpressDriver.Activities
             {
                 // API 29 (Android 10) and later decode through ImageDecoder; older releases use
                 // the MediaStore helper, which was deprecated in that release.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap =
                             ImageDecoder.DecodeBitmap(
@@ -338,7 +337,7 @@ namespace ExpressDriver.Activities
                     var imageRef = childRef.Child("images/CarTechnicalValidityImage/" + imageUID);
 
                     ShowProgressDialogue();
-                    var uploadTask = imageRef.PutFile(filePath).AddOnFailureListener(carTechnicalValidityImageCompletionListener).AddOnSuccessListener(carTechnicalValidityImageCompletionListener);
+                    imageRef.PutFile(filePath).AddOnFailureListener(carTechnicalValidityImageCompletionListener).AddOnSuccessListener(carTechnicalValidityImageCompletionListener);
 
                     // The handlers are attached after PutFile has already started; each call to
                     // this method adds another set to the same listener fields, so a second upload
@@ -370,7 +369,7 @@ namespace ExpressDriver.Activities
                             carTechnicalValidityFileSaved = true;
                             // successResult is the download URI object; Convert.ToString turns it
                             // into its string form.
-                            carTechnicalValidityFileDownloadUrl = Converter.ToString(((TaskCompletionListeners)o).successResult);
+                            carTechnicalValidityFileDownloadUrl = Convert.ToString(((TaskCompletionListeners)o).successResult);
                             Snackbar.Make(layoutUploadDocCarTechnicalValidityRootView, Resources.GetString(Resource.String.savefilesuccess), Snackbar.LengthShort).Show();
                             SaveDriverInfo();
                         }
@@ -537,7 +536,7 @@ namespace ExpressDriver.Activities
             ChooseImage(CARTECHNICALVALIDATY_IMAGE_REQUSET);
         }
 
-        private void ImgUploadDocDriverLicenseBackBtn_Click(object sender, EventArgs e)
+        private void ImgUploadDocCarTechnicalValidityNavigationBackBtn_Click(object sender, EventArgs e)
         {
             StartUploadDocumentActivity();
         }

@@ -224,8 +224,8 @@ namespace ExpressDriver.Activities
                         // previous value and can stay null.
                         if (eventListener.Snapshot.HasChildren)
                         {
-                            DataSnapshot schoolSnapshot = eventListener.Snapshot;
-                            DriverModel model = new DriverModel(schoolSnapshot);
+                            DataSnapshot driverSnapshot = eventListener.Snapshot;
+                            DriverModel model = new DriverModel(driverSnapshot);
 
                             // Replaced on every data change, including the one caused by our own
                             // update. Edits made to the old model before this point are not
@@ -325,7 +325,7 @@ namespace ExpressDriver.Activities
             {
                 // API 29 and later use ImageDecoder. Older versions use
                 // MediaStore.Images.Media.GetBitmap, which later API levels mark obsolete.
-                if ((int)Build.VERSION.SdkInt >= 29)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     ImageDecoder.Source source = ImageDecoder.CreateSource(this.ContentResolver, imagePath);
                     value = ImageDecoder.DecodeBitmap(source);

@@ -23,8 +23,6 @@ using Android.Content.PM;
 using Google.Android.Material.Snackbar;
 using ExpressDriver.Helpers;
 using System.Net.Sockets;
-using Android.Runtime;
-using Android.Content.Res;
 
 
 
@@ -276,7 +274,7 @@ namespace ExpressDriver.Activities
         {
             if (sender != null && sender is DriverDetailEventListener)
             {
-                DriverDetailEventListener result = sender as DriverDetailEventListener; ;
+                DriverDetailEventListener result = sender as DriverDetailEventListener;
                 ShowError(errorTitle, string.Format(ERROR_TEMPLATE, result.Error?.Message));
 
             }
@@ -293,7 +291,7 @@ namespace ExpressDriver.Activities
             {
                 if (sender != null && sender is DriverDetailEventListener)
                 {
-                    DriverDetailEventListener result = sender as DriverDetailEventListener; ;
+                    DriverDetailEventListener result = sender as DriverDetailEventListener;
                     if (result.Snapshot.Value != null && result.Snapshot.HasChildren)
                     {
                         DataSnapshot snapshot = result.Snapshot;
@@ -402,7 +400,7 @@ namespace ExpressDriver.Activities
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Q)
                 {
                     bitmap = ImageDecoder.DecodeBitmap(ImageDecoder.CreateSource(ContentResolver, imagePath));
                 }
