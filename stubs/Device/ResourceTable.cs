@@ -20,6 +20,7 @@ namespace StandIn
         private readonly Dictionary<(string Kind, string Name), int> byName = new Dictionary<(string, string), int>();
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>();
         private readonly Dictionary<string, string[]> arrays = new Dictionary<string, string[]>();
+        private readonly Dictionary<string, string> rawAliases = new Dictionary<string, string>();
         private readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
         private readonly string folder;
 
@@ -44,6 +45,8 @@ namespace StandIn
                     strings[(string)s.Attribute("name")] = Unescape(s.Value);
                 foreach (var a in doc.Root.Elements().Where(e => e.Name.LocalName.EndsWith("array")))
                     arrays[(string)a.Attribute("name")] = a.Elements("item").Select(i => Unescape(i.Value)).ToArray();
+                foreach (var alias in doc.Root.Elements("item").Where(i => (string)i.Attribute("type") == "raw"))
+                    rawAliases[(string)alias.Attribute("name")] = alias.Value.Trim().Substring("@raw/".Length);
             }
             foreach (var name in arrays.Keys.ToList()) arrays[name] = arrays[name].Select(Text).ToArray();
             foreach (var assembly in new[] { typeof(View).Assembly, app })
@@ -82,6 +85,7 @@ namespace StandIn
         public Stream OpenRaw(int id)
         {
             var name = byId[id].Name;
+            if (rawAliases.TryGetValue(name, out var target)) name = target;
             var file = Directory.GetFiles(Path.Combine(folder, "raw")).First(f => Path.GetFileNameWithoutExtension(f) == name);
             return File.OpenRead(file);
         }
