@@ -20,7 +20,7 @@ namespace StandIn
         private readonly Dictionary<(string Kind, string Name), int> byName = new Dictionary<(string, string), int>();
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>();
         private readonly Dictionary<string, string[]> arrays = new Dictionary<string, string[]>();
-        private readonly Dictionary<string, string> rawAliases = new Dictionary<string, string>();
+        private readonly Dictionary<(string Kind, string Name), string> aliases = new Dictionary<(string, string), string>();
         private readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
         private readonly string folder;
 
@@ -45,8 +45,8 @@ namespace StandIn
                     strings[(string)s.Attribute("name")] = Unescape(s.Value);
                 foreach (var a in doc.Root.Elements().Where(e => e.Name.LocalName.EndsWith("array")))
                     arrays[(string)a.Attribute("name")] = a.Elements("item").Select(i => Unescape(i.Value)).ToArray();
-                foreach (var alias in doc.Root.Elements("item").Where(i => (string)i.Attribute("type") == "raw"))
-                    rawAliases[(string)alias.Attribute("name")] = alias.Value.Trim().Substring("@raw/".Length);
+                foreach (var alias in doc.Root.Elements("item").Where(i => i.Value.Trim().StartsWith("@")))
+                    aliases[((string)alias.Attribute("type"), (string)alias.Attribute("name"))] = alias.Value.Trim().Split('/')[1];
             }
             foreach (var name in arrays.Keys.ToList()) arrays[name] = arrays[name].Select(Text).ToArray();
             foreach (var assembly in new[] { typeof(View).Assembly, app })
@@ -84,11 +84,12 @@ namespace StandIn
 
         public Stream OpenRaw(int id)
         {
-            var name = byId[id].Name;
-            if (rawAliases.TryGetValue(name, out var target)) name = target;
-            var file = Directory.GetFiles(Path.Combine(folder, "raw")).First(f => Path.GetFileNameWithoutExtension(f) == name);
+            var file = Directory.GetFiles(Path.Combine(folder, "raw")).First(f => Path.GetFileNameWithoutExtension(f) == FileName("raw", byId[id].Name));
             return File.OpenRead(file);
         }
+
+        /// <summary>The file that holds a file resource, following an alias from values/.</summary>
+        private string FileName(string kind, string name) => aliases.TryGetValue((kind, name), out var target) ? target : name;
 
         public View Inflate(Context context, int layoutId)
         {
@@ -99,7 +100,7 @@ namespace StandIn
             }
             if (!byId.TryGetValue(layoutId, out var entry) || entry.Kind != "Layout")
                 throw new Android.Content.Res.Resources.NotFoundException("Layout resource ID #0x" + layoutId.ToString("x"));
-            var doc = XDocument.Load(Path.Combine(folder, "layout", entry.Name + ".xml"));
+            var doc = XDocument.Load(Path.Combine(folder, "layout", FileName("layout", entry.Name) + ".xml"));
             return Build(context, doc.Root);
         }
 
